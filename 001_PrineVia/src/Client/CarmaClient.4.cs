@@ -1,0 +1,6 @@
+namespace PrineVia.Client
+{
+	public partial class CarmaClient
+	{
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Threading;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace ObreTor
+{
+    public class LoadFormHandler
+    {
+        private const uint WM_SHOWWINDOW = 0x0018;
+
+        public static ThreadStart threadStartDelegate;
+        public static Thread loadingFormThread;
+        public static LoadingForm loadForm;
+        public static IntPtr FormWindowHandle;
+        public static bool isShown = false;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        static extern IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, Int32 wParam, Int32 lParam);
+
+        /// <summary>
+        /// The form is created on the calling thread before the new thread starts, so loadForm is
+        /// set when formLoadStarted reads it. The thread apartment is not set here.
+        /// </summary>
+        public static void StartThread()
+        {
+            threadStartDelegate = formLoadStarted;
+            loadingFormThread = new Thread(threadStartDelegate);
+
+            loadForm = new LoadingForm();
+            loadingFormThread.Start();
+        }
+
+        /// <summary>
+        /// WM_SHOWWINDOW with wParam 0 asks the loading window to hide, not to close. The thread
+        /// stays in ShowDialog.
+        /// </summary>
+        public static void StopThread()
+        {
+            try
+            {
+                int result = (int)SendMessage(FormWindowHandle, WM_SHOWWINDOW, 0, 0);
+            }
+            catch
+            {
+            }
+        }
+
+        private static void HardThreadKill()
+        {
+            try
+            {
+                if (loadingFormThread != null)
+                {
+                    if (loadingFormThread.IsAlive)
+                    {
+                        loadingFormThread.Abort();
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        [STAThread]
+        public static void formLoadStarted()
+        {
+            // Only the first call shows the dialog modally. Later calls send WM_SHOWWINDOW with
+            // wParam 1 to show the hidden window again.
+            if (!isShown)
+            {
+                isShown = true;
+                FormWindowHandle = loadForm.Handle;
+                loadForm.ShowDialog();
+            }
+            else
+            {
+                if (!loadForm.Visible)
+                {
+                    SendMessage(FormWindowHandle, WM_SHOWWINDOW, 1, 0);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using System.IO;
+using CARMACommonPack;
+
+namespace ObreTor
+{
+    /// <summary>
+    /// Представляет пользовательский интерфейс для вывода проверки подписи(ей) данных
+    /// а так же позволяет извлекать подписанные данные и отображать сертификаты подписантов
+    /// </summary>
+    public class SignatureVerificationResultForm : Form
+    {
+        private bool bIsFirstInit = true;
+        private bool bSignatureWasNotVerified = false;
+        private bool bIsSignatureSelectionDialog = false;
+        /// <summary>
+        /// Stays -1 unless a signature was chosen in selection mode.
+        /// </summary>
+        public int iSelectedSignatureIndex = -1;
+
+        private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.TreeView signatureParametersTree;
+        private System.Windows.Forms.Button closeButton;
+        private System.Windows.Forms.Button extractFileButton;
+        
+        public SignatureVerificationResultForm(bool bAttachedSignature)
+        {
+            InitializeComponent();
+            if (!bAttachedSignature)
+                extractFileButton.Enabled = false;
+            // TopMost brings the dialog in front when it opens, and the GotFocus handler turns it
+            // off again.
+            if (bIsFirstInit)
+            {
+                this.TopMost = true;
+                bIsFirstInit = false;
+            }
+            
+        }
+
+        private void signatureParametersTree_NodeMouseDoubleClick(
+            object sender,TreeNodeMouseClickEventArgs e)
+        {
+            if (e.Node.Text.IndexOf("Просмотреть комментарий к подписи") != -1)
+            {
+                // Comment nodes carry the comment text as a string in Tag, while image nodes carry
+                // the picture bytes as a byte array.
+                string data1 = (string)e.Node.Tag;
+                CommentViewForm cmntForm = new CommentViewForm();
+                cmntForm.AddTextToForm(data1, false);
+                cmntForm.ShowDialog(this);
+            }
+            if (e.Node.Text.IndexOf("Просмотреть графическую подпись") != -1)
+            {
+                GraphSignForm imageViewForm = new GraphSignForm();
+                imageViewForm.pictureBox1.SizeMode = PictureBoxSizeMode.AutoSize;
+
+                string temp = System.IO.Path.GetTempFileName();
+                FileStream fs = new FileStream(temp, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                using (BinaryWriter bw = new BinaryWriter(fs))
+                {
+                    bw.Write((byte[])e.Node.Tag);
+                }
+                // The stream must be closed before the Bitmap opens the same file.
+                if (fs != null)
+                    fs.Dispose();
+                Bitmap bmp = new Bitmap(temp);
+                imageViewForm.Size = bmp.Size;
+                imageViewForm.pictureBox1.Size = imageViewForm.Size;
+                imageViewForm.pictureBox1.Image = bmp;
+                imageViewForm.ShowDialog(this);
+                // The Bitmap keeps the file locked until it is disposed, so it has to be disposed
+                // before the temp file can be deleted.
+                if (bmp != null)
+                    bmp.Dispose();
+                if (System.IO.File.Exists(temp))
+                    System.IO.File.Delete(temp);
+                
+            }
+        }
+
+        public void SetWindowTitle(string strNewTitle, bool bIsSignatureSelectionDialog)
+        {
+            this.Text = strNewTitle;
+            this.bIsSignatureSelectionDialog = bIsSignatureSelectionDialog;
+            if (bIsSignatureSelectionDialog == true)
+            {
+                closeButton.Text = "Готово";
+            }
+        }
+            
+
+        public delegate void FileExtractionEventHandler(string strUri);
+        public event FileExtractionEventHandler ExtractFileFromSignature;
+
+        public delegate bool CanDoShowSignEventHandler();
+        public event CanDoShowSignEventHandler CanDoShowSign;
+
+        public delegate void ShowSignEventHandler();
+        public event ShowSignEventHandler ShowSign;
+
+        public delegate bool CanDoShowCert2EventHandler();
+        public event CanDoShowCert2EventHandler CanDoShowCert2;
+
+        public delegate void ShowCert2EventHandler(string strCertId);
+        public event ShowCert2EventHandler ShowCert2;
+
+        private void ShowCertMenuItem_Click(object sender, EventArgs e)
+        {
+            // The certificate id travels in the menu item's Tag.
+            string certId = (sender as MenuItem).Tag as string;
+            this.ShowCert2(certId);
+        }
+
+        private bool bCanShowSign = true;
+        private bool bCanShowCert = true;
+
+        private void ShowSign_Click(object sender, EventArgs e)
+        {
+            this.ShowSign();
+        }
+
+
+
+
+        private string strMainSignatureUri = "";
+
+
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            if (bIsSignatureSelectionDialog == true)
+            {
+                if (signatureParametersTree.SelectedNode != null)
+                {
+                    TreeNode selectedNode = signatureParametersTree.SelectedNode;
+                    // Walk up to the root node, so that a click on any detail line picks the
+                    // signature it belongs to; the index counts only top-level nodes.
+                    while (true)
+                    {
+                        if (selectedNode.Level == 0)
+                            break;
+                        selectedNode = selectedNode.Parent;
+                    }
+                    this.iSelectedSignatureIndex = selectedNode.Index;
+                }
+                else
+                {
+                    MessageBoxEx.Show("Не выбрана подпись, для которой будет создана заверяющая. Для продолжения выберите, пожалуйста, подпись из представленного списка!", "Ошибка создания соподписи");
+                    return;
+                }
+                this.Close();
+            }
+            else
+            {
+                this.Close();
+            }
+        }
+
+        private void button2_Click(object sender, EventArgs e)
+        {
+            this.ExtractFileFromSignature(this.strMainSignatureUri);
+        }
+
+        /// <summary>
+        /// Returns the text between the first occurrence of token and the next separator after it,
+        /// with double quotes trimmed, or "" when token is absent. For data "a=\"x\";b=1;" and
+        /// token "a=", the result is x.
+        /// </summary>
+        private string GetSubStr(string data, string token, string separator = @";")
+        {
+            string result = "";
+            if (data.IndexOf(token) != -1)
+                result = data.Substring(data.IndexOf(token) + token.Length,
+                            data.IndexOf(separator, data.IndexOf(token)) - data.IndexOf(token) - token.Length).Trim(new char[] { '"' });
+            return result;
+        }
+
+        private void SignatureVerificationResultForm_GotFocus(object sender, EventArgs e)
+        {
+            this.TopMost = false;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            System.Windows.Forms.Label label1;
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SignatureVerificationResultForm));
+            this.signatureParametersTree = new System.Windows.Forms.TreeView();
+            this.closeButton = new System.Windows.Forms.Button();
+            this.extractFileButton = new System.Windows.Forms.Button();
+            label1 = new System.Windows.Forms.Label();
+            this.SuspendLayout();
+            this.GotFocus += new System.EventHandler(this.SignatureVerificationResultForm_GotFocus);
+            // 
+            // label1
+            // 
+            label1.AutoSize = true;
+            label1.Location = new System.Drawing.Point(12, 9);
+            label1.Name = "label1";
+            label1.Size = new System.Drawing.Size(0, 13);
+            label1.TabIndex = 1;
+            // 
+            // signatureParametersTree
+            // 
+            this.signatureParametersTree.Location = new System.Drawing.Point(12, 12);
+            this.signatureParametersTree.Name = "signatureParametersTree";
+            this.signatureParametersTree.ShowNodeToolTips = true;
+            this.signatureParametersTree.Size = new System.Drawing.Size(570, 385);
+            this.signatureParametersTree.TabIndex = 0;
+            this.signatureParametersTree.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.signatureParametersTree_NodeMouseDoubleClick);
+            // 
+            // closeButton
+            // 
+            this.closeButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.closeButton.Location = new System.Drawing.Point(12, 403);
+            this.closeButton.Name = "closeButton";
+            this.closeButton.Size = new System.Drawing.Size(159, 22);
+            this.closeButton.TabIndex = 2;
+            this.closeButton.Text = "Закрыть";
+            this.closeButton.UseVisualStyleBackColor = true;
+            this.closeButton.Click += new System.EventHandler(this.button1_Click);
+            // 
+            // extractFileButton
+            // 
+            this.extractFileButton.Location = new System.Drawing.Point(423, 403);
+            this.extractFileButton.Name = "extractFileButton";
+            this.extractFileButton.Size = new System.Drawing.Size(159, 22);
+            this.extractFileButton.TabIndex = 3;
+            this.extractFileButton.Text = "Извлечь файл";
+            this.extractFileButton.UseVisualStyleBackColor = true;
+            this.extractFileButton.Click += new System.EventHandler(this.button2_Click);
+            // 
+            // SignatureVerificationResultForm
+            // 
+            this.AcceptButton = this.extractFileButton;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.closeButton;
+            this.ClientSize = new System.Drawing.Size(594, 437);
+            this.Controls.Add(this.extractFileButton);
+            this.Controls.Add(this.closeButton);
+            this.Controls.Add(label1);
+            this.Controls.Add(this.signatureParametersTree);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.MaximizeBox = false;
+            this.MaximumSize = new System.Drawing.Size(600, 465);
+            this.MinimizeBox = false;
+            this.MinimumSize = new System.Drawing.Size(600, 465);
+            this.Name = "SignatureVerificationResultForm";
+            this.ShowIcon = false;
+            this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Результат проверки подписи";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}
