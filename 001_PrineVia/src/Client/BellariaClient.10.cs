@@ -10,8 +10,6 @@ namespace PrineVia.Client
 {
     public partial class BellariaClient   // класс для очень базового взаимодействия: возвращает короткие или совсем короткие данные)
     {
-        public string InitString { get; set; }
-
         public void ShowSign(Stream data, byte[] signature = null)
         {
             dynamic request = GetRequestObjStream(caMode.mode_streamshowsign);

@@ -13,7 +13,7 @@ namespace PrineVia.Client
         protected object RequestJson(object obj)
         {
             //将对象转换为json字符串示例
-            BellariaRequest wr = BellariaRequest.Create(url, accessToken);
+            CarmaRequest wr = CarmaRequest.Create(url, accessToken);
 
             //请求发布
             try

@@ -15,7 +15,7 @@ namespace PrineVia.Client
         /// </summary>
         protected dynamic RequestJsonBin(dynamic obj, byte[] inFileData, out byte[] outFileData)
         {
-            var request = BellariaRequest.Create(this.url, this.accessToken);
+            var request = CarmaRequest.Create(this.url, this.accessToken);
 
             if (inFileData != null && inFileData.Length != 0)
             {
@@ -43,7 +43,8 @@ namespace PrineVia.Client
 
             using (var memoryStream = new MemoryStream())
             {
-                request.GetResponseStream().CopyTo(memoryStream);
+                using (var responseStream = request.GetResponseStream())
+                    responseStream.CopyTo(memoryStream);
                 resultData = memoryStream.ToArray();
             }
 

@@ -15,7 +15,7 @@ namespace PrineVia.Client
         /// </summary>
         protected object RequestJsonBin(dynamic obj, byte[] inFileData)
         {
-            var request = BellariaRequest.Create(url, accessToken);
+            var request = CarmaRequest.Create(url, accessToken);
             if (inFileData != null && inFileData.Length > 0)
             {
                 // fileDataSize is added only for a non-empty payload, but a zero-length array is
@@ -74,7 +74,7 @@ namespace PrineVia.Client
         /// </summary>
         protected byte[] RequestDataChunk(dynamic obj, byte[] dataChunk, int bytesCount)
         {
-            var request = BellariaRequest.Create(url, accessToken);
+            var request = CarmaRequest.Create(url, accessToken);
             using (var writer = new BinaryWriter(request.GetRequestStream()))
             {
                 string json = jsonSerializer.Serialize(obj);
@@ -86,7 +86,8 @@ namespace PrineVia.Client
             byte[] response;
             using (var memoryStream = new MemoryStream())
             {
-                request.GetResponseStream().CopyTo(memoryStream);
+                using (var responseStream = request.GetResponseStream())
+                    responseStream.CopyTo(memoryStream);
                 response = memoryStream.ToArray();
             }
             return response;

@@ -3,9 +3,7 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Script.Serialization;
 
-using Microsoft.Samples;
 using Microsoft.CSharp.RuntimeBinder;
-using PrineVia.Envelopes;
 
 namespace PrineVia.Client
 {

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using PrineVia;
-using PrineVia.Client.Events;
-using PrineVia.Exceptions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -65,9 +63,11 @@ namespace PrineVia.Client {
 		}
 
 		public void Import(byte[] zip) {
-			// The import request is built inline with the bundle's byte length as "size", not
-			// through GetRequestObj.
-			RequestJsonBin(new { mode = caMode.mode_import, size = zip.Length }, zip);
+			// The import request carries the bundle's byte length as "size"; it is built through
+			// GetRequestObj, since RequestJsonBin sets fileDataSize on it.
+			var requestObj = GetRequestObj(caMode.mode_import);
+			requestObj.size = zip.Length;
+			RequestJsonBin(requestObj, zip);
 		}
 
 		public void ShowCert2(String certId) {

@@ -9,7 +9,7 @@ using System.Security.Principal;
 
 namespace PrineVia.Client
 {
-    public partial class CarmaClient
+    public partial class BellariaClient
     {
         /// <summary>
         /// Sends inStream in chunks of at most StreamBufferSize bytes, one request per chunk, each
@@ -85,6 +85,11 @@ namespace PrineVia.Client
 
                 responseObj = jsonSerializer.Deserialize<dynamic>(responseJSON);
 
+                // Only a final reply carrying data keeps its response open, for ResponseDataStream;
+                // every other response is released here so that its connection is freed.
+                if (responseObj["errorCode"] != 0 || !obj.streamFinalChunk || extraData == -1)
+                    responseStream.Dispose();
+
                 // Any nonzero errorCode throws, so later chunks are never sent. Code 16104 means
                 // the service asks for a certificate.
                 if (responseObj["errorCode"] != 0)
@@ -95,7 +100,7 @@ namespace PrineVia.Client
                     }
                     else
                     {
-                        throw new CarmaServiceException(responseObj["errorMessage"]);
+                        throw new BellariaServiceException(responseObj["errorMessage"]);
                     }
                 }
 

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace PrineVia.Client
 {
-	public partial class CarmaClient
+	public partial class BellariaClient
 	{
 		public void CheckVersion()
 		{
@@ -35,9 +35,9 @@ namespace PrineVia.Client
 			catch (Exception e)
 			{
 				// Every failure, including transport and parsing errors, is rethrown as
-				// CarmaServiceException carrying only the message, so callers see one exception
+				// BellariaServiceException carrying only the message, so callers see one exception
 				// type.
-				throw new CarmaServiceException(e.Message);
+				throw new BellariaServiceException(e.Message);
 			}
 		}
           public String[] EnumStores(String location, String address)

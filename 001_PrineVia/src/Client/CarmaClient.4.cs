@@ -1,6 +1,6 @@
 namespace PrineVia.Client
 {
-	public partial class CarmaClient
+	public partial class BellariaClient
 	{
 	}
 }

@@ -17,7 +17,7 @@ using PrineVia.Client;
 
 namespace PrineVia.Client
 {
-    public partial class CarmaClient
+    public partial class BellariaClient
     {
         public const string DefaultUrl = "http://127.0.0.1:8080";
         public const string MinimumRequiredVersion = "56.0.96";
@@ -61,7 +61,7 @@ namespace PrineVia.Client
             }
         }
 
-        public CarmaClient(string url, string extInitParams)
+        public BellariaClient(string url, string extInitParams)
             : this(url)
         {
             // Assigned before parsing because ParseInitString writes the normalised form back into
@@ -70,13 +70,13 @@ namespace PrineVia.Client
             ParseInitString(extInitParams);
         }
 
-        public CarmaClient(string url)
+        public BellariaClient(string url)
             : this()
         {
             this.url = url;
         }
 
-        public CarmaClient()
+        public BellariaClient()
         {
             currentStores = new List<CarmaStoreNameAddress>() {
                                  new CarmaStoreNameAddress() { location = "sscu", address = "", name = "MY" },
@@ -259,7 +259,7 @@ namespace PrineVia.Client
             }
         }
 
-        internal ExpandoObject GetRequestObj(caMode mode, bool streamed = false)
+        internal dynamic GetRequestObj(caMode mode, bool streamed = false)
         {
             dynamic reqObj = new System.Dynamic.ExpandoObject();
             reqObj.mode = mode;

@@ -19,7 +19,7 @@ namespace PrineVia.Client
         string localUrl = string.Empty;
 
         //Smem request
-        SMemRequest request = new SMemRequest(isServer: false);
+        SMemRequest request = new SMemRequest(unsafeClient: false);
         /// <summary>
         /// Buffers the body until GetResponseStream, where it is prefixed with headers and sent in
         /// one call.
@@ -99,7 +99,7 @@ namespace PrineVia.Client
             requestStream.CloseStream();
 
             //отправляем данные
-            byte[] responseBuffer = request.Send(bufferStream.ToArray(), wait: true);
+            byte[] responseBuffer = request.Send(bufferStream.ToArray(), waitResult: true);
 
             //Извлекаем полученные заголовки
             var responseStr = Encoding.UTF8.GetString(responseBuffer.Take((responseBuffer.Length < 256) ? responseBuffer.Length : 256).ToArray());

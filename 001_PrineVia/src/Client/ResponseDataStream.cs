@@ -90,6 +90,16 @@ namespace PrineVia.Client
             return realRead;
         }
 
+        /// <summary>
+        /// Closes the source stream too, releasing the response it reads from.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                sourceStream.Dispose();
+            base.Dispose(disposing);
+        }
+
         public override long Seek(long offset, SeekOrigin origin)
         {
             throw new NotImplementedException();

@@ -1,0 +1,220 @@
+// Jobs of 001_PrineVia's client (issue 3) against the stand-in crypto service.
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using PrineVia;
+using PrineVia.Client;
+using PrineVia.PKI;
+using Security.Tests.Support;
+using Xunit;
+
+namespace Security.Tests.PrineVia
+{
+    [Collection("CryptoService")]
+    public class ClientTests
+    {
+        readonly ServiceFixture fx;
+        readonly byte[] data = Encoding.UTF8.GetBytes("Документ для подписи и шифрования");
+
+        public ClientTests(ServiceFixture fx) { this.fx = fx; }
+
+        BellariaClient Http() { return new BellariaHttpClient(fx.HttpUrl); }
+
+        static byte[] Sha256(byte[] d) { using (var h = SHA256.Create()) return h.ComputeHash(d); }
+
+        static byte[] Changed(byte[] d) { var c = (byte[])d.Clone(); c[0] ^= 1; return c; }
+
+        // 1
+        [Fact]
+        public void Init_and_ping_over_http_and_pipe()
+        {
+            foreach (var client in new BellariaClient[] { new BellariaHttpClient(fx.HttpUrl), new BellariaPipeClient(fx.PipeAddress) })
+            {
+                client.Init("CLIENT_ID=tests");
+                Assert.Equal("CLIENT_ID=tests", client.InitString);
+                string error;
+                Assert.True(client.PingService(true, out error), error);
+            }
+        }
+
+        // 2
+        [Fact]
+        public void Stores_certificates_info_export_parse_and_import()
+        {
+            var c = Http();
+            Assert.Contains("Root", c.EnumStores("sscu", ""));
+            var my = new CarmaStoreNameAddress { location = "sscu", address = "", name = "My" };
+            Assert.Contains(fx.Alice.CertId, c.EnumCertificates(my));
+
+            var info = c.GetCertInfo(fx.Alice.CertId);
+            Assert.Equal(fx.Alice.CertId, info.CertId);
+            Assert.True(info.HasPrivateKey);
+            Assert.Contains("CN=Alice", info.Subject);
+            Assert.Equal(File.ReadAllBytes(fx.Alice.CerPath), c.GetCert(fx.Alice.CertId));
+
+            // Parsing leaves the stores as they are; SetCert2, SetCertWithPrivateKey and Import add.
+            Assert.Equal(fx.Dave.CertId, c.ParseCert(File.ReadAllBytes(fx.Dave.CerPath)).Single().CertId);
+            Assert.DoesNotContain(fx.Dave.CertId, c.EnumCertificates(my));
+            Assert.False(c.SetCert2(File.ReadAllBytes(fx.Dave.CerPath)).Single().HasPrivateKey);
+            Assert.True(c.SetCertWithPrivateKey(File.ReadAllBytes(fx.Dave.PfxPath), ServiceFixture.PfxPassword).Single().HasPrivateKey);
+            Assert.Contains(fx.Dave.CertId, c.EnumCertificates(my));
+
+            var bundle = Directory.CreateDirectory(Path.Combine(fx.WorkDir, "bundle", "sscu", "Imported")).Parent.Parent.FullName;
+            File.Copy(fx.Carol.CerPath, Path.Combine(bundle, "sscu", "Imported", "carol.cer"));
+            ZipFile.CreateFromDirectory(bundle, bundle + ".zip");
+            c.Import(File.ReadAllBytes(bundle + ".zip"));
+            Assert.Contains(fx.Carol.CertId, c.EnumCertificates(new CarmaStoreNameAddress { location = "sscu", address = "", name = "Imported" }));
+        }
+
+        // 3
+        [Fact]
+        public void Sign_file_detached_and_attached_verify_sign_info_and_signed_data()
+        {
+            var c = Http();
+            var file = Path.Combine(fx.WorkDir, "sign.txt");
+            File.WriteAllBytes(file, data);
+
+            var detached = c.Sign2(file, null, fx.Alice.CertId, CertInclude.FullChain, false, comment: "Комментарий", uri: "urn:doc:1");
+            var attached = c.Sign2(file, null, fx.Alice.CertId, CertInclude.OnlyEndCert, true);
+
+            Assert.Equal("DONE Valid", c.Verify(data, detached).ToTechnicalResultString());
+            Assert.Equal("DONE Valid", c.Verify(attached).ToTechnicalResultString());
+            Assert.Equal("DONE Invalid", c.Verify(Changed(data), detached).ToTechnicalResultString());
+
+            var info = c.GetSignInfo(file, WriteTemp("sign.txt.sig", detached)).Single();
+            Assert.Equal(fx.Alice.CertId, info.SignCert.CertId);
+            Assert.Equal("Комментарий", info.Comment);
+            Assert.Equal("urn:doc:1", info.Uri);
+            Assert.False(info.IsAttached);
+            Assert.True(c.GetSignInfo(attached).Single().IsAttached);
+            Assert.Equal(data, c.GetSignedData(attached));
+        }
+
+        string WriteTemp(string name, byte[] content)
+        {
+            var path = Path.Combine(fx.WorkDir, name);
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        // 4
+        [Fact]
+        public void CoSign_and_sign_hash()
+        {
+            var c = Http();
+            var signature = c.Sign2(data, null, fx.Alice.CertId, CertInclude.FullChain, true);
+            var cosigned = c.CoSign(signature, fx.Bob.CertId, CertInclude.FullChain, 0, true);
+            var info = c.GetSignInfo(cosigned).Single();
+            Assert.Equal(fx.Alice.CertId, info.SignCert.CertId);
+            Assert.Equal(fx.Bob.CertId, info.CoSigners.Single().SignCert.CertId);
+            Assert.True(c.Verify(cosigned).IsSignValid);
+
+            var hashSignature = c.SignHash(Sha256(data), fx.Bob.CertId, CertInclude.OnlyEndCert, false);
+            Assert.True(c.Verify(data, hashSignature).IsSignValid);
+            Assert.False(c.Verify(Changed(data), hashSignature).IsSignValid);
+        }
+
+        // 5
+        [Fact]
+        public void Encrypt_to_two_list_recipients_and_decrypt_with_each()
+        {
+            var c = Http();
+            var encrypted = c.Encrypt(data, fx.Alice.CertId, new[] { fx.Alice.CertId, fx.Bob.CertId });
+            Assert.Equal(new[] { fx.Alice.CertId, fx.Bob.CertId }.OrderBy(s => s), c.GetRecipientsList(encrypted).OrderBy(s => s));
+            Assert.Equal(data, c.Decrypt(encrypted, fx.Alice.CertId));
+            Assert.Equal(data, c.Decrypt(encrypted, fx.Bob.CertId));
+        }
+
+        // 6
+        [Fact]
+        public void Hash_sign_raw_verify_raw_and_sign_hash_raw()
+        {
+            var c = Http();
+            Assert.Equal(Sha256(data), c.Hash(data, null, "2.16.840.1.101.3.4.2.1"));
+            // Without hashAlg the certificate names the algorithm (sha256WithRSA here).
+            Assert.Equal(Sha256(data), c.Hash(data, fx.Alice.CertId));
+
+            var signature = c.SignRaw(data, fx.Alice.CertId);
+            Assert.True(c.VerifyRaw(data, signature, fx.Alice.CertId).IsSignValid);
+            Assert.False(c.VerifyRaw(Changed(data), signature, fx.Alice.CertId).IsSignValid);
+            // PKCS#1 v1.5 is deterministic: signing the hash gives the same bytes.
+            Assert.Equal(signature, c.SignHashRaw(Sha256(data), fx.Alice.CertId));
+        }
+
+        // 7
+        [Fact]
+        public void Crypto_service_provider_and_hash_algorithm()
+        {
+            BellariaCryptoServiceContext.DefaultInstance.BellariaClient.UrlAddress = fx.HttpUrl;
+            var provider = new BellariaCryptoServiceProvider();
+            var certBase64 = Convert.ToBase64String(File.ReadAllBytes(fx.Alice.CerPath));
+
+            var signature = provider.SignData(data, fx.Alice.CertId);
+            string error;
+            Assert.True(provider.VerifyData(data, signature, certBase64, out error), error);
+            Assert.False(provider.VerifyData(Changed(data), signature, certBase64, out error));
+            Assert.NotEmpty(error);
+
+            var hash = provider.HashData(data, BellariaHashAlgNameIdentifierType.Url, "http://www.w3.org/2001/04/xmlenc#sha256");
+            Assert.Equal(Sha256(data), hash);
+            Assert.Equal(signature, provider.SignHash(hash, new BellariaX509Certificate(fx.Alice.CertId)));
+
+            // ComputeHash(Stream) feeds 4 KB blocks: the service joins them under one streamId.
+            var big = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
+            using (var algorithm = new BellariaHashAlgorithm(BellariaHashAlgNameIdentifierType.OID, "2.16.840.1.101.3.4.2.1"))
+                Assert.Equal(Sha256(big), algorithm.ComputeHash(new MemoryStream(big)));
+        }
+
+        // 8
+        [Fact]
+        public void Error_paths_need_cert_service_error_and_non_2xx()
+        {
+            var c = Http();
+            const string missing = "0BADF00DCN=Nobody";
+            Assert.Equal(missing, Assert.Throws<NeedCertException>(() => c.Sign(data, missing)).NeedCertId);
+            Assert.Equal(missing, Assert.Throws<NeedCertException>(() => c.GetCertInfo(missing)).NeedCertId);
+            Assert.Throws<BellariaServiceException>(() => c.Decrypt(new byte[] { 1, 2, 3 }, fx.Alice.CertId));
+            Assert.Throws<BellariaServiceException>(() => c.SignRaw(data, fx.Carol.CertId));
+
+            var notFound = new BellariaHttpClient(fx.HttpUrl + "/missing");
+            Assert.Throws<WebException>(() => notFound.EnumStores("sscu", ""));
+            Assert.Throws<WebException>(() => notFound.Sign(data, fx.Alice.CertId));
+            string error;
+            Assert.False(notFound.PingService(false, out error));
+            Assert.Contains("404", error);
+            // Failed requests release their connections: the service still answers.
+            Assert.True(c.PingService(false, out error), error);
+        }
+
+        // Init string rules: SERVER= moves the client, an empty CLIENT_ID gets the client's own id,
+        // a failed ping throws with its message.
+        [Fact]
+        public void Init_string_sets_server_and_client_id_and_failed_ping_throws()
+        {
+            var c = new BellariaHttpClient("http://127.0.0.1:1");
+            c.Init("SERVER=\"" + fx.HttpUrl + "\";CLIENT_ID=");
+            Assert.Equal(fx.HttpUrl, c.UrlAddress);
+            Assert.Equal("SERVER=\"" + fx.HttpUrl + "\";CLIENT_ID=" + c.ClientId, c.InitString);
+
+            var down = new BellariaHttpClient(fx.HttpUrl + "/missing");
+            Assert.Contains("404", Assert.Throws<Exception>(() => down.Init("")).Message);
+        }
+
+        // Streamed requests over the pipe: several chunks joined by streamId, replies larger than
+        // the pipe client's first 32 KB read.
+        [Fact]
+        public void Pipe_carries_chunked_requests_and_large_replies()
+        {
+            var c = new BellariaPipeClient(fx.PipeAddress);
+            c.StreamBufferSize = 50000;
+            var big = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
+            var attached = c.Sign2(big, null, fx.Bob.CertId, CertInclude.FullChain, true);
+            Assert.True(c.Verify(attached).IsSignValid);
+            Assert.Equal(big, c.GetSignedData(attached));
+        }
+    }
+}
