@@ -834,7 +834,9 @@ namespace RalraNor
 
         private static bool InstalledAsService()
         {
-            return ServiceController.GetServices().Any(s => s.ServiceName == "BRIRARIA_Cryptographic_Service");
+            // Mono has no service list (NotImplementedException): then it is not installed as a service.
+            try { return ServiceController.GetServices().Any(s => s.ServiceName == "BRIRARIA_Cryptographic_Service"); }
+            catch (NotImplementedException) { return false; }
         }
 
         public static string AutoRunRegPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
@@ -884,9 +886,9 @@ namespace RalraNor
                 if (!Directory.Exists(modulesDir))
                     modulesDir = Environment.Is64BitOperatingSystem ? Path.Combine(serviceDir, "x64\\modules") : Path.Combine(serviceDir, "x86\\modules");
 
-                // Only file names are kept. The text after the last backslash is cut off, so
-                // "C:\x\mod.dll" gives "mod.dll".
-                result = new List<string>(Directory.GetFiles(modulesDir, "*.dll").ToList().Select(s => s.Substring(s.LastIndexOf("\\") + 1)));
+                // Only file names are kept. The text after the last directory separator is cut off,
+                // so "C:\x\mod.dll" gives "mod.dll".
+                result = new List<string>(Directory.GetFiles(modulesDir, "*.dll").ToList().Select(s => s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1)));
             }
             return result;
         }

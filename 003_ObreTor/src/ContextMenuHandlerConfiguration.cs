@@ -40,19 +40,19 @@ namespace ObreTor
 
             // Profile names are appended after the designer's item 0. That is why index 0 means
             // "new profile" and why saving tests SelectedIndex != 0.
-            profileList = tempProfile.GetProfileListByType(ProfileConfiguration.enumProfileTypes.SIGNING);
+            profileList = tempProfile.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.SignProfile);
             foreach (ProfileConfiguration.ProfileIndex item in profileList)
             {
                 signProfileListComboBox.Items.Add(item.strProfileName);
             }
 
-            profileList = tempProfile.GetProfileListByType(ProfileConfiguration.enumProfileTypes.ENCRYPTION);
+            profileList = tempProfile.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.EncryptProfile);
             foreach (ProfileConfiguration.ProfileIndex item in profileList)
             {
                 encryptProfileListComboBox.Items.Add(item.strProfileName);
             }
 
-            profileList = tempProfile.GetProfileListByType(ProfileConfiguration.enumProfileTypes.DECRYPTION);
+            profileList = tempProfile.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.DecryptProfile);
             foreach (ProfileConfiguration.ProfileIndex item in profileList)
             {
                 decryptProfileListComboBox.Items.Add(item.strProfileName);
@@ -322,7 +322,7 @@ namespace ObreTor
             if (signProfileListComboBox.SelectedIndex != 0)
             {
                 if (!tempProfile.ReadProfile(signProfileListComboBox.Text,
-                    ProfileConfiguration.enumProfileTypes.SIGNING))
+                    (int)ProfileConfiguration.ProfileTypes.SignProfile))
                 {
                     MessageBoxEx.Show("Не удалось прочитать список профилей для подписания! Попробуйте перезапустить приложение!",
                         "Ошибка чтения списка профилей");
@@ -343,7 +343,7 @@ namespace ObreTor
             if (encryptProfileListComboBox.SelectedIndex != 0)
             {
                 if (!tempProfile.ReadProfile(encryptProfileListComboBox.Text,
-                    ProfileConfiguration.enumProfileTypes.ENCRYPTION))
+                    (int)ProfileConfiguration.ProfileTypes.EncryptProfile))
                 {
                     MessageBoxEx.Show("Не удалось прочитать список профилей для шифрования! Попробуйте перезапустить приложение!",
                         "Ошибка чтения списка профилей");
@@ -360,7 +360,7 @@ namespace ObreTor
             if (decryptProfileListComboBox.SelectedIndex != 0)
             {
                 if (!tempProfile.ReadProfile(decryptProfileListComboBox.Text,
-                    ProfileConfiguration.enumProfileTypes.DECRYPTION))
+                    (int)ProfileConfiguration.ProfileTypes.DecryptProfile))
                 {
                     MessageBoxEx.Show("Не удалось прочитать список профилей для расшифровывания! Попробуйте перезапустить приложение!",
                         "Ошибка чтения списка профилей");

@@ -42,7 +42,7 @@ namespace ObreTor
         /// </summary>
         private System.ComponentModel.Container components = null;
 		bool bIsFirstInit = true;
-		private EOSPKILib.PKI EosPKI = new EOSPKILib.PKIClass();
+		private EOSPKILib.PKIClass EosPKI = new EOSPKILib.PKIClass();
 		private EOSCrypto.Crypto2 EosCrypto = new EOSCrypto.Crypto2Class();
 		private string strFileName = "";
 		public string strResultFileName = "";
@@ -249,6 +249,7 @@ namespace ObreTor
 			resources.ApplyResources(this.browseResultFile, "browseResultFile");
 			this.browseResultFile.Name = "browseResultFile";
 			this.browseResultFile.UseVisualStyleBackColor = true;
+			this.browseResultFile.Click += new System.EventHandler(this.browseResultFile_Click);
 			// 
 			// groupBox2
 			// 
@@ -455,7 +456,19 @@ namespace ObreTor
             Process process = new Process();
             process.StartInfo = procInfo;
             process.EnableRaisingEvents = true;
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // Mono's shell execute finds xdg-open for a document but never runs it (it keeps
+                // the failure of running the document itself), so the opener is started by name.
+                procInfo.FileName = "xdg-open";
+                procInfo.Arguments = "\"" + strResultFileName + "\"";
+                procInfo.UseShellExecute = false;
+                process.Start();
+            }
             try
             {
                 Thread.Sleep(500);
@@ -1171,5 +1184,119 @@ namespace ObreTor
                 this.profileListComboBox.SelectedIndex = profileListComboBox1.SelectedIndex;
         }
         #endregion
+
+        /// <summary>
+        /// Recipients of the encrypted container as the crypto object lists them (CertCount,
+        /// CertID1..N). With bOnlyWithPrivateKey only those whose private key is in the user's
+        /// stores are kept; when there is none, the first recipient is kept, so that Decrypt2
+        /// reports the missing key. Errors are shown when bShowErrors (an empty list comes back),
+        /// otherwise thrown to the caller.
+        /// </summary>
+        private List<string> GetRecipients(string strFileName, ApplicationConfiguration appConfig, bool bOnlyWithPrivateKey, bool bShowErrors)
+        {
+            List<string> recipients = new List<string>(0);
+            try
+            {
+                object recipientsList = null;
+                EosCrypto.GetRecepientsList(strFileName, ref recipientsList);
+                Scripting.IDictionary recipientsDict = (Scripting.IDictionary)recipientsList;
+                for (int i = 1; i <= Convert.ToInt32(recipientsDict["CertCount"]); i++)
+                    recipients.Add(Convert.ToString(recipientsDict["CertID" + i.ToString()]));
+            }
+            catch (System.Exception err)
+            {
+                if (!bShowErrors) throw;
+                MessageBoxEx.Show("Не удалось получить список получателей зашифрованного контейнера! Сообщение об ошибке: " + err.Message, "Ошибка получения списка получателей");
+                return recipients;
+            }
+            if (!bOnlyWithPrivateKey || recipients.Count == 0)
+                return recipients;
+
+            // DecryptDCL has set no store yet: the user's stores become the current ones here.
+            EosPKI.Init(appConfig.PKIInitString);
+            List<string> storeAddress = appConfig.UserStoreAddressList;
+            new PKITreeHandler(EosPKI, 2).SetCurrentStore(ref storeAddress);
+            List<string> recipientsWithKey = recipients.FindAll(delegate(string certId) { return HasPrivateKey(certId, null); });
+            if (recipientsWithKey.Count == 0)
+                recipientsWithKey.Add(recipients[0]);
+            return recipientsWithKey;
+        }
+
+        /// <summary>
+        /// Whether the certificate and its private key are in the current stores; certNode, if
+        /// given, gets the certificate's details, or the error as its tool tip.
+        /// </summary>
+        private bool HasPrivateKey(string certId, TreeNode certNode)
+        {
+            object info = new Scripting.DictionaryClass();
+            try
+            {
+                EosPKI.GetCertInfo3(certId, 1, ref info);
+            }
+            catch (System.Runtime.InteropServices.COMException err)
+            {
+                if (certNode != null) certNode.ToolTipText = err.Message;
+                return false;
+            }
+            Scripting.IDictionary certInfo = (Scripting.IDictionary)info;
+            if (certNode != null)
+            {
+                certNode.ToolTipText = Convert.ToString(certInfo["Description"]);
+                certNode.Nodes.Add("Владелец: " + Convert.ToString(certInfo["Description"]));
+                certNode.Nodes.Add("Издатель: " + Convert.ToString(certInfo["Issuer"]));
+                certNode.Nodes.Add("Действителен с " + Convert.ToString(certInfo["ValidFrom"]) + " по " + Convert.ToString(certInfo["ValidTo"]));
+            }
+            return Convert.ToBoolean(certInfo["HasPrivateKey"]);
+        }
+
+        /// <summary>
+        /// Fills the tree with the container's recipients, one level-0 node per certificate. Those
+        /// with a private key here are bold; the others get the colours certificatesTree_AfterSelect
+        /// refuses. The profile's certificate is selected when it is a recipient. Returns whether
+        /// any recipient has its key here.
+        /// </summary>
+        private bool FillCertificatesTreeFromRecepientsList()
+        {
+            bool bAreCertsInStore = false;
+            certificatesTree.Nodes.Clear();
+            bCertificateWasSelected = false;
+            foreach (string certId in GetRecipients(strFileName, new ApplicationConfiguration(), false, true))
+            {
+                TreeNode certNode = new TreeNode(certId);
+                if (HasPrivateKey(certId, certNode))
+                {
+                    certNode.NodeFont = new Font(certificatesTree.Font, FontStyle.Bold);
+                    certNode.Nodes.Add("HasPrivateKey", "Имеется закрытый ключ");
+                    bAreCertsInStore = true;
+                }
+                else
+                {
+                    certNode.ToolTipText += " (закрытый ключ отсутствует)";
+                    certNode.BackColor = Color.DarkRed;
+                    certNode.ForeColor = Color.Yellow;
+                }
+                certificatesTree.Nodes.Add(certNode);
+                if (certId == currentProfileConfig.decryptionParams.strUserCert && certNode.BackColor != Color.DarkRed)
+                    certificatesTree.SelectedNode = certNode;
+            }
+            return bAreCertsInStore;
+        }
+
+        private void browseResultFile_Click(object sender, EventArgs e)
+        {
+            string strSelectionMessage = "Выберите файл для сохранения расшифрованного файла:";
+            string strResultFolder = "";
+            string strDefaultFolder = "";
+            if (decFileFolder.Text != "")
+                strDefaultFolder = decFileFolder.Text;
+            else
+                strDefaultFolder = strFileName.Substring(0, strFileName.LastIndexOf("\\") + 1);
+            string strDefaultFileName = "";
+            ProfileFolderLoader profileLoader = new ProfileFolderLoader(this);
+            profileLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strDefaultFileName);
+            // The folder is taken only when the box is editable, as in the other wizards.
+            if (!string.IsNullOrEmpty(strResultFolder) && !decFileFolder.ReadOnly) decFileFolder.Text = strResultFolder;
+            if (!string.IsNullOrEmpty(strDefaultFileName)) decFileName.Text = strDefaultFileName;
+        }
     }
 }

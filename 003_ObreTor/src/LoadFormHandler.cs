@@ -15,8 +15,14 @@ namespace ObreTor
         public static IntPtr FormWindowHandle;
         public static bool isShown = false;
 
-        [DllImport("user32.dll", SetLastError = true)]
-        static extern IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, Int32 wParam, Int32 lParam);
+        // user32's SendMessage only prints a trace under Mono, so WM_SHOWWINDOW is carried out on
+        // the form itself: wParam 0 hides it, 1 shows it again.
+        static IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, Int32 wParam, Int32 lParam)
+        {
+            Control form = Control.FromHandle(hWnd);
+            if (form != null) form.BeginInvoke((MethodInvoker)delegate { form.Visible = wParam != 0; });
+            return IntPtr.Zero;
+        }
 
         /// <summary>
         /// The form is created on the calling thread before the new thread starts, so loadForm is
@@ -26,6 +32,7 @@ namespace ObreTor
         {
             threadStartDelegate = formLoadStarted;
             loadingFormThread = new Thread(threadStartDelegate);
+            loadingFormThread.IsBackground = true;
 
             loadForm = new LoadingForm();
             loadingFormThread.Start();
@@ -33,7 +40,7 @@ namespace ObreTor
 
         /// <summary>
         /// WM_SHOWWINDOW with wParam 0 asks the loading window to hide, not to close. The thread
-        /// stays in ShowDialog.
+        /// stays in its message loop.
         /// </summary>
         public static void StopThread()
         {
@@ -66,13 +73,13 @@ namespace ObreTor
         [STAThread]
         public static void formLoadStarted()
         {
-            // Only the first call shows the dialog modally. Later calls send WM_SHOWWINDOW with
+            // Only the first call runs the window's message loop. Later calls send WM_SHOWWINDOW with
             // wParam 1 to show the hidden window again.
             if (!isShown)
             {
                 isShown = true;
                 FormWindowHandle = loadForm.Handle;
-                loadForm.ShowDialog();
+                Application.Run(loadForm);
             }
             else
             {

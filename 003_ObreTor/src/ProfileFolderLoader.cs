@@ -19,15 +19,15 @@ namespace ObreTor
         {
             switch (currentProfile.iProfileType)
             {
-                case (int)ProfileConfiguration.ProfileType.Signature: //Профиль подписания
+                case (int)ProfileConfiguration.ProfileTypes.SignProfile: //Профиль подписания
                     {
                         return currentProfile.signatureParams.strSignatureFolder;
                     }
-                case (int)ProfileConfiguration.ProfileType.Encryption: //Профиль шифрования
+                case (int)ProfileConfiguration.ProfileTypes.EncryptProfile: //Профиль шифрования
                     {
                         return currentProfile.encryptionParams.strEncryptedContainerFolder;
                     }
-                case (int)ProfileConfiguration.ProfileType.Decryption: //Профиль расшифровывания
+                case (int)ProfileConfiguration.ProfileTypes.DecryptProfile: //Профиль расшифровывания
                     {
                         return currentProfile.decryptionParams.strDecryptedFilesFolder;
                     }
@@ -43,17 +43,17 @@ namespace ObreTor
         {
             switch (currentProfile.iProfileType)
             {
-                case (int)ProfileConfiguration.ProfileType.Signature: //Профиль подписания
+                case (int)ProfileConfiguration.ProfileTypes.SignProfile: //Профиль подписания
                     {
                         currentProfile.signatureParams.strSignatureFolder = strNewValue;
                         break;
                     }
-                case (int)ProfileConfiguration.ProfileType.Encryption: //Профиль шифрования
+                case (int)ProfileConfiguration.ProfileTypes.EncryptProfile: //Профиль шифрования
                     {
                         currentProfile.encryptionParams.strEncryptedContainerFolder = strNewValue;
                         break;
                     }
-                case (int)ProfileConfiguration.ProfileType.Decryption: //Профиль расшифровывания
+                case (int)ProfileConfiguration.ProfileTypes.DecryptProfile: //Профиль расшифровывания
                     {
                         currentProfile.decryptionParams.strDecryptedFilesFolder = strNewValue;
                         break;
@@ -152,17 +152,17 @@ namespace ObreTor
                             // profile drops the missing folder.
                             switch (currentProfile.iProfileType)
                             {
-                                case (int)ProfileConfiguration.ProfileType.Signature: //Если это был профиль подписания
+                                case (int)ProfileConfiguration.ProfileTypes.SignProfile: //Если это был профиль подписания
                                     {
                                         currentProfile.signatureParams.strSignatureFolder = folderTextBox.Text; 
                                         break;
                                     }
-                                case (int)ProfileConfiguration.ProfileType.Encryption: //Профиль шифрования
+                                case (int)ProfileConfiguration.ProfileTypes.EncryptProfile: //Профиль шифрования
                                     {
                                         currentProfile.encryptionParams.strEncryptedContainerFolder = folderTextBox.Text;
                                         break;
                                     }
-                                case (int)ProfileConfiguration.ProfileType.Decryption: //Профиль расшифровывания
+                                case (int)ProfileConfiguration.ProfileTypes.DecryptProfile: //Профиль расшифровывания
                                     {
                                         currentProfile.decryptionParams.strDecryptedFilesFolder = folderTextBox.Text;
                                         break;

@@ -85,7 +85,7 @@ namespace ObreTor
             // если данный профиль требуется сохранить как профиль для подписания по умолчанию
             switch ( profileConfigToSave.iProfileType )
             {
-                case (int)ProfileConfiguration.ProfileType.Sign:
+                case (int)ProfileConfiguration.ProfileTypes.SignProfile:
                     {
                         // Asks only while the default still equals the id derived from the current
                         // count.
@@ -113,7 +113,7 @@ namespace ObreTor
                         break;
                     }
                 // если данный профиль требуется сохранить как профиль для шифрования по умолчанию
-                case (int)ProfileConfiguration.ProfileType.Encrypt:
+                case (int)ProfileConfiguration.ProfileTypes.EncryptProfile:
                     {
                         if (appConfig.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + 2)
                         {
@@ -134,7 +134,7 @@ namespace ObreTor
                         break;
                     }
                 // если данный профиль требуется сохранить как профиль для расшифрования по умолчанию
-                case (int)ProfileConfiguration.ProfileType.Decrypt:
+                case (int)ProfileConfiguration.ProfileTypes.DecryptProfile:
                     {
                         if (appConfig.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + 3)
                         {

@@ -30,7 +30,7 @@ namespace ObreTor
                 // the braced CLSID that InnerRegisterObject stores under the ProgId.
                 RegistryKey key = Registry.ClassesRoot.CreateSubKey("ObreTor.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
                 string id = Convert.ToString(key.GetValue(""));
-                string strRegistryFilePath = "\\CLSID\\" + id + "\\InprocServer32";
+                string strRegistryFilePath = "CLSID\\" + id + "\\InprocServer32";
                 key = Registry.ClassesRoot.CreateSubKey(strRegistryFilePath, RegistryKeyPermissionCheck.ReadSubTree);
                 string fullPath = Convert.ToString(key.GetValue("CodeBase"));
                 string pattern = @"file:\\\";
@@ -420,7 +420,7 @@ namespace ObreTor
                     // The source file name goes second and the signature name first, matching the
                     // parameter order VerifyClass expects in this call.
                     VerifyClass _verify = new VerifyClass();
-                    _verify.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.UserStoreAddressList, false, bIgnoreExtension);
+                    _verify.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.VerifyStoreAddressList, false, bIgnoreExtension);
                     LoadFormHandler.StopThread();
                     return;
                 }
@@ -622,6 +622,7 @@ namespace ObreTor
                         RemoveCOMInformation(key64, clsid, "ObreTor.ContextMenuHandler");
                     }
                     clsid = "{C16D3D53-BA37-4e2d-9DA2-55A9DEC71749}";
+                    RemoveCOMInformation(key, clsid, "ObreTor.ProfileMetadata");
                     if (key64 != null)
                     {
                         RemoveCOMInformation(key64, clsid, "ObreTor.ProfileMetadata");

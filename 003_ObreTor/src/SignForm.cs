@@ -61,6 +61,124 @@ namespace ObreTor
             this.bThrowOuterExceptions = bThrowOuterExceptions;
         }
 
+        // Инициализировать мастер подписания
+        public bool InitializeMaster(string strSelectedProfileName, int iSignatureType, bool bSilentMode, bool bForceUseAttachedSignature, bool bForceUseBase64, int iResultFolderMode)
+        {
+            ApplicationConfiguration localConfiguration = new ApplicationConfiguration();
+            if ((strFileName == "") || (localConfiguration.ProfileFolder == ""))
+            {
+                return false;
+            }
+            this.iSignatureType = iSignatureType;
+            this.bSilentMode = bSilentMode;
+            this.bForceUseAttachedSignature = bForceUseAttachedSignature;
+            this.bForceUseBase64 = bForceUseBase64;
+            this.iResultFolderMode = iResultFolderMode;
+            // Подпись (0), дополнение подписи (1) и заверяющая подпись (2) ведут свои профили: типы 0, 6 и 7
+            this.iProfileType = (iSignatureType == 0) ? (int)ProfileConfiguration.ProfileTypes.SignProfile :
+                ((iSignatureType == 1) ? (int)ProfileConfiguration.ProfileTypes.AddSignProfile : (int)ProfileConfiguration.ProfileTypes.CoSignProfile);
+            currentProfileConfig = new ProfileConfiguration(localConfiguration.ProfileFolder);
+
+            try
+            {
+                EosPKI.Init(localConfiguration.PKIInitString);
+            }
+            catch (System.Runtime.InteropServices.COMException exc)
+            {
+                MessageBoxEx.Show("Не удалось инициализировать EosPKI! Сообщение об ошибке: " + exc.Message, "Ошибка инициализации компонент");
+                Close();
+                return false;
+            }
+            try
+            {
+                EosCrypto.Init2(localConfiguration.CryptoInitString);
+            }
+            catch (System.Runtime.InteropServices.COMException exc)
+            {
+                MessageBoxEx.Show("Не удалось инициализировать EosCrypto! Сообщение об ошибке: " + exc.Message, "Ошибка инициализации компонент");
+                Close();
+                if (bThrowOuterExceptions) throw exc;
+                return false;
+            }
+            SignatureMasterTreeHandler = new PKITreeHandler(EosPKI, iProfileType);
+
+            // The type and format page is locked for types 1 and 2: the processed file is itself the
+            // attached signature, unless the signature to extend is given as the result file.
+            if (iSignatureType > 0)
+            {
+                attachedSignatureCheckbox.Checked = (strResultFileName == "");
+            }
+
+            // Item 0 is the "new profile" entry, so a profile at list position k sits at index k + 1.
+            // Setting the index raises profileListComboBox_SelectedIndexChanged, which loads it.
+            List<ProfileConfiguration.ProfileIndex> availableProfiles = currentProfileConfig.GetProfileListByType(iProfileType);
+            int selectedIndex = 0;
+            for (int k = 0; k < availableProfiles.Count; k++)
+            {
+                if (!profileListComboBox.Items.Contains(availableProfiles[k].strProfileName))
+                {
+                    profileListComboBox.Items.Add(availableProfiles[k].strProfileName);
+                    profileListComboBox2.Items.Add(availableProfiles[k].strProfileName);
+                    profileListComboBox3.Items.Add(availableProfiles[k].strProfileName);
+                }
+                if (strSelectedProfileName == availableProfiles[k].strProfileName)
+                {
+                    selectedIndex = k + 1;
+                }
+            }
+            profileListComboBox.SelectedIndex = selectedIndex;
+
+            certificatesTree.ContextMenu = new ContextMenu();
+            MenuItem showFullCertInfo = new MenuItem("Показать полную информацию о сертификате");
+            showFullCertInfo.Click += new EventHandler(ShowFullCertInfo_Click);
+            certificatesTree.ContextMenu.MenuItems.Add(showFullCertInfo);
+
+            // Если указано имя выходного файла, заблокировать изменение папки
+            if (strResultFileName != "")
+            {
+                bSaveFolderToProfile = false;
+                sigFileName.Text = strResultFileName.Substring(strResultFileName.LastIndexOf("\\") + 1);
+                sigFileFolder.Text = strResultFileName.Substring(0, strResultFileName.LastIndexOf("\\") + 1);
+                sigFileName.ReadOnly = true;
+                sigFileFolder.ReadOnly = true;
+                sigFileMask.ReadOnly = true;
+                browseResultFolderButton.Enabled = false;
+                browseResultFileButton.Enabled = false;
+            }
+
+            // Если "молчащий режим", сразу подписать; без профиля или при ошибке - показать мастер
+            if (bSilentMode)
+            {
+                if (profileListComboBox.SelectedIndex == 0)
+                {
+                    this.bSilentMode = false;
+                }
+                else
+                {
+                    button9_Click(null, null);
+                }
+                if (!this.bSilentMode || bShowDialogOnError)
+                {
+                    LoadFormHandler.StopThread();
+                    if (bIsFirstInit)
+                    {
+                        this.TopMost = true;
+                        this.bIsFirstInit = false;
+                    }
+                    this.bSilentMode = false;
+                    ShowDialog();
+                }
+            }
+
+            LoadFormHandler.StopThread();
+            if (bIsFirstInit)
+            {
+                this.TopMost = true;
+                this.bIsFirstInit = false;
+            }
+            return true;
+        }
+
                 /// <summary>
                 /// Setting SelectedIndex raises Selected, whose page checks may send the wizard
                 /// back.

@@ -128,6 +128,72 @@ namespace ObreTor
 
         private string strMainSignatureUri = "";
 
+        /// <summary>
+        /// Fills the tree from GetSignInfo's dictionary {SignInfoCount, SignInfo1…N}: one top node
+        /// per signer in signer order (its index is the one CoSign takes), with the verification
+        /// result, the signer's certificate, the time, the comment and the graphic signature;
+        /// countersigners go below their signer.
+        /// </summary>
+        public void FillSignatureTree(object signInfoList)
+        {
+            this.bCanShowSign = this.CanDoShowSign();
+            this.bCanShowCert = this.CanDoShowCert2();
+            if (this.bCanShowSign)
+            {
+                this.signatureParametersTree.ContextMenu = new ContextMenu();
+                this.signatureParametersTree.ContextMenu.MenuItems.Add("Показать подпись", new EventHandler(this.ShowSign_Click));
+            }
+            AddSignatureNodes(this.signatureParametersTree.Nodes, signInfoList, "Подпись ");
+            // Content whose signature was not verified is not offered for extraction.
+            if (this.bSignatureWasNotVerified)
+                extractFileButton.Enabled = false;
+            this.signatureParametersTree.ExpandAll();
+        }
+
+        private void AddSignatureNodes(TreeNodeCollection nodes, object signInfoList, string strTitle)
+        {
+            Scripting.IDictionary list = (Scripting.IDictionary)signInfoList;
+            for (int i = 1; i <= Convert.ToInt32(list["SignInfoCount"]); i++)
+            {
+                Scripting.IDictionary sign = (Scripting.IDictionary)list["SignInfo" + i];
+                Scripting.IDictionary cert = (Scripting.IDictionary)sign["SignCert"];
+                Scripting.IDictionary result = (Scripting.IDictionary)sign["VerifyResultEx"];
+                // "DONE Valid", "DONE Invalid …" or "ERROR …" when the signature could not be checked.
+                string strVerifyResult = Convert.ToString(sign["VerifyResult"]);
+                if (strVerifyResult.IndexOf("DONE") == -1)
+                    this.bSignatureWasNotVerified = true;
+                if (this.strMainSignatureUri == "")
+                    this.strMainSignatureUri = Convert.ToString(sign["Uri"]);
+
+                TreeNode signNode = nodes.Add(strTitle + i + ": " + GetSubStr(cert["Description"] + ",", "CN=", ","));
+                signNode.ToolTipText = strVerifyResult;
+                signNode.Nodes.Add("Результат проверки подписи: " + result["SignatureVerifyResultString"]);
+                signNode.Nodes.Add("Результат проверки сертификата: " + result["CertificateVerifyResultString"]);
+                TreeNode certNode = signNode.Nodes.Add("Сертификат подписанта: " + cert["Description"]);
+                certNode.Nodes.Add("Издатель: " + cert["Issuer"]);
+                certNode.Nodes.Add("Серийный номер: " + cert["Serial"]);
+                certNode.Nodes.Add("Действителен с " + cert["ValidFrom"] + " по " + cert["ValidTo"]);
+                if (this.bCanShowCert)
+                {
+                    certNode.ContextMenu = new ContextMenu();
+                    certNode.ContextMenu.MenuItems.Add("Показать сертификат", new EventHandler(this.ShowCertMenuItem_Click)).Tag = Convert.ToString(cert["Serial"]) + cert["Issuer"];   // CertID = Serial + Issuer
+                }
+                signNode.Nodes.Add("Время подписи: " + sign["SignTime"]);
+                if (Convert.ToString(sign["Comment"]) != "")
+                    signNode.Nodes.Add("Просмотреть комментарий к подписи (двойной щелчок)").Tag = Convert.ToString(sign["Comment"]);
+                Scripting.IDictionary extensions = sign["Extensions"] as Scripting.IDictionary;
+                for (int j = 1; (extensions != null) && (j <= Convert.ToInt32(extensions["Count"])); j++)
+                {
+                    Scripting.IDictionary extension = (Scripting.IDictionary)extensions["Extension" + j];
+                    // The graphic signature extension (1.2.840.113549.1.7.1) carries the picture.
+                    if (Convert.ToString(extension["ExtensionOID"]) == "1.2.840.113549.1.7.1")
+                        signNode.Nodes.Add("Просмотреть графическую подпись (двойной щелчок)").Tag = extension["ExtensionInterpretedData"] as byte[] ?? Convert.FromBase64String(Convert.ToString(extension["ExtensionInterpretedData"]));
+                }
+                if (sign["CoSigners"] != null)
+                    AddSignatureNodes(signNode.Nodes, sign["CoSigners"], "Заверяющая подпись ");
+            }
+        }
+
 
 
         private void button1_Click(object sender, EventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using EOSCrypto;
@@ -204,6 +205,79 @@ namespace ObreTor
 
                 MessageBoxEx.Show(@"Файл успешно извлечен из присоединенной подписи", @"Сохранение файла");
             }
+        }
+
+        /// <summary>
+        /// Verifies strSigFileName (a detached signature, an attached one, or "attached": then
+        /// strFileName is the attached signature) against the given stores and shows the results
+        /// window. An empty strFileName with a detached signature means the data file beside it,
+        /// named without the signature's extension. Returns true when the verification was done
+        /// ("DONE" and no "NEED"), whatever its result; COM errors are passed on to the caller.
+        /// </summary>
+        public bool Verify(string strCryptoInitString, string strPKIInitString, string strFileName, string strSigFileName, ref List<string> storeAddressList, bool bCalledFromOtherMaster, bool bIgnoreExtension)
+        {
+            this.strCryptoAxInitString = strCryptoInitString;
+            this.strPKIInitString = strPKIInitString;
+            this.strFileName = strFileName;
+            this.strSigFileName = strSigFileName;
+            EosCrypto.Init2(strCryptoInitString);
+            EosPKI.Init(strPKIInitString);
+            this.SignatureVerificationMasterTreeHandler = new PKITreeHandler(EosPKI);
+            if ((storeAddressList.Count > 0) && !this.SignatureVerificationMasterTreeHandler.SetCurrentStore(ref storeAddressList))
+                return false;
+
+            if (strSigFileName.StartsWith("attached"))
+                this.bIsAttachedSignature = true;
+            else
+            {
+                if (!bIgnoreExtension && !bCalledFromOtherMaster && (Path.GetExtension(strSigFileName).ToLower() != ".sig") &&
+                    MessageBoxEx.Show("Расширение данного файла \"" + Path.GetExtension(strSigFileName) + "\" не соответствует расширению файлов подписи \".sig\"\r\nВы уверены, что хотите продолжить?", "Несоответствие маски файла", MessageBoxButtons.YesNo) == DialogResult.No)
+                    return false;
+                if (IsSignatureAttached(strSigFileName, ref this.bIsAttachedSignature, false) != DialogResult.OK)
+                    return false;
+                if (this.bIsAttachedSignature)
+                {
+                    // The attached signature is itself the file verified.
+                    this.strFileName = strSigFileName;
+                    this.strSigFileName = "attached";
+                }
+                else if (String.IsNullOrEmpty(this.strFileName))
+                {
+                    this.strFileName = strSigFileName.Substring(0, strSigFileName.Length - Path.GetExtension(strSigFileName).Length);
+                    if (!File.Exists(this.strFileName))
+                    {
+                        OpenFileDialog dlgOpenFileDialog = new OpenFileDialog();
+                        dlgOpenFileDialog.Filter = @"Все файлы (*.*)|*.*";
+                        dlgOpenFileDialog.Title = @"Выберите файл, подпись которого следует проверить:";
+                        if (dlgOpenFileDialog.ShowDialog() != DialogResult.OK)
+                            return false;
+                        this.strFileName = dlgOpenFileDialog.FileName;
+                    }
+                }
+            }
+
+            string strMsg = EosCrypto.Verify(this.strFileName, this.strSigFileName);
+            // "NEED" names a certificate none of the stores holds; nothing can be shown then.
+            if (strMsg.IndexOf("NEED") != -1)
+            {
+                MessageBoxEx.Show("Не удалось проверить подпись, так как сертификат подписанта отсутствует в выбранных хранилищах сертификатов!\r\nСообщение об ошибке: " + strMsg + @".", @"Ошибка проверки подписи");
+                return false;
+            }
+            object signInfo = null;
+            EosCrypto.GetSignInfo(this.strFileName, this.strSigFileName, ref signInfo);
+
+            this.signatureVerificationResultForm = new SignatureVerificationResultForm(this.bIsAttachedSignature);
+            this.signatureVerificationResultForm.SetWindowTitle(this.strResultDialogTitle, this.bResultDialogNeedsSignSelection);
+            this.signatureVerificationResultForm.ExtractFileFromSignature += this.signatureVerificationResultForm_ExtractFileFromSignature;
+            this.signatureVerificationResultForm.CanDoShowSign += this.signatureVerificationResultForm_CanDoShowSign;
+            this.signatureVerificationResultForm.ShowSign += this.signatureVerificationResultForm_ShowSign;
+            this.signatureVerificationResultForm.CanDoShowCert2 += this.signatureVerificationResultForm_CanDoShowCert2;
+            this.signatureVerificationResultForm.ShowCert2 += this.signatureVerificationResultForm_ShowCert2;
+            this.signatureVerificationResultForm.FillSignatureTree(signInfo);
+            LoadFormHandler.StopThread();
+            this.signatureVerificationResultForm.ShowDialog();
+            this.iSelectedSignatureIndex = this.signatureVerificationResultForm.iSelectedSignatureIndex;
+            return (strMsg.IndexOf("DONE") != -1);
         }
     }
 }

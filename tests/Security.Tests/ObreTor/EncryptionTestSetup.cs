@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EOSCrypto;
+using Scripting;
+using Security.Tests.Support;
+using global::ObreTor;
+
+namespace Security.Tests.ObreTor
+{
+    /// <summary>
+    /// ObreTor's settings for a test: a fresh XDG_CONFIG_HOME (Mono's ApplicationData) and profile folder,
+    /// remote mode to the fixture's service, result files beside the source, every store list
+    /// "sslm:127.0.0.1\My" (in remote mode the code refuses sscu stores; the stand-in keeps sslm/My under its
+    /// store root, filled here with the fixture's sscu/My). Main runs ObreTor's Program.Main by reflection.
+    /// </summary>
+    public sealed class ObreTorSettings
+    {
+        public const string Store = "sslm:127.0.0.1\\My";
+        public readonly string Dir, ProfileFolder;
+
+        readonly ServiceFixture service;
+
+        public ObreTorSettings(ServiceFixture service, string defaultProfiles = "default_sign_profile=\"2\" default_encrypt_profile=\"3\" default_decrypt_profile=\"4\"")
+        {
+            this.service = service;
+            var my = Directory.CreateDirectory(Path.Combine(service.StoreRoot, "sslm", "My")).FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(service.StoreRoot, "sscu", "My")))
+                if (!File.Exists(Path.Combine(my, Path.GetFileName(file))))
+                    File.Copy(file, Path.Combine(my, Path.GetFileName(file)));
+            Dir = Directory.CreateDirectory(Path.Combine(service.WorkDir, "obretor-" + Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
+            ProfileFolder = Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName;
+            Settings(defaultProfiles);
+        }
+
+        /// <summary>Writes the settings file; defaultProfiles: its default_*_profile attributes.</summary>
+        public void Settings(string defaultProfiles)
+        {
+            var config = Directory.CreateDirectory(Path.Combine(Dir, "config", "CARMA", "Context menu handler settings")).FullName;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
+            File.WriteAllText(Path.Combine(config, "ObreTorSettings.dat"),
+                "<carma_context_menu_handler_settings log_mode=\"0\" profile_folder=\"" + ProfileFolder + "\" service_file_path=\"\" " +
+                "enable_remote_mode=\"1\" remote_server_address=\"" + service.HttpUrl + "\" result_folder_mode=\"1\" " + defaultProfiles + ">" +
+                "<user_cert_store_address store0=\"" + Store + "\"/><verify_cert_store_address store0=\"" + Store + "\"/>" +
+                "<encryption_recepients_cert_store_address store0=\"" + Store + "\"/></carma_context_menu_handler_settings>");
+        }
+
+        /// <summary>Writes a profile through ObreTor's ProfileConfiguration; returns its index.</summary>
+        public int Profile(ProfileConfiguration.ProfileTypes type, string name, Action<ProfileConfiguration> fill)
+        {
+            var profile = new ProfileConfiguration(ProfileFolder) { iProfileType = (int)type, strProfileName = name };
+            fill(profile);
+            profile.WriteProfile();
+            return profile.GetProfileListByType((int)type).First(p => p.strProfileName == name).iProfileIndex;
+        }
+
+        /// <summary>As ObreTor's code wants paths: it splits and joins them at backslashes (MONO_IOMAP maps them).</summary>
+        public static string Win(string path) { return path.Replace('/', '\\'); }
+
+        /// <summary>A file with the given text in the settings' folder.</summary>
+        public string Doc(string name, string text)
+        {
+            var path = Path.Combine(Dir, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>A crypto object (the COM stand-in) on the fixture's service.</summary>
+        public Crypto2Class Crypto()
+        {
+            var crypto = new Crypto2Class();
+            crypto.Init2("SERVER=\"" + service.HttpUrl + "\";");
+            return crypto;
+        }
+
+        /// <summary>A file with the given text, encrypted in place by Alice to the recipients (DER).</summary>
+        public string Container(string name, string text, params TestCert[] recipients)
+        {
+            string file = Doc(name, text);
+            var list = new DictionaryClass();
+            object key = "recipientsCount", value = recipients.Length;
+            list.Add(ref key, ref value);
+            for (int i = 0; i < recipients.Length; i++)
+            {
+                key = "recipientCertId" + (i + 1); value = recipients[i].CertId;
+                list.Add(ref key, ref value);
+            }
+            Crypto().EncryptMulty(file, service.Alice.CertId, list, 0);
+            return file;
+        }
+
+        public static void Main(params string[] args)
+        {
+            typeof(global::ObreTor.ApplicationConfiguration).Assembly.GetType("ObreTor.Program")
+                .GetMethod("Main", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        /// <summary>A private field of a form (its controls).</summary>
+        public static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>Presses the button once the current step returns, so that a modal window it opens does not hold the step.</summary>
+        public static bool Press(Form form, string button)
+        {
+            form.BeginInvoke((Action)(() => Gui.Click(form, button)));
+            return true;
+        }
+
+        /// <summary>Answers the message box whose text contains the given part; false while there is none.</summary>
+        public static bool Answer(string textPart, DialogResult result)
+        {
+            var text = Gui.MessageText();
+            if (text == null || !text.Contains(textPart))
+                return false;
+            Gui.Answer(result);
+            return true;
+        }
+
+        /// <summary>Selects the certificate node (any level) whose text is certId.</summary>
+        public static void Select(TreeView tree, string certId)
+        {
+            tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).First(n => n.Text == certId);
+        }
+    }
+}
