@@ -71,10 +71,18 @@ uint32_t MAPISendMail(uintptr_t session, uintptr_t uiParam, MapiMessage *message
         return MAPI_E_FAILURE;
     for (i = 0; i < message->nFileCount; i++) {
         const MapiFileDesc *file = &message->lpFiles[i];
-        const char *name = file->lpszFileName && *file->lpszFileName ? file->lpszFileName : strrchr(file->lpszPathName, '/');
-        name = name ? (name[0] == '/' ? name + 1 : name) : file->lpszPathName;
+        char from[4096], given[4096], *name, *c;
+        /* Paths and names come Windows-style: backslashes are read as slashes, the name is the last part. */
+        snprintf(from, sizeof from, "%s", file->lpszPathName);
+        for (c = from; *c; c++)
+            if (*c == '\\')
+                *c = '/';
+        snprintf(given, sizeof given, "%s", file->lpszFileName && *file->lpszFileName ? file->lpszFileName : from);
+        for (name = c = given; *c; c++)
+            if (*c == '\\' || *c == '/')
+                name = c + 1;
         snprintf(path, sizeof path, "%s/%s", dir, name);
-        if ((rc = copy_file(file->lpszPathName, path)) != SUCCESS_SUCCESS)
+        if ((rc = copy_file(from, path)) != SUCCESS_SUCCESS)
             return rc;
     }
     snprintf(path, sizeof path, "%s/message.txt", dir);
