@@ -616,9 +616,9 @@ namespace ObreTor
 					File.Delete(strResultFileName);
 					decFileMask.Text = "";
 					decFileMask.Enabled = false;
-					decFileName.Text = strResultFileName.Substring(strResultFileName.LastIndexOf("\\") + 1);
+					decFileName.Text = Path.GetFileName(strResultFileName);
 					decFileName.ReadOnly = true;
-					decFileFolder.Text = strResultFileName.Substring(0, strResultFileName.LastIndexOf("\\"));
+					decFileFolder.Text = Path.GetDirectoryName(strResultFileName);
 					decFileFolder.ReadOnly = true;
 				}
                 // Index 0 means no saved profile was chosen, so silent mode cannot run and the

@@ -222,12 +222,12 @@ namespace ObreTor
 					System.IO.File.Delete(strResultFileName);
 
 					encFileMask.Enabled = false;
-					encFileName.Text = strResultFileName.Substring(strResultFileName.LastIndexOf("\\") + 1) + encFileMask.Text;
+					encFileName.Text = System.IO.Path.GetFileName(strResultFileName) + encFileMask.Text;
 					encFileName.ReadOnly = true;
 					// The folder has no trailing backslash here, unlike the other paths.
 					// EncryptFile trims and re-adds a single separator, so both forms give the
 					// same result path.
-					encFileFolder.Text = strResultFileName.Substring(0, strResultFileName.LastIndexOf("\\"));
+					encFileFolder.Text = System.IO.Path.GetDirectoryName(strResultFileName);
 					encFileFolder.ReadOnly = true;
 				}
 

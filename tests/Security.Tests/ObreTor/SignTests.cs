@@ -156,10 +156,13 @@ namespace Security.Tests.ObreTor
                 () => Answer("сохранить данные параметры", DialogResult.No));
             object info = null;
             crypto.GetSignInfo(sig, "attached", ref info);
-            var signs = (Scripting.IDictionary)info;
-            Assert.Null(((Scripting.IDictionary)signs["SignInfo1"])["CoSigners"]);
-            var coSigners = (Scripting.IDictionary)((Scripting.IDictionary)signs["SignInfo2"])["CoSigners"];
-            Assert.Equal(1, System.Convert.ToInt32(coSigners["SignInfoCount"]));
+            System.Func<string, int> coSigners = key =>
+            {
+                var list = (Scripting.IDictionary)((Scripting.IDictionary)((Scripting.IDictionary)info)[key])["CoSigners"];
+                return list == null ? 0 : System.Convert.ToInt32(list["SignInfoCount"]);
+            };
+            Assert.Equal(0, coSigners("SignInfo1"));
+            Assert.Equal(1, coSigners("SignInfo2"));
         }
 
         // Job 5: Next with no certificate, and Finish with an empty result name: the form's message, and the

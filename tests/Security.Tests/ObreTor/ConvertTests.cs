@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using EOSCrypto;
+using EOSPKILib;
+using Security.Tests.ComObjects;
+using Security.Tests.Support;
+using Xunit;
+using static Security.Tests.ObreTor.ObreTorSettings;
+
+namespace Security.Tests.ObreTor
+{
+    [Collection("CryptoService")]
+    public class ConvertTests
+    {
+        readonly ServiceFixture service;
+        readonly Crypto2Class crypto = new Crypto2Class();
+        public ConvertTests(ServiceFixture service)
+        {
+            this.service = service;
+            string init = "SERVER=\"" + service.HttpUrl + "\";";
+            var pki = new PKIClass();
+            pki.Init(init);
+            pki.SetCurrentStore(PkiClassTests.Dict("StoreLocation", "sscu", "StoreAddress", "", "StoreName", "My"));
+            crypto.Init2(init);
+        }
+
+        /// <summary>Mono's file dialog with the given title: checks the offered name, types one in when given, presses its button.</summary>
+        public static Func<bool> FileDialog(string title, string offered, string name)
+        {
+            return () =>
+            {
+                var dialog = Gui.Find("DialogForm");
+                var owner = dialog == null ? null : (FileDialog)dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                if (owner == null || owner.Title != title || !dialog.Visible) return false;
+                Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+                var box = (ComboBox)field("fileNameComboBox");
+                Assert.Equal(offered, box.Text);
+                if (name != null) box.Text = name;
+                dialog.BeginInvoke((Action)(() => ((Button)field("openSaveButton")).PerformClick()));
+                return true;
+            };
+        }
+
+        // Job 1: ConvertSignType on an attached signature writes a detached one and the data; on that detached one
+        // with the data, an attached one. Each result verifies.
+        [Fact]
+        public void ConvertSignType_AttachedToDetachedAndBack_EachVerifies()
+        {
+            var settings = new ObreTorSettings(service);
+            string doc = settings.Doc("doc.txt", "Акт приёмки № 3"), sig = Path.Combine(settings.Dir, "doc.sig");
+            string data = Path.Combine(settings.Dir, "data.txt"), detached = Path.Combine(settings.Dir, "doc_detached.sig");
+            crypto.Sign2(doc, sig, service.Alice.CertId, 1, 2, "", "doc.txt", 0, 0);
+
+            Gui.Run(() => Main("MethodName:ConvertSignType", "FileName:" + sig),
+                FileDialog("Сохранение файла отсоединенной подписи", "doc_detached.sig", null),
+                FileDialog("Сохранение файла данных", "", data),
+                () => Answer("Файл подписи успешно конвертирован.", DialogResult.OK));
+            Assert.Equal("Detached", crypto.GetSignType(detached));
+            Assert.Equal("DONE Valid", crypto.Verify(data, detached));
+            Assert.Equal(File.ReadAllBytes(doc), File.ReadAllBytes(data));
+
+            string attached = Path.Combine(settings.Dir, "doc_detached_attached.sig"), content = Path.Combine(settings.Dir, "content.txt");
+            Gui.Run(() => Main("MethodName:ConvertSignType", "FileName:" + detached),
+                FileDialog("Укажите файл подписанных данных", "", doc),
+                FileDialog("Сохранение файла присоединенной подписи", "doc_detached_attached.sig", null),
+                () => Answer("Файл подписи успешно конвертирован.", DialogResult.OK));
+            Assert.Equal("Attached", crypto.GetSignType(attached));
+            Assert.Equal("DONE Valid", crypto.Verify(attached, "attached\"" + content + "\""));
+            Assert.Equal(File.ReadAllBytes(doc), File.ReadAllBytes(content));
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using global::ObreTor;
+using Security.Tests;
+using Xunit;
+
+namespace Security.Tests.ObreTor
+{
+    public class DeleteProfileTests
+    {
+        [Fact]
+        public void CheckedProfilesAreDeletedAndTheirDefaultReset()
+        {
+            // A (0) and B (1) sign, C (2) encrypt; A is the default sign profile, the others have none (last index 2: 5, 6).
+            using (var env = new ObreTorEnv(defaultSign: 0, defaultEncrypt: 5, defaultDecrypt: 6))
+            {
+                foreach (var p in new[] { ("A", 0), ("B", 0), ("C", 1) })
+                {
+                    var profile = new ProfileConfiguration(env.ProfileFolder) { strProfileName = p.Item1, iProfileType = p.Item2 };
+                    Assert.True(profile.WriteProfile());
+                }
+                Gui.Run(() => ObreTorEnv.Main("MethodName:DeleteProfile"),
+                    () =>
+                    {
+                        var form = Gui.Find<ProfileDeleteForm>();
+                        if (form == null) return false;
+                        var tree = Gui.Control<TreeView>(form, "profilesTreeView");
+                        var nodes = tree.Nodes[0].Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).ToList();
+                        Assert.Equal(new[] { "A", "B", "C" }, nodes.Select(n => n.Text).OrderBy(t => t));
+                        nodes.Where(n => n.Text != "B").ToList().ForEach(n => n.Checked = true);
+                        form.BeginInvoke((MethodInvoker)(() => Gui.Click(form, "button1")));
+                        return true;
+                    },
+                    () => Gui.MessageText() == "Вы действительно хотите удалить выбранные профили?",
+                    () => { Gui.Answer(DialogResult.Yes); return true; },
+                    () =>
+                    {
+                        var form = Gui.Find<ProfileDeleteForm>();
+                        var left = Gui.Control<TreeView>(form, "profilesTreeView").Nodes[0].Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>());
+                        if (left.Count() != 1) return false;
+                        Assert.Equal("B", left.Single().Text);
+                        Gui.Click(form, "button2");
+                        return true;
+                    });
+
+                var index = XDocument.Load(Path.Combine(env.ProfileFolder, "profile.xml")).Root.Elements("profile");
+                Assert.Equal(new[] { "B" }, index.Select(e => (string)e.Attribute("name")));
+                Assert.Equal(new[] { "1.xml", "profile.xml" }, Directory.GetFiles(env.ProfileFolder).Select(Path.GetFileName).OrderBy(f => f));
+                var settings = XDocument.Load(env.SettingsFile).Root;
+                // ProfileDeleteForm resets to the last index before the deletion (2) + 1 + 1.
+                Assert.Equal("4", (string)settings.Attribute("default_sign_profile"));
+                Assert.Equal("5", (string)settings.Attribute("default_encrypt_profile"));
+            }
+        }
+    }
+}

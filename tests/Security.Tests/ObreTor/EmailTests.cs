@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using EOSCrypto;
+using global::ObreTor;
+using Security.Tests.Support;
+using Xunit;
+using static Security.Tests.ObreTor.ObreTorSettings;
+
+namespace Security.Tests.ObreTor
+{
+    /// <summary>
+    /// E-mail through MAPIHandler and the MAPI32.DLL stand-in (stubs/Mapi), which writes each message into the
+    /// folder MAPI_OUTBOX names: a folder per message with message.txt and the attachments.
+    /// </summary>
+    [Collection("CryptoService")]
+    public class EmailTests
+    {
+        readonly ServiceFixture service;
+        public EmailTests(ServiceFixture service) { this.service = service; }
+
+        static string Outbox(ObreTorSettings settings)
+        {
+            string outbox = Path.Combine(settings.Dir, "outbox" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MAPI_OUTBOX", outbox);
+            return outbox;
+        }
+
+        // The outbox's only message once written (message.txt comes last): the file names in it, sorted.
+        static string[] Message(string outbox, out string dir)
+        {
+            for (DateTime deadline = DateTime.Now.AddSeconds(60); !Directory.Exists(outbox) || !Directory.GetDirectories(outbox).Any(d => File.Exists(Path.Combine(d, "message.txt"))); Thread.Sleep(200))
+                Assert.True(DateTime.Now < deadline, "no message in " + outbox);
+            dir = Assert.Single(Directory.GetDirectories(outbox));
+            return Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
+
+        // Job 2a: EmailFiles FileName:a FileName2:b gives one message with both attachments.
+        [Fact]
+        public void EmailFiles_OneMessageWithBothAttachments()
+        {
+            var settings = new ObreTorSettings(service);
+            string outbox = Outbox(settings), a = settings.Doc("a.txt", "Письмо"), b = settings.Doc("b c.sig", "Подпись"), dir;
+            Main("EmailFiles", "FileName:" + a, "FileName2:" + b);
+            Assert.Equal(new[] { "a.txt", "b c.sig", "message.txt" }, Message(outbox, out dir));
+            Assert.Equal("Письмо", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("Подпись", File.ReadAllText(Path.Combine(dir, "b c.sig")));
+            Assert.Equal("Subject: Отправка: a.txt; b c.sig\n\nОтправка:\r\na.txt\r\nb c.sig", File.ReadAllText(Path.Combine(dir, "message.txt")));
+        }
+
+        // Job 2b: SignEmail signs with the default profile, then ObreTor starts again (GetStartPath) with /EmailFiles:
+        // the document and its detached signature; with ForceAttached the attached signature alone.
+        [Fact]
+        public void SignEmail_MailsDocumentAndDetachedSignature_OrTheAttachedSignatureAlone()
+        {
+            TestRegistry.Register();
+            var settings = new ObreTorSettings(service, "default_sign_profile=\"0\" default_encrypt_profile=\"3\" default_decrypt_profile=\"4\"");
+            var profile = new ProfileConfiguration(settings.ProfileFolder) { iProfileType = 0, strProfileName = "Алиса" };
+            profile.signatureParams.strUserCert = service.Alice.CertId;
+            Assert.True(profile.WriteProfile());
+            var crypto = new Crypto2Class();
+            crypto.Init2("SERVER=\"" + service.HttpUrl + "\";");
+            string doc = settings.Doc("doc.txt", "Счёт № 9"), sig = doc + ".sig", dir;
+            Func<SignForm, bool> finish = form => form.Visible && Field<TabControl>(form, "SignatureMaster").SelectedIndex == 2 && Press(form, "button9");
+            SignForm signForm = null;
+            Func<bool> finishStep = () => (signForm = Gui.Find<SignForm>()) != null && finish(signForm);
+
+            string outbox = Outbox(settings);
+            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc)), finishStep, () => Answer("успешно создана", DialogResult.OK));
+            Assert.Equal(new[] { "doc.txt", "doc.txt.sig", "message.txt" }, Message(outbox, out dir));
+            Assert.Equal("DONE Valid", crypto.Verify(Path.Combine(dir, "doc.txt"), Path.Combine(dir, "doc.txt.sig")));
+
+            File.Delete(sig);
+            outbox = Outbox(settings);
+            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc), "ForceAttached"), finishStep,
+                () => Answer("изменить настройки данного профиля", DialogResult.Yes),
+                () => Answer("успешно создана", DialogResult.OK),
+                () => Answer("сохранить изменения в данном профиле", DialogResult.No));
+            Assert.Equal(new[] { "doc.txt.sig", "message.txt" }, Message(outbox, out dir));
+            Assert.Equal("DONE Valid", crypto.Verify(Path.Combine(dir, "doc.txt.sig"), "attached"));
+        }
+
+        // A file the mail client cannot attach is reported with the MAPI error code, and no message is sent.
+        [Fact]
+        public void EmailFiles_MissingAttachment_ShowsTheMapiError()
+        {
+            var settings = new ObreTorSettings(service);
+            string outbox = Outbox(settings), message = null;
+            Gui.Run(() => Main("EmailFiles", "FileName:" + Path.Combine(settings.Dir, "нет.txt")),
+                () => (message = Gui.MessageText()) != null, () => { Gui.Answer(DialogResult.OK); return true; });
+            Assert.Equal("Не удалось открыть окно отправки почтового сообщения! Код ошибки MAPI: 11", message);
+            Assert.Empty(Directory.GetDirectories(outbox).Where(d => File.Exists(Path.Combine(d, "message.txt"))));
+        }
+    }
+}
