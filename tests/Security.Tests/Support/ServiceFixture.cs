@@ -93,7 +93,8 @@ namespace Security.Tests.Support
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            if (!ready.Wait(30000) || !Ping())
+            for (int i = 0; i < 300 && !ready.Wait(100) && !process.HasExited; i++) { }
+            if (!ready.IsSet || !Ping())
             {
                 Dispose();
                 throw new InvalidOperationException("CryptoService did not start:\n" + Output);
@@ -107,10 +108,17 @@ namespace Security.Tests.Support
             request.Method = "POST";
             request.ContentType = "application/json";
             var body = Encoding.UTF8.GetBytes("{\"mode\":24}");
-            using (var s = request.GetRequestStream()) s.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return reader.ReadToEnd().Contains("\"errorCode\":0");
+            try
+            {
+                using (var s = request.GetRequestStream()) s.Write(body, 0, body.Length);
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return reader.ReadToEnd().Contains("\"errorCode\":0");
+            }
+            catch (WebException)
+            {
+                return false;
+            }
         }
 
         static TestCert Cert(string dir, string name, bool withPfx)
