@@ -16,11 +16,12 @@ namespace ObreTor
         public static bool isShown = false;
 
         // user32's SendMessage only prints a trace under Mono, so WM_SHOWWINDOW is carried out on
-        // the form itself: wParam 0 hides it, 1 shows it again.
+        // the form itself: wParam 1 shows it, 0 closes it, which ends its thread's message loop (a
+        // hidden window whose thread still reads X events can stall the other windows under Mono).
         static IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, Int32 wParam, Int32 lParam)
         {
-            Control form = Control.FromHandle(hWnd);
-            if (form != null) form.BeginInvoke((MethodInvoker)delegate { form.Visible = wParam != 0; });
+            Form form = Control.FromHandle(hWnd) as Form;
+            if (form != null) form.BeginInvoke((MethodInvoker)delegate { if (wParam != 0) form.Show(); else form.Close(); });
             return IntPtr.Zero;
         }
 
@@ -39,14 +40,15 @@ namespace ObreTor
         }
 
         /// <summary>
-        /// WM_SHOWWINDOW with wParam 0 asks the loading window to hide, not to close. The thread
-        /// stays in its message loop.
+        /// WM_SHOWWINDOW with wParam 0 asks the loading window to go away. Its thread then ends, so
+        /// the next StartThread shows a new window (isShown false).
         /// </summary>
         public static void StopThread()
         {
             try
             {
                 int result = (int)SendMessage(FormWindowHandle, WM_SHOWWINDOW, 0, 0);
+                isShown = false;
             }
             catch
             {
@@ -73,8 +75,8 @@ namespace ObreTor
         [STAThread]
         public static void formLoadStarted()
         {
-            // Only the first call runs the window's message loop. Later calls send WM_SHOWWINDOW with
-            // wParam 1 to show the hidden window again.
+            // The first call after a stop runs the window's message loop. Later calls send
+            // WM_SHOWWINDOW with wParam 1 to show the window again.
             if (!isShown)
             {
                 isShown = true;

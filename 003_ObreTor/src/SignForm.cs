@@ -465,7 +465,11 @@ namespace ObreTor
             SignatureMasterTreeHandler.ReadProfileFromBase(ref currentProfileConfig, ref profileListComboBox);
             
             // Установим заранее обусловленные параметры подписи
+            // Under Mono, expanding nodes scrolls the tree's window and waits for an X event that the
+            // loading window's thread can take first; inside BeginUpdate/EndUpdate nothing is scrolled.
+            certificatesTree.BeginUpdate();
             SignatureMasterTreeHandler.ApplyCertIdFromProfile(ref currentProfileConfig.signatureParams.strUserCert, ref certificatesTree, ref bCertificateWasSelected, ref userStoreAddress);
+            certificatesTree.EndUpdate();
             selectedCertIdTextBox.Text = currentProfileConfig.signatureParams.strUserCert;
 
             if (iSignatureType > 0)

@@ -25,6 +25,10 @@ namespace Security.Tests.ObreTor
         {
             string outbox = Path.Combine(settings.Dir, "outbox" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("MAPI_OUTBOX", outbox);
+            // xunit's shadow copy of ObreTor.exe is where Mono looks for the dllmap's libmapi32.so.
+            string shadow = Path.Combine(Path.GetDirectoryName(typeof(ApplicationConfiguration).Assembly.Location), "libmapi32.so");
+            if (!File.Exists(shadow))
+                File.Copy(Path.Combine(Path.GetDirectoryName(TestRegistry.Exe), "libmapi32.so"), shadow);
             return outbox;
         }
 
@@ -43,7 +47,7 @@ namespace Security.Tests.ObreTor
         {
             var settings = new ObreTorSettings(service);
             string outbox = Outbox(settings), a = settings.Doc("a.txt", "Письмо"), b = settings.Doc("b c.sig", "Подпись"), dir;
-            Main("EmailFiles", "FileName:" + a, "FileName2:" + b);
+            Gui.Run(() => Main("EmailFiles", "FileName:" + a, "FileName2:" + b));
             Assert.Equal(new[] { "a.txt", "b c.sig", "message.txt" }, Message(outbox, out dir));
             Assert.Equal("Письмо", File.ReadAllText(Path.Combine(dir, "a.txt")));
             Assert.Equal("Подпись", File.ReadAllText(Path.Combine(dir, "b c.sig")));
@@ -55,7 +59,7 @@ namespace Security.Tests.ObreTor
         [Fact]
         public void SignEmail_MailsDocumentAndDetachedSignature_OrTheAttachedSignatureAlone()
         {
-            TestRegistry.Register();
+            TestRegistry.Run("RegServer");
             var settings = new ObreTorSettings(service, "default_sign_profile=\"0\" default_encrypt_profile=\"3\" default_decrypt_profile=\"4\"");
             var profile = new ProfileConfiguration(settings.ProfileFolder) { iProfileType = 0, strProfileName = "Алиса" };
             profile.signatureParams.strUserCert = service.Alice.CertId;

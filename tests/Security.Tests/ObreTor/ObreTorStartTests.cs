@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -31,14 +32,15 @@ namespace Security.Tests.ObreTor
         public void LoadingWindowHidesAndShowsAgain()
         {
             LoadFormHandler.StartThread();
+            Func<bool> shown = () => Gui.Find<LoadingForm>()?.Visible == true;
             Gui.Run(() => Application.Run(new Form()),
-                () => Gui.Find<LoadingForm>() != null && Gui.Find<LoadingForm>().Visible,
+                shown,
                 () => { LoadFormHandler.StopThread(); return true; },
-                () => !Gui.Find<LoadingForm>().Visible,
+                () => !shown() && !LoadFormHandler.loadingFormThread.IsAlive,
                 () => { LoadFormHandler.StartThread(); return true; },
-                () => Gui.Find<LoadingForm>().Visible,
+                shown,
                 () => { LoadFormHandler.StopThread(); return true; },
-                () => !Gui.Find<LoadingForm>().Visible,
+                () => !shown() && !LoadFormHandler.loadingFormThread.IsAlive,
                 () => { Application.OpenForms.Cast<Form>().Last(f => !(f is LoadingForm)).Close(); return true; });
         }
     }

@@ -21,11 +21,18 @@ namespace Security.Tests.ObreTor
             return path;
         });
 
-        /// <summary>ObreTor.exe /RegServer into the test registry.</summary>
-        public static void Register()
+        public static string Dir => dir.Value;
+
+        /// <summary>
+        /// Runs ObreTor.exe with the arguments as its own process (as an installer does: in the test host
+        /// Application.StartupPath, where RegisterObject looks for ObreTor.exe, is the test host's folder).
+        /// </summary>
+        public static void Run(params string[] args)
         {
             _ = dir.Value;
-            Main("RegServer");
+            var start = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", args)) { UseShellExecute = false };
+            using (var process = Process.Start(start))
+                if (!process.WaitForExit(60000)) { process.Kill(); Assert.True(false, "ObreTor.exe " + string.Join(" ", args) + " did not end"); }
         }
 
         /// <summary>The ObreTor.exe the tests load (CodeBase: xunit may shadow-copy).</summary>
@@ -38,14 +45,15 @@ namespace Security.Tests.ObreTor
         [Fact]
         public void RegServer_GetStartPathGivesTheExecutable_UnregServerRemovesTheEntries()
         {
-            TestRegistry.Register();
+            TestRegistry.Run("/RegServer");
             Assert.NotNull(Registry.ClassesRoot.OpenSubKey("EOSExtension\\ObreTor.ContextMenuHandler"));
             Assert.Equal(TestRegistry.Exe, new global::ObreTor.ContextMenuHandler().GetStartPath());
 
-            Main("/UnregServer");
-            foreach (string key in new[] { "EOSExtension\\ObreTor.ContextMenuHandler", "ObreTor.ContextMenuHandler", "ObreTor.ProfileMetadata",
-                                           "CLSID\\{42C079D1-AFEB-47a7-817D-F79BAF64FDB9}", "CLSID\\{C16D3D53-BA37-4e2d-9DA2-55A9DEC71749}" })
-                Assert.True(Registry.ClassesRoot.OpenSubKey(key) == null, key + " is left");
+            // Mono keeps the keys this process has read: what UnregServer left is looked up in its folders.
+            TestRegistry.Run("-UnregServer");
+            foreach (string key in new[] { "eosextension/obretor.contextmenuhandler", "obretor.contextmenuhandler", "obretor.profilemetadata",
+                                           "clsid/{42c079d1-afeb-47a7-817d-f79baf64fdb9}", "clsid/{c16d3d53-ba37-4e2d-9da2-55a9dec71749}" })
+                Assert.False(Directory.Exists(Path.Combine(TestRegistry.Dir, "ClassesRoot", key)), key + " is left");
         }
     }
 }

@@ -179,11 +179,12 @@ namespace Security.Tests.ObreTor
                     form => Answer("Не выбран сертификат пользователя", DialogResult.OK),
                     form =>
                     {
-                        Assert.Equal(0, Field<TabControl>(form, "SignatureMaster").SelectedIndex);
+                        var master = Field<TabControl>(form, "SignatureMaster");
+                        Assert.Equal(0, master.SelectedIndex);
                         Select(Field<TreeView>(form, "certificatesTree"), service.Alice.CertId);
-                        return Press(form, "button4");
+                        master.SelectedIndex = 2;   // the user clicks the last page's tab: the skipped pages are checked
+                        return true;
                     },
-                    Page(1, "button7"),
                     form => { Field<TextBox>(form, "sigFileName").Text = ""; return Page(2, "button9")(form); },
                     form => Answer("введите имя файла", DialogResult.OK),
                     form =>
@@ -210,12 +211,11 @@ namespace Security.Tests.ObreTor
                     form => Field<TextBox>(form, "sigFileName").Text == "given.p7s" && Field<TextBox>(form, "sigFileFolder").ReadOnly &&
                             Field<TextBox>(form, "sigFileName").ReadOnly && Press(form, "button9"),
                 },
-                () => Answer("изменить настройки данного профиля", DialogResult.No),
                 () => Answer("успешно создана", DialogResult.OK));
             Assert.Equal("DONE Valid", crypto.Verify(doc, given));
 
             var silent = new SignForm(Win(doc), "", false, false);
-            Assert.True(silent.InitializeMaster("Алиса", 0, true, true, false, 1));
+            Gui.Run(() => Assert.True(silent.InitializeMaster("Алиса", 0, true, true, false, 1)));
             Assert.Equal("DONE Valid", crypto.Verify(silent.strResultFileName, "attached"));
 
             var fallback = new SignForm(Win(doc), "", false, false);
