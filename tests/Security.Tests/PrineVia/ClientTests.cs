@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Security.Tests.PrineVia
 {
-    [Collection("CryptoService")]
-    public class ClientTests
+    // Its own service: the import test adds certificates and a store.
+    public class ClientTests : IClassFixture<ServiceFixture>
     {
         readonly ServiceFixture fx;
         readonly byte[] data = Encoding.UTF8.GetBytes("Документ для подписи и шифрования");
