@@ -15,13 +15,20 @@ namespace ObreTor
         public static IntPtr FormWindowHandle;
         public static bool isShown = false;
 
-        // user32's SendMessage only prints a trace under Mono, so WM_SHOWWINDOW is carried out on
-        // the form itself: wParam 1 shows it, 0 closes it, which ends its thread's message loop (a
-        // hidden window whose thread still reads X events can stall the other windows under Mono).
+        // user32's SendMessage only prints a trace under Mono, so WM_SHOWWINDOW with wParam 0 is carried
+        // out by the window's thread: it closes the window and ends while the caller waits. Mono's X11
+        // driver takes no second thread reading X events at once (it takes the event a TreeView scroll
+        // of the main thread waits for in XIfEvent, and both hang), so that thread runs no message loop:
+        // it shows the window while StartThread waits and closes it while StopThread waits.
+        static readonly AutoResetEvent windowDone = new AutoResetEvent(false), closeAsked = new AutoResetEvent(false);
         static IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, Int32 wParam, Int32 lParam)
         {
-            Form form = Control.FromHandle(hWnd) as Form;
-            if (form != null) form.BeginInvoke((MethodInvoker)delegate { if (wParam != 0) form.Show(); else form.Close(); });
+            if (wParam == 0 && isShown)
+            {
+                closeAsked.Set();
+                windowDone.WaitOne();
+                loadingFormThread.Join();
+            }
             return IntPtr.Zero;
         }
 
@@ -37,6 +44,7 @@ namespace ObreTor
 
             loadForm = new LoadingForm();
             loadingFormThread.Start();
+            windowDone.WaitOne();
         }
 
         /// <summary>
@@ -75,13 +83,18 @@ namespace ObreTor
         [STAThread]
         public static void formLoadStarted()
         {
-            // The first call after a stop runs the window's message loop. Later calls send
+            // The first call after a stop shows the window until StopThread. Later calls send
             // WM_SHOWWINDOW with wParam 1 to show the window again.
             if (!isShown)
             {
                 isShown = true;
-                FormWindowHandle = loadForm.Handle;
-                Application.Run(loadForm);
+                LoadingForm form = loadForm;
+                FormWindowHandle = form.Handle;
+                form.Show();
+                Application.DoEvents();
+                windowDone.Set();
+                closeAsked.WaitOne();
+                form.Close();
             }
             else
             {
@@ -90,6 +103,7 @@ namespace ObreTor
                     SendMessage(FormWindowHandle, WM_SHOWWINDOW, 1, 0);
                 }
             }
+            windowDone.Set();
         }
     }
 }

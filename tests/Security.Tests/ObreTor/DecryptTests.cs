@@ -92,7 +92,7 @@ namespace Security.Tests.ObreTor
                 () => (form = Gui.Find<DecryptionForm>()) != null && form.Visible,
                 () => { Select(Field<TreeView>(form, "certificatesTree"), service.Carol.CertId); return Press(form, "button4"); },
                 () => Answer("Не выбран сертификат пользователя", DialogResult.OK),
-                () => { form.Close(); return true; });
+                () => Gui.Close(form));
 
             string dcl = settings.Container("carol.txt.dcl", "x", service.Carol);
             Gui.Run(() => Main(dcl), () => Answer("Отсутствует ключ для расшифрования файла " + dcl, DialogResult.OK));

@@ -17,7 +17,7 @@ namespace Security.Tests.ObreTor
 
         // Jobs 4 and 5: MethodName:SignAndEncrypt with the default profiles (attached signature by Alice, encrypted to
         // Bob), then MethodName:DecryptAndVerify on its result with Bob's default decryption profile.
-        [Fact(Skip = "hangs in the test host before the encryption wizard shows (SignForm silent signing / loading window, issue in progress); runs by hand")]
+        [Fact]
         public void SignAndEncrypt_ThenDecryptAndVerify_ShowsTheSigner()
         {
             var settings = new ObreTorSettings(service);

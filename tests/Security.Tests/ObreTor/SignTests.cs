@@ -135,9 +135,7 @@ namespace Security.Tests.ObreTor
         }
 
         // Job 4: CoSign verifies first, the second signer is picked in the results window and gets a countersignature.
-        // Done by hand it works; driven here it stops after the results window (the wizard stays disabled and the
-        // driver's timer no longer ticks) while the loading window's thread from the co-sign branch is involved.
-        [Fact(Skip = "hangs under Mono after the results window; see the comment above")]
+        [Fact]
         public void CoSign_PickedSigner_GetsCountersignature()
         {
             var settings = new ObreTorSettings(service);

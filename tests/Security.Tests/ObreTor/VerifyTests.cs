@@ -116,7 +116,7 @@ namespace Security.Tests.ObreTor
                     return true;
                 },
                 () => (message = Gui.MessageText()) != null && Answer("", DialogResult.OK),
-                () => { Result().Close(); return true; });
+                () => Gui.Close(Result()));
             Assert.Equal("Файл успешно извлечен из присоединенной подписи", message);
             Assert.Equal(content, File.ReadAllBytes(extracted));
         }
@@ -154,7 +154,7 @@ namespace Security.Tests.ObreTor
                     view.Close();
                     return true;
                 },
-                () => { Result().Close(); return true; });
+                () => Gui.Close(Result()));
             Assert.Equal("Согласовано", comment);
         }
 

@@ -26,7 +26,7 @@ namespace Security.Tests.RalraNor
 
         public RalraNorTests()
         {
-            if (!File.Exists("/etc/mono/registry/LocalMachine/software/briraria/carma/values.xml") && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            if (!File.Exists(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "/etc/mono/registry", "LocalMachine/software/briraria/carma/values.xml")))
                 Run("/bin/sh", Path.Combine(Stubs, "setup.sh"), Stubs);
             Directory.CreateDirectory(dir);
             // Mono's ApplicationData is $XDG_CONFIG_HOME: the user settings file goes to the temp folder.
@@ -121,7 +121,7 @@ namespace Security.Tests.RalraNor
             Gui.Run(() => Main(),
                 () => { if (Window == null) return false; Press(Window, "buttonSaveAsCommon"); return true; },
                 () => { if (Gui.MessageText() == null) return false; Assert.Equal("Общие настройки сохранены.", Gui.MessageText()); Gui.Answer(DialogResult.OK); return true; },
-                () => { Window.Close(); return true; });
+                () => Gui.Close(Window));
             Assert.Contains("PipeName=pipe-from-window", File.ReadAllText(commonFile, Encoding.Unicode));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,24 +9,30 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Drives the programs' real windows: a WinForms timer on the test thread polls each step in turn
-    /// (a step returns true when it has done its part) while the program's own code runs its message loop.
+    /// Drives the programs' real windows: a thread-pool timer posts each tick (BeginInvoke) to a control made on the
+    /// test thread, so the steps run on the test thread's own message loop while the program's code runs it; a step
+    /// returns true when it has done its part. No step runs on, and CloseAll closes no window of, another thread (ObreTor's
+    /// loading window has its own thread).
     /// </summary>
     public static class Gui
     {
         public static void Run(Action start, params Func<bool>[] steps)
         {
-            int next = 0;
+            int next = 0, posted = 0;
+            bool done = false;
             Exception failure = null;
             DateTime deadline = DateTime.Now.AddSeconds(90);
-            var timer = new Timer { Interval = 150 };
-            timer.Tick += (s, e) =>
+            var pump = new System.Windows.Forms.Control();
+            _ = pump.Handle;
+            Action tick = () =>
             {
                 try
                 {
+                    if (done)
+                        return;
                     if (DateTime.Now > deadline)
                         throw new TimeoutException("GUI step " + next + " never completed; open: " +
-                            string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "'")));
+                            string.Join(", ", Forms().Select(f => f.GetType().Name + " '" + f.Text + "'")));
                     if (next < steps.Length && steps[next]())
                         next++;
                 }
@@ -35,32 +42,64 @@ namespace Security.Tests
                     next = steps.Length;
                     CloseAll();
                 }
+                finally
+                {
+                    Volatile.Write(ref posted, 0);
+                }
             };
-            timer.Start();
+            // One tick at a time: the next is posted when the last has run (a step that opens a modal window holds it).
+            var timer = new System.Threading.Timer(_ =>
+            {
+                if (Interlocked.Exchange(ref posted, 1) == 0)
+                    pump.BeginInvoke(tick);
+            }, null, 150, 150);
             try
             {
                 start();
             }
             finally
             {
-                timer.Stop();
-                timer.Dispose();
+                using (var stopped = new ManualResetEvent(false))
+                {
+                    timer.Dispose(stopped);
+                    stopped.WaitOne();
+                }
+                done = true;
+                while (Volatile.Read(ref posted) == 1)
+                    Application.DoEvents();
+                pump.Dispose();
             }
             if (failure != null)
                 throw new Exception("GUI run failed", failure);
             Assert.True(next == steps.Length, "GUI steps done: " + next + " of " + steps.Length);
         }
 
+        /// <summary>The open forms, of every thread (Application.OpenForms may change while it is read).</summary>
+        static Form[] Forms()
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    return Application.OpenForms.Cast<Form>().ToArray();
+                }
+                catch (InvalidOperationException) when (i < 10)
+                {
+                    // the list changed while read: another thread opened or closed its window
+                }
+            }
+        }
+
         /// <summary>The open form of the given type, or null.</summary>
         public static T Find<T>() where T : Form
         {
-            return Application.OpenForms.OfType<T>().LastOrDefault();
+            return Forms().OfType<T>().LastOrDefault();
         }
 
         /// <summary>The open form whose type name is given (for internal forms), or null.</summary>
         public static Form Find(string typeName)
         {
-            return Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == typeName);
+            return Forms().LastOrDefault(f => f.GetType().Name == typeName);
         }
 
         /// <summary>A control of the form found by its Name, at any depth.</summary>
@@ -95,9 +134,25 @@ namespace Security.Tests
             box.Close();
         }
 
+        /// <summary>
+        /// Closes the form; true once the close is taken. Mono's Form ignores WM_CLOSE while another modal form (a message
+        /// box just answered) is still the active one, so a step after a message box asks again on the next tick.
+        /// </summary>
+        public static bool Close(Form form)
+        {
+            bool taken = form.IsDisposed || !form.Visible;
+            FormClosingEventHandler seen = (s, e) => taken = !e.Cancel;
+            form.FormClosing += seen;
+            if (!taken)
+                form.Close();
+            form.FormClosing -= seen;
+            return taken;
+        }
+
+        /// <summary>Closes the test thread's open forms (another thread's windows are its own to close).</summary>
         public static void CloseAll()
         {
-            foreach (var f in Application.OpenForms.Cast<Form>().Reverse().ToList())
+            foreach (var f in Forms().Where(f => !f.InvokeRequired).Reverse())
                 f.Close();
         }
     }
