@@ -94,6 +94,7 @@ namespace Security.Tests.ObreTor
             string sig = DataFile("b.txt") + ".sig", extracted = Path.Combine(dir, "extracted.txt");
             crypto.Sign2(Path.Combine(dir, "b.txt"), sig, service.Bob.CertId, 1, 2, "", "b.txt", 0, 0);
             string message = null;
+            DateTime pressed = DateTime.MinValue;
             Gui.Run(() => Main(sig),
                 () =>
                 {
@@ -105,15 +106,18 @@ namespace Security.Tests.ObreTor
                 () =>
                 {
                     var dialog = Gui.Find("DialogForm");
-                    if (dialog == null) return false;
+                    if (dialog == null) return pressed != DateTime.MinValue;
+                    if (DateTime.Now - pressed < TimeSpan.FromSeconds(2)) return false;
                     // Mono's file dialog: DialogForm.owner is the SaveFileDialog, whose name box and Save button are fields.
+                    // A press that comes before the dialog's own loop runs is lost: pressed again until it closes.
                     var owner = dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
                     Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
                     var name = (ComboBox)field("fileNameComboBox");
-                    Assert.Equal("b.txt", name.Text);
+                    if (pressed == DateTime.MinValue) Assert.Equal("b.txt", name.Text);
                     name.Text = extracted;
                     dialog.BeginInvoke((Action)(() => ((Button)field("openSaveButton")).PerformClick()));
-                    return true;
+                    pressed = DateTime.Now;
+                    return false;
                 },
                 () => (message = Gui.MessageText()) != null && Answer("", DialogResult.OK),
                 () => Gui.Close(Result()));

@@ -186,7 +186,7 @@ namespace Security.Tests.RalraNor
                     Gui.Click(f, "buttonOK");
                     return true;
                 },
-                () => { if (Gui.Find("SelectCDPTypeForm") != null) return false; Press(Window, "buttonAddCDP"); return true; },
+                () => { if (Gui.Find("SelectCDPTypeForm") != null || C<ListBox>("listBoxCustomCDP").Items.Count == 0) return false; Press(Window, "buttonAddCDP"); return true; },
                 () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "button2"); return true; },
                 () => ChooseFile(crl),
                 () =>
