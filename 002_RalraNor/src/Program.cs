@@ -248,9 +248,9 @@ namespace RalraNor
         private static void GenerateRootCertificate(string gnutlsApp, string gnutlsFolder, string fileRootPem, string fileRootCer, string certRootTemplate)
         {
 
-            // Each certtool step gets 5000 ms; a timeout throws and the finally block in
+            // Each certtool step gets 60 s (a 4096-bit key can take several seconds); a timeout throws and the finally block in
             // GenSSLCertificate removes the files.
-            int iWaiForExitMs = 5000;
+            int iWaiForExitMs = 60000;
             using (Process p = new Process())
             {
                 ProcessStartInfo info = new ProcessStartInfo
@@ -280,7 +280,7 @@ namespace RalraNor
         }
         private static void GenerateCertificate(string gnutlsApp, string gnutlsFolder, string fileServerPem, string fileCarmaCsrPem, string fileRootCer, string fileRootPem, string fileServerCer, string certTemplate)
         {
-            int iWaiForExitMs = 5000;
+            int iWaiForExitMs = 60000;
             using (Process p = new Process())
             {
                 ProcessStartInfo info = new ProcessStartInfo
