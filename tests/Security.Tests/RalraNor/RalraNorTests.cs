@@ -163,11 +163,11 @@ namespace Security.Tests.RalraNor
         static bool ChooseFile(string path)
         {
             var form = Gui.Find("DialogForm");
-            if (form == null || !form.Visible) return false;
+            if (form == null) return false;
             var flags = BindingFlags.NonPublic | BindingFlags.Instance;
             var dialog = form.GetType().GetField("owner", flags).GetValue(form);
             ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
-            form.BeginInvoke(new Action(() => ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick()));
+            ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick();
             return true;
         }
 
