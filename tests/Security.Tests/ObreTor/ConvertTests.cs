@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using EOSCrypto;
 using EOSPKILib;
@@ -26,23 +25,6 @@ namespace Security.Tests.ObreTor
             crypto.Init2(init);
         }
 
-        /// <summary>Mono's file dialog with the given title: checks the offered name, types one in when given, presses its button.</summary>
-        public static Func<bool> FileDialog(string title, string offered, string name)
-        {
-            return () =>
-            {
-                var dialog = Gui.Find("DialogForm");
-                var owner = dialog == null ? null : (FileDialog)dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                if (owner == null || owner.Title != title || !dialog.Visible) return false;
-                Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-                var box = (ComboBox)field("fileNameComboBox");
-                Assert.Equal(offered, box.Text);
-                if (name != null) box.Text = name;
-                dialog.BeginInvoke((Action)(() => ((Button)field("openSaveButton")).PerformClick()));
-                return true;
-            };
-        }
-
         // Job 1: ConvertSignType on an attached signature writes a detached one and the data; on that detached one
         // with the data, an attached one. Each result verifies.
         [Fact]
@@ -54,8 +36,8 @@ namespace Security.Tests.ObreTor
             crypto.Sign2(doc, sig, service.Alice.CertId, 1, 2, "", "doc.txt", 0, 0);
 
             Gui.Run(() => Main("MethodName:ConvertSignType", "FileName:" + sig),
-                FileDialog("Сохранение файла отсоединенной подписи", "doc_detached.sig", null),
-                FileDialog("Сохранение файла данных", "", data),
+                Gui.FileDialog("Сохранение файла отсоединенной подписи", "doc_detached.sig", null),
+                Gui.FileDialog("Сохранение файла данных", "", data),
                 () => Answer("Файл подписи успешно конвертирован.", DialogResult.OK));
             Assert.Equal("Detached", crypto.GetSignType(detached));
             Assert.Equal("DONE Valid", crypto.Verify(data, detached));
@@ -63,8 +45,8 @@ namespace Security.Tests.ObreTor
 
             string attached = Path.Combine(settings.Dir, "doc_detached_attached.sig"), content = Path.Combine(settings.Dir, "content.txt");
             Gui.Run(() => Main("MethodName:ConvertSignType", "FileName:" + detached),
-                FileDialog("Укажите файл подписанных данных", "", doc),
-                FileDialog("Сохранение файла присоединенной подписи", "doc_detached_attached.sig", null),
+                Gui.FileDialog("Укажите файл подписанных данных", "", doc),
+                Gui.FileDialog("Сохранение файла присоединенной подписи", "doc_detached_attached.sig", null),
                 () => Answer("Файл подписи успешно конвертирован.", DialogResult.OK));
             Assert.Equal("Attached", crypto.GetSignType(attached));
             Assert.Equal("DONE Valid", crypto.Verify(attached, "attached\"" + content + "\""));

@@ -88,14 +88,13 @@ namespace Security.Tests.ObreTor
             Assert.Matches("Результат проверки подписи: Подпись неверна: .+", text);
         }
 
-        [Fact(Skip = "Mono's save dialog, pressed from the test driver, now and then keeps a press or hangs the test host; the job was run by hand")]
+        [Fact]
         public void Job2_OpenAttachedSig_ShowsTheSigner_AndExtractionWritesTheContentUnderItsUri()
         {
             string sig = DataFile("b.txt") + ".sig", extracted = Path.Combine(dir, "extracted.txt");
             crypto.Sign2(Path.Combine(dir, "b.txt"), sig, service.Bob.CertId, 1, 2, "", "b.txt", 0, 0);
             string message = null;
-            DateTime pressed = DateTime.MinValue;
-            Gui.Run(() => Main(sig),
+            Gui.Run(() => Main(Win(sig)),
                 () =>
                 {
                     var form = Result();
@@ -103,22 +102,7 @@ namespace Security.Tests.ObreTor
                     Assert.StartsWith("Подпись 1: Bob", Text(form));
                     return Press(form, "extractFileButton");
                 },
-                () =>
-                {
-                    var dialog = Gui.Find("DialogForm");
-                    if (dialog == null) return pressed != DateTime.MinValue;
-                    if (DateTime.Now - pressed < TimeSpan.FromSeconds(2)) return false;
-                    // Mono's file dialog: DialogForm.owner is the SaveFileDialog, whose name box and Save button are fields.
-                    // A press that comes before the dialog's own loop runs is lost: pressed again until it closes.
-                    var owner = dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                    Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-                    var name = (ComboBox)field("fileNameComboBox");
-                    if (pressed == DateTime.MinValue) Assert.Equal("b.txt", name.Text);
-                    name.Text = extracted;
-                    dialog.BeginInvoke((Action)(() => ((Button)field("openSaveButton")).PerformClick()));
-                    pressed = DateTime.Now;
-                    return false;
-                },
+                Gui.FileDialog("Введите имя, под которым следует сохранить извлеченный файл:", "b.txt", extracted),
                 () => (message = Gui.MessageText()) != null && Answer("", DialogResult.OK),
                 () => Gui.Close(Result()));
             Assert.Equal("Файл успешно извлечен из присоединенной подписи", message);

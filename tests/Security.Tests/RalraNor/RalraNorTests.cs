@@ -159,19 +159,7 @@ namespace Security.Tests.RalraNor
             parent.BeginInvoke(new Action(() => Gui.Click(parent, name)));
         }
 
-        // Mono's OpenFileDialog: its form holds the dialog ("owner"), whose file name box and Open button are pressed.
-        static bool ChooseFile(string path)
-        {
-            var form = Gui.Find("DialogForm");
-            if (form == null) return false;
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var dialog = form.GetType().GetField("owner", flags).GetValue(form);
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
-            ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick();
-            return true;
-        }
-
-        [Fact(Skip = "Mono's open dialog, pressed from the test driver, now and then hangs the test host; the job was run by hand")]
+        [Fact]
         public void CdpDialogPutsEnteredUrlAndChosenCrlFileInCdpList()
         {
             string crl = Path.Combine(dir, "list.crl");
@@ -188,7 +176,7 @@ namespace Security.Tests.RalraNor
                 },
                 () => { if (Gui.Find("SelectCDPTypeForm") != null || C<ListBox>("listBoxCustomCDP").Items.Count == 0) return false; Press(Window, "buttonAddCDP"); return true; },
                 () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "button2"); return true; },
-                () => ChooseFile(crl),
+                Gui.FileDialog("Выберите файл CRL:", "", crl),
                 () =>
                 {
                     if (Gui.Find("SelectCDPTypeForm") != null) return false;
@@ -209,7 +197,7 @@ namespace Security.Tests.RalraNor
                 () => { var f = Gui.Find<global::RalraNor.URLForm>(); if (f == null) return false; Gui.Click(f, "buttonCancel"); return true; },
                 // An empty URL keeps the type form open; its file button is tried with a file that is no .crl.
                 () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find<global::RalraNor.URLForm>() != null) return false; Press(f, "button2"); return true; },
-                () => ChooseFile(txt),
+                Gui.FileDialog("Выберите файл CRL:", "", txt),
                 () => { if (Gui.MessageText() == null) return false; Assert.Equal("Выбранный файл не является файлом CRL!", Gui.MessageText()); Gui.Answer(DialogResult.OK); return true; },
                 () => { var form = Gui.Find("DialogForm"); if (form == null) return false; form.Close(); return true; },
                 () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find("DialogForm") != null) return false; Gui.Click(f, "button3"); return true; },

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -11,7 +12,7 @@ namespace Security.Tests
     /// <summary>
     /// Drives the programs' real windows: a thread-pool timer posts each tick (BeginInvoke) to a control made on the
     /// test thread, so the steps run on the test thread's own message loop while the program's code runs it; a step
-    /// returns true when it has done its part. No step runs on, and CloseAll closes no window of, another thread (ObreTor's
+    /// returns true when it has done its part. No step runs on, and a failed run closes no window of, another thread (ObreTor's
     /// loading window has its own thread).
     /// </summary>
     public static class Gui
@@ -30,6 +31,12 @@ namespace Security.Tests
                 {
                     if (done)
                         return;
+                    // after a failure the program's windows are closed one a tick, the innermost first, until start() returns
+                    if (failure != null)
+                    {
+                        Forms().LastOrDefault(f => !f.InvokeRequired)?.Close();
+                        return;
+                    }
                     if (DateTime.Now > deadline)
                         throw new TimeoutException("GUI step " + next + " never completed; open: " +
                             string.Join(", ", Forms().Select(f => f.GetType().Name + " '" + f.Text + "'")));
@@ -38,9 +45,7 @@ namespace Security.Tests
                 }
                 catch (Exception ex)
                 {
-                    failure = failure ?? ex;
-                    next = steps.Length;
-                    CloseAll();
+                    failure = ex;
                 }
                 finally
                 {
@@ -126,6 +131,23 @@ namespace Security.Tests
             return field != null ? (string)field.GetValue(box) : box.Text;
         }
 
+        /// <summary>Mono's file dialog with the given title: checks the offered name, types one in when given, presses its button.</summary>
+        public static Func<bool> FileDialog(string title, string offered, string name)
+        {
+            return () =>
+            {
+                var dialog = Find("DialogForm");
+                var owner = dialog == null ? null : (FileDialog)dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                if (owner == null || owner.Title != title || !dialog.Visible) return false;
+                Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+                var box = (ComboBox)field("fileNameComboBox");
+                Assert.Equal(offered, box.Text);
+                if (name != null) box.Text = name;
+                dialog.BeginInvoke((Action)(() => ((Button)field("openSaveButton")).PerformClick()));
+                return true;
+            };
+        }
+
         /// <summary>Answers the open message box with the given result.</summary>
         public static void Answer(DialogResult result)
         {
@@ -147,13 +169,6 @@ namespace Security.Tests
                 form.Close();
             form.FormClosing -= seen;
             return taken;
-        }
-
-        /// <summary>Closes the test thread's open forms (another thread's windows are its own to close).</summary>
-        public static void CloseAll()
-        {
-            foreach (var f in Forms().Where(f => !f.InvokeRequired).Reverse())
-                f.Close();
         }
     }
 }
