@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using EOSCrypto;
-using EOSPKILib;
-using Security.Tests.ComObjects;
 using Security.Tests.Support;
 using Xunit;
 using static Security.Tests.ObreTor.ObreTorSettings;
@@ -14,16 +11,7 @@ namespace Security.Tests.ObreTor
     public class ConvertTests
     {
         readonly ServiceFixture service;
-        readonly Crypto2Class crypto = new Crypto2Class();
-        public ConvertTests(ServiceFixture service)
-        {
-            this.service = service;
-            string init = "SERVER=\"" + service.HttpUrl + "\";";
-            var pki = new PKIClass();
-            pki.Init(init);
-            pki.SetCurrentStore(PkiClassTests.Dict("StoreLocation", "sscu", "StoreAddress", "", "StoreName", "My"));
-            crypto.Init2(init);
-        }
+        public ConvertTests(ServiceFixture service) { this.service = service; }
 
         // Job 1: ConvertSignType on an attached signature writes a detached one and the data; on that detached one
         // with the data, an attached one. Each result verifies.
@@ -31,6 +19,7 @@ namespace Security.Tests.ObreTor
         public void ConvertSignType_AttachedToDetachedAndBack_EachVerifies()
         {
             var settings = new ObreTorSettings(service);
+            var crypto = settings.Crypto();
             string doc = settings.Doc("doc.txt", "Акт приёмки № 3"), sig = Path.Combine(settings.Dir, "doc.sig");
             string data = Path.Combine(settings.Dir, "data.txt"), detached = Path.Combine(settings.Dir, "doc_detached.sig");
             crypto.Sign2(doc, sig, service.Alice.CertId, 1, 2, "", "doc.txt", 0, 0);
