@@ -47,7 +47,7 @@ namespace PrineVia
             // by CertID.
             certificate.SelectStore();
 
-            var signResult = context.BellariaClient.SignRaw(data, certificate.CertID, null);
+            var signResult = context.BellariaClient.SignRaw(data, certificate.CertID, hashAlgorithm != null ? hashAlgorithm.GetBellariaAlgIdentifier() : null);
             // Raised after signing, with the signature first and the original data second; without
             // subscribers the event is null.
             if (OnDataSigned != null)

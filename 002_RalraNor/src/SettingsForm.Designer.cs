@@ -306,7 +306,9 @@ namespace RalraNor
             this.buttonRemoveErrorHandler.Click += new System.EventHandler(this.buttonRemoveErrorHandler_Click);
             AddRow("Обработчики ошибок:", this.listBoxErrorHandlers, this.textBoxNewErrorHandler, this.buttonAddErrorHandler, this.buttonRemoveErrorHandler);
             this.textBoxHostNameTLS.Name = "textBoxHostNameTLS";
-            this.textBoxHostNameTLS.Size = new System.Drawing.Size(300, 20);
+            this.textBoxHostNameTLS.Multiline = true;
+            this.textBoxHostNameTLS.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+            this.textBoxHostNameTLS.Size = new System.Drawing.Size(300, 48);
             this.btnGenSSLCertificate.AutoSize = true;
             this.btnGenSSLCertificate.Name = "btnGenSSLCertificate";
             this.btnGenSSLCertificate.Text = "Сформировать сертификат";

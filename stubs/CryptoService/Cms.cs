@@ -1,5 +1,5 @@
 // Stand-in for the crypto service's cryptography: CMS signatures (SignedCms), countersignatures,
-// envelopes (EnvelopedCms), hashes and raw RSA signatures, with the certificates of the stores.
+// envelopes (AES-256-CBC with RSA key transport), hashes and raw RSA signatures, with the certificates of the stores.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -264,16 +264,30 @@ namespace CryptoService
                 Print(co, indent + "  ");
         }
 
+        // The data itself as the envelope's content (Mono's EnvelopedCms would wrap it in an OCTET STRING first):
+        // AES-256-CBC, its key encrypted with RSA (PKCS#1 v1.5) for each recipient.
         public byte[] Encrypt(byte[] data, string senderCertId, string[] recipientCertIds)
         {
             if (!string.IsNullOrEmpty(senderCertId))
                 stores.Find(senderCertId);
             if (recipientCertIds.Length == 0)
                 throw new ServiceError("Не указаны получатели");
-            var recipients = new X509Certificate2Collection(recipientCertIds.Select(id => stores.Find(id).Cert).ToArray());
-            var envelope = new EnvelopedCms(new ContentInfo(data), new AlgorithmIdentifier(new Oid("2.16.840.1.101.3.4.1.42")));
-            envelope.Encrypt(new CmsRecipientCollection(SubjectIdentifierType.IssuerAndSerialNumber, recipients));
-            return envelope.Encode();
+            var recipients = recipientCertIds.Select(id => stores.Find(id).Cert).ToArray();
+            using (var aes = Aes.Create())
+            {
+                aes.KeySize = 256;
+                var infos = recipients.Select(cert => Der.Seq(
+                    Der.Tlv(0x02, new byte[] { 0 }),
+                    Der.Seq(cert.IssuerName.RawData, Der.Tlv(0x02, cert.GetSerialNumber().Reverse().ToArray())),
+                    Der.Seq(Der.Oid("1.2.840.113549.1.1.1"), Der.Null()),
+                    Der.Tlv(0x04, cert.GetRSAPublicKey().Encrypt(aes.Key, RSAEncryptionPadding.Pkcs1))));
+                var content = Der.Seq(
+                    Der.Oid("1.2.840.113549.1.7.1"),
+                    Der.Seq(Der.Oid("2.16.840.1.101.3.4.1.42"), Der.Tlv(0x04, aes.IV)),
+                    Der.Tlv(0x80, aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length)));
+                var envelope = Der.Seq(Der.Tlv(0x02, new byte[] { 0 }), Der.Tlv(0x31, Der.Concat(infos.OrderBy(i => i, Der.Order).ToArray())), content);
+                return Der.Seq(Der.Oid("1.2.840.113549.1.7.3"), Der.Tlv(0xA0, envelope));
+            }
         }
 
         static EnvelopedCms DecodeEnvelope(byte[] data)
@@ -314,8 +328,17 @@ namespace CryptoService
             var recipient = entry == null ? null : recipients.FirstOrDefault(r => RecipientId(r) == entry.CertId);
             if (recipient == null)
                 throw new ServiceError("Данные зашифрованы не для этого сертификата");
-            envelope.Decrypt(recipient, new X509Certificate2Collection(entry.Cert));
-            return envelope.ContentInfo.Content;
+            // Mono's Decrypt would strip an OCTET STRING header from the content: the content key is taken
+            // out and the content (still encrypted after Decode) decrypted here, AES or 3DES in CBC mode.
+            var key = entry.Cert.GetRSAPrivateKey().Decrypt(recipient.EncryptedKey, RSAEncryptionPadding.Pkcs1);
+            var algorithm = envelope.ContentEncryptionAlgorithm.Oid.Value;
+            var oid = Der.Oid(algorithm);
+            // The IV: the OCTET STRING after the algorithm's OID.
+            int at = Enumerable.Range(0, data.Length - oid.Length).First(i => data.Skip(i).Take(oid.Length).SequenceEqual(oid)) + oid.Length;
+            var iv = data.Skip(at + 2).Take(data[at + 1]).ToArray();
+            var encrypted = envelope.ContentInfo.Content;
+            using (var cipher = algorithm == "1.2.840.113549.3.7" ? (SymmetricAlgorithm)TripleDES.Create() : Aes.Create())
+                return cipher.CreateDecryptor(key, iv).TransformFinalBlock(encrypted, 0, encrypted.Length);
         }
 
         // A hash algorithm by name or OID: SHA1, SHA256 (SHA-256), SHA384, SHA512, MD5.
@@ -389,7 +412,7 @@ namespace CryptoService
         }
     }
 
-    /// <summary>Just enough DER to build a CMS SignedData around a given hash.</summary>
+    /// <summary>Just enough DER to build a CMS SignedData around a given hash and an EnvelopedData.</summary>
     static class Der
     {
         public static readonly Comparer<byte[]> Order = Comparer<byte[]>.Create((a, b) =>

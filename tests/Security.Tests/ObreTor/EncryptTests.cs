@@ -1,5 +1,5 @@
+using System;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
 using global::ObreTor;
 using Security.Tests.Support;
@@ -37,15 +37,14 @@ namespace Security.Tests.ObreTor
                 () => Answer("успешно создан", DialogResult.OK),
                 () => Answer("сохранить данные параметры", DialogResult.No));
 
-            string enc = doc + ".enc";
-            Assert.NotEqual((byte)0x30, File.ReadAllBytes(enc)[0]);   // Base64
-            var crypto = settings.Crypto();
+            string enc = doc + ".enc", der = enc + ".der";
+            File.WriteAllBytes(der, Convert.FromBase64String(File.ReadAllText(enc)));
+            // Each recipient's own CMS tool gets the document byte for byte.
             foreach (var cert in new[] { service.Alice, service.Bob })
             {
-                string copy = enc + "." + cert.Subject.GetHashCode();
-                File.Copy(enc, copy);
-                crypto.Decrypt2(copy, cert.CertId);
-                Assert.Equal("Договор поставки № 5", File.ReadAllText(copy, Encoding.UTF8));
+                string files = Path.ChangeExtension(cert.CerPath, null), output = der + "." + Path.GetFileName(files);
+                ServiceFixture.OpenSsl(settings.Dir, $"cms -decrypt -binary -inform DER -in \"{der}\" -recip \"{files}.pem\" -inkey \"{files}.key\" -out \"{output}\"");
+                Assert.Equal(File.ReadAllBytes(doc), File.ReadAllBytes(output));
             }
         }
     }

@@ -1,4 +1,4 @@
-// Jobs of 001_PrineVia's client (issue 3) against the stand-in crypto service.
+// Jobs of 001_PrineVia's client against the stand-in crypto service.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -127,6 +127,13 @@ namespace Security.Tests.PrineVia
             Assert.Equal(new[] { fx.Alice.CertId, fx.Bob.CertId }.OrderBy(s => s), c.GetRecipientsList(encrypted).OrderBy(s => s));
             Assert.Equal(data, c.Decrypt(encrypted, fx.Alice.CertId));
             Assert.Equal(data, c.Decrypt(encrypted, fx.Bob.CertId));
+
+            // An envelope of the recipient's own CMS tool, its content looking like an OCTET STRING, is read byte for byte.
+            var content = new byte[] { 0x04, 0x03, 0x41, 0x42, 0x43, 0x44 };
+            string file = Path.Combine(fx.WorkDir, "octets.bin"), bob = Path.ChangeExtension(fx.Bob.CerPath, null);
+            File.WriteAllBytes(file, content);
+            ServiceFixture.OpenSsl(fx.WorkDir, $"cms -encrypt -binary -outform DER -in \"{file}\" -out \"{file}.enc\" \"{bob}.pem\"");
+            Assert.Equal(content, c.Decrypt(File.ReadAllBytes(file + ".enc"), fx.Bob.CertId));
         }
 
         // 6
@@ -158,6 +165,9 @@ namespace Security.Tests.PrineVia
             Assert.True(provider.VerifyData(data, signature, certBase64, out error), error);
             Assert.False(provider.VerifyData(Changed(data), signature, certBase64, out error));
             Assert.NotEmpty(error);
+            // The hash algorithm given to SignData is the one the signature is made with.
+            using (var sha512 = new BellariaHashAlgorithm(BellariaHashAlgNameIdentifierType.OID, "2.16.840.1.101.3.4.2.3"))
+                Assert.True(provider.VerifyData(data, provider.SignData(data, fx.Alice.CertId, sha512), certBase64, out error, sha512), error);
 
             var hash = provider.HashData(data, BellariaHashAlgNameIdentifierType.Url, "http://www.w3.org/2001/04/xmlenc#sha256");
             Assert.Equal(Sha256(data), hash);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -23,11 +24,14 @@ namespace Security.Tests.RalraNor
         static readonly string Common = "/usr/share/CARMA";
         readonly string dir = Path.Combine(Path.GetTempPath(), "ralranor-" + Guid.NewGuid().ToString("N"));
         readonly string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        // The common settings file and the TLS certificates as the test found them: put back on Dispose.
+        readonly Dictionary<string, byte[]> commonFiles;
 
         public RalraNorTests()
         {
             if (!File.Exists(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "/etc/mono/registry", "LocalMachine/software/briraria/carma/values.xml")))
                 Run("/bin/sh", Path.Combine(Stubs, "setup.sh"), Stubs);
+            commonFiles = Directory.GetFiles(Common).ToDictionary(f => f, File.ReadAllBytes);
             Directory.CreateDirectory(dir);
             // Mono's ApplicationData is $XDG_CONFIG_HOME: the user settings file goes to the temp folder.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "config"));
@@ -37,6 +41,10 @@ namespace Security.Tests.RalraNor
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
             Directory.Delete(dir, true);
+            foreach (string file in Directory.GetFiles(Common).Where(f => !commonFiles.ContainsKey(f)))
+                File.Delete(file);
+            foreach (var file in commonFiles)
+                File.WriteAllBytes(file.Key, file.Value);
         }
 
         static string FindRoot()
@@ -150,6 +158,29 @@ namespace Security.Tests.RalraNor
             var cert = new X509Certificate2(Path.Combine(Common, "server.cer"));
             var san = cert.Extensions.Cast<X509Extension>().First(e => e.Oid.Value == "2.5.29.17");
             Assert.Contains("DNS Name=host.local", new AsnEncodedData(san.Oid, san.RawData).Format(true));
+
+            // The window shows the domains one per line, and its button makes a new certificate for them.
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                Gui.Run(() => Main(), () =>
+                {
+                    if (Window == null) return false;
+                    var box = C<TextBox>("textBoxHostNameTLS");
+                    Assert.True(box.Multiline);
+                    Assert.Equal(new[] { "host.local", "127.0.0.1" }, box.Lines);
+                    Gui.Click(Window, "btnGenSSLCertificate");
+                    Assert.Equal(new[] { "host.local", "127.0.0.1" }, box.Lines);
+                    Window.Close();
+                    return true;
+                });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+            Assert.NotEqual(cert.Thumbprint, new X509Certificate2(Path.Combine(Common, "server.cer")).Thumbprint);
         }
 
         // Presses a button that opens a modal window after this timer step has returned (a modal loop

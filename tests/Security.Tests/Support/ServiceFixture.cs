@@ -153,7 +153,7 @@ namespace Security.Tests.Support
             return dir;
         });
 
-        static void OpenSsl(string dir, string args)
+        internal static void OpenSsl(string dir, string args)
         {
             var start = new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
             using (var p = Process.Start(start))
