@@ -14,14 +14,14 @@ namespace Security.Tests.ObreTor
         public void CheckedProfilesAreDeletedAndTheirDefaultReset()
         {
             // A (0) and B (1) sign, C (2) encrypt; A is the default sign profile, the others have none (last index 2: 5, 6).
-            using (var env = new ObreTorEnv(defaultSign: 0, defaultEncrypt: 5, defaultDecrypt: 6))
+            using (var env = new ObreTorSettings(defaultProfiles: "default_sign_profile=\"0\" default_encrypt_profile=\"5\" default_decrypt_profile=\"6\""))
             {
                 foreach (var p in new[] { ("A", 0), ("B", 0), ("C", 1) })
                 {
                     var profile = new ProfileConfiguration(env.ProfileFolder) { strProfileName = p.Item1, iProfileType = p.Item2 };
                     Assert.True(profile.WriteProfile());
                 }
-                Gui.Run(() => ObreTorEnv.Main("MethodName:DeleteProfile"),
+                Gui.Run(() => ObreTorSettings.Main("MethodName:DeleteProfile"),
                     () =>
                     {
                         var form = Gui.Find<ProfileDeleteForm>();

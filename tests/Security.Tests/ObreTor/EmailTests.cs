@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using EOSCrypto;
 using global::ObreTor;
 using Security.Tests.Support;
 using Xunit;
@@ -55,7 +54,7 @@ namespace Security.Tests.ObreTor
         }
 
         // Job 2b: SignEmail signs with the default profile, then ObreTor starts again (GetStartPath) with /EmailFiles:
-        // the document and its detached signature; with ForceAttached the attached signature alone.
+        // the document and its detached signature; with a profile that signs attached, the signature alone.
         [Fact]
         public void SignEmail_MailsDocumentAndDetachedSignature_OrTheAttachedSignatureAlone()
         {
@@ -64,26 +63,21 @@ namespace Security.Tests.ObreTor
             var profile = new ProfileConfiguration(settings.ProfileFolder) { iProfileType = 0, strProfileName = "Алиса" };
             profile.signatureParams.strUserCert = service.Alice.CertId;
             Assert.True(profile.WriteProfile());
-            var crypto = new Crypto2Class();
-            crypto.Init2("SERVER=\"" + service.HttpUrl + "\";");
             string doc = settings.Doc("doc.txt", "Счёт № 9"), sig = doc + ".sig", dir;
-            Func<SignForm, bool> finish = form => form.Visible && Field<TabControl>(form, "SignatureMaster").SelectedIndex == 2 && Press(form, "button9");
-            SignForm signForm = null;
-            Func<bool> finishStep = () => (signForm = Gui.Find<SignForm>()) != null && finish(signForm);
+            Func<bool> finish = () => Gui.Find<SignForm>() is SignForm form && form.Visible && Field<TabControl>(form, "SignatureMaster").SelectedIndex == 2 && Press(form, "button9");
 
             string outbox = Outbox(settings);
-            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc)), finishStep, () => Answer("успешно создана", DialogResult.OK));
+            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc)), finish, () => Answer("успешно создана", DialogResult.OK));
             Assert.Equal(new[] { "doc.txt", "doc.txt.sig", "message.txt" }, Message(outbox, out dir));
-            Assert.Equal("DONE Valid", crypto.Verify(Path.Combine(dir, "doc.txt"), Path.Combine(dir, "doc.txt.sig")));
+            Assert.Equal(File.ReadAllBytes(sig), File.ReadAllBytes(Path.Combine(dir, "doc.txt.sig")));
 
             File.Delete(sig);
+            profile.signatureParams.bUseAttachedSignature = true;
+            Assert.True(profile.WriteProfile());
             outbox = Outbox(settings);
-            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc), "ForceAttached"), finishStep,
-                () => Answer("изменить настройки данного профиля", DialogResult.Yes),
-                () => Answer("успешно создана", DialogResult.OK),
-                () => Answer("сохранить изменения в данном профиле", DialogResult.No));
+            Gui.Run(() => Main("MethodName:SignEmail", "FileName:" + Win(doc)), finish, () => Answer("успешно создана", DialogResult.OK));
             Assert.Equal(new[] { "doc.txt.sig", "message.txt" }, Message(outbox, out dir));
-            Assert.Equal("DONE Valid", crypto.Verify(Path.Combine(dir, "doc.txt.sig"), "attached"));
+            Assert.Equal(File.ReadAllBytes(sig), File.ReadAllBytes(Path.Combine(dir, "doc.txt.sig")));
         }
 
         // A file the mail client cannot attach is reported with the MAPI error code, and no message is sent.

@@ -35,25 +35,25 @@ namespace Security.Tests.ObreTor
             string bin = Path.GetDirectoryName(new Uri(typeof(ServiceFixture).Assembly.CodeBase).LocalPath);
 
             // No service file: nothing is started and nothing is waited for.
-            using (var env = new ObreTorEnv(server: server))
+            using (var env = new ObreTorSettings(server: server))
             {
                 var watch = Stopwatch.StartNew();
-                ObreTorEnv.Main("StartService");
+                ObreTorSettings.Main("StartService");
                 Assert.True(watch.Elapsed.TotalSeconds < 3);
                 Assert.Throws<COMException>(() => new PKIClass().Init("SERVER=\"" + server + "\";"));
             }
 
             // The stand-in service as the service file; it reads its port from the user's service settings.
-            using (var env = new ObreTorEnv(serviceFile: "SERVICE", server: server))
+            using (var env = new ObreTorSettings(serviceFile: "SERVICE", server: server))
             {
-                string exe = Path.Combine(Directory.CreateDirectory(Path.Combine(env.Root, "svc")).FullName, "CryptoService.exe");
+                string exe = Path.Combine(Directory.CreateDirectory(Path.Combine(env.Dir, "svc")).FullName, "CryptoService.exe");
                 File.Copy(Path.Combine(bin, "CryptoService.exe"), exe);
                 File.WriteAllText(env.SettingsFile, File.ReadAllText(env.SettingsFile).Replace("service_file_path=\"SERVICE\"", "service_file_path=\"" + exe + "\""));
-                File.WriteAllText(Path.Combine(env.Root, "config", "CARMA", "BrirariaCryptoSvcConfig.ini"),
+                File.WriteAllText(Path.Combine(env.Dir, "config", "CARMA", "BrirariaCryptoSvcConfig.ini"),
                     "[Service settings]\r\nEnableHttp=1\r\nHttpPort=" + server.Substring(server.LastIndexOf(':') + 1) + "\r\nEnablePipe=0\r\n", Encoding.Unicode);
                 try
                 {
-                    ObreTorEnv.Main("StartService");
+                    ObreTorSettings.Main("StartService");
                     Assert.Single(ProcessesOf(exe));
                     Assert.Equal("DONE", new PKIClass().Init("SERVER=\"" + server + "\";"));
                 }

@@ -13,15 +13,15 @@ namespace Security.Tests.ObreTor
         [Fact]
         public void NoArgumentsEndAtOnceAndUnknownMethodIdIsReported()
         {
-            using (var env = new ObreTorEnv())
+            using (var env = new ObreTorSettings())
             {
                 File.Delete(env.SettingsFile);
-                ObreTorEnv.Main();
+                ObreTorSettings.Main();
                 Assert.False(File.Exists(env.SettingsFile));
                 Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f.Visible));
 
                 string message = null;
-                Gui.Run(() => ObreTorEnv.Main("MethodId:999"),
+                Gui.Run(() => ObreTorSettings.Main("MethodId:999"),
                     () => (message = Gui.MessageText()) != null,
                     () => { Gui.Answer(DialogResult.OK); return true; });
                 Assert.Equal("Указанный идентификатор метода 999 не соответствует какой-либо операции.", message);

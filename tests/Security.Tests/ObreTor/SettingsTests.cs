@@ -12,11 +12,11 @@ namespace Security.Tests.ObreTor
         [Fact]
         public void SettingsAreShownSavedAndShownAgain()
         {
-            using (var env = new ObreTorEnv())
+            using (var env = new ObreTorSettings())
             {
-                string folder = Directory.CreateDirectory(Path.Combine(env.Root, "other")).FullName;
-                string service = Path.Combine(env.Root, "missing", "CryptoService.exe");
-                Gui.Run(() => ObreTorEnv.Main("MethodName:Settings"),
+                string folder = Directory.CreateDirectory(Path.Combine(env.Dir, "other")).FullName;
+                string service = Path.Combine(env.Dir, "missing", "CryptoService.exe");
+                Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"),
                     () =>
                     {
                         var form = Gui.Find<ContextMenuHandlerConfiguration>();
@@ -40,7 +40,7 @@ namespace Security.Tests.ObreTor
                 Assert.Equal(service, (string)saved.Attribute("service_file_path"));
 
                 // A new start runs the service file first: a missing one is reported, then the window shows the saved values.
-                Gui.Run(() => ObreTorEnv.Main("RunConfig"),
+                Gui.Run(() => ObreTorSettings.Main("RunConfig"),
                     () => Gui.MessageText()?.StartsWith("Сообщение об ошибке:") == true,
                     () => { Gui.Answer(DialogResult.OK); return true; },
                     () =>

@@ -39,11 +39,11 @@ namespace Security.Tests.ObreTor
                 Path.Combine(untrusted, "untrusted.cer") + "\"") { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
 
            
-            using (var env = new ObreTorEnv(server: service.HttpUrl))
+            using (var env = new ObreTorSettings(server: service.HttpUrl))
             {
                 StoreConfigurationForm stores = null;
                 TreeView user = null;
-                Gui.Run(() => ObreTorEnv.Main("MethodName:Settings"),
+                Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"),
                     () =>
                     {
                         var settings = Gui.Find<ContextMenuHandlerConfiguration>();

@@ -11,26 +11,41 @@ using global::ObreTor;
 namespace Security.Tests.ObreTor
 {
     /// <summary>
-    /// ObreTor's settings for a test: a fresh XDG_CONFIG_HOME (Mono's ApplicationData) and profile folder,
-    /// remote mode to the fixture's service, result files beside the source, every store list
+    /// ObreTor's settings for a test: a fresh XDG_CONFIG_HOME (Mono's ApplicationData) and profile folder, result
+    /// files beside the source. With the fixture's service: remote mode to it, every store list
     /// "sslm:127.0.0.1\My" (in remote mode the code refuses sscu stores; the stand-in keeps sslm/My under its
-    /// store root, filled here with the fixture's sscu/My). Main runs ObreTor's Program.Main by reflection.
+    /// store root, filled here with the fixture's sscu/My). Without: local mode, "sscu:My", the service's address
+    /// (if any) as the custom init string SERVER="…". Main runs ObreTor's Program.Main by reflection.
     /// </summary>
-    public sealed class ObreTorSettings
+    public sealed class ObreTorSettings : IDisposable
     {
         public const string Store = "sslm:127.0.0.1\\My";
+        // 2, 3, 4 mean "none" while there is no profile (last index 0, + 1 + 1/2/3).
+        const string NoDefaultProfiles = "default_sign_profile=\"2\" default_encrypt_profile=\"3\" default_decrypt_profile=\"4\"";
         public readonly string Dir, ProfileFolder;
+        public string SettingsFile => Path.Combine(Dir, "config", "CARMA", "Context menu handler settings", "ObreTorSettings.dat");
 
         readonly ServiceFixture service;
+        readonly string server, serviceFile;
+        readonly string oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-        public ObreTorSettings(ServiceFixture service, string defaultProfiles = "default_sign_profile=\"2\" default_encrypt_profile=\"3\" default_decrypt_profile=\"4\"")
+        public ObreTorSettings(ServiceFixture service, string defaultProfiles = NoDefaultProfiles) : this(service.WorkDir, service, null, "", defaultProfiles)
         {
-            this.service = service;
             var my = Directory.CreateDirectory(Path.Combine(service.StoreRoot, "sslm", "My")).FullName;
             foreach (var file in Directory.GetFiles(Path.Combine(service.StoreRoot, "sscu", "My")))
                 if (!File.Exists(Path.Combine(my, Path.GetFileName(file))))
                     File.Copy(file, Path.Combine(my, Path.GetFileName(file)));
-            Dir = Directory.CreateDirectory(Path.Combine(service.WorkDir, "obretor-" + Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
+        }
+
+        /// <summary>Local mode; server: the service's address for the init string; serviceFile: the settings' service file.</summary>
+        public ObreTorSettings(string server = null, string serviceFile = "", string defaultProfiles = NoDefaultProfiles) : this(Path.GetTempPath(), null, server, serviceFile, defaultProfiles) { }
+
+        ObreTorSettings(string parent, ServiceFixture service, string server, string serviceFile, string defaultProfiles)
+        {
+            this.service = service;
+            this.server = server;
+            this.serviceFile = serviceFile;
+            Dir = Directory.CreateDirectory(Path.Combine(parent, "obretor-" + Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
             ProfileFolder = Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName;
             Settings(defaultProfiles);
         }
@@ -38,13 +53,21 @@ namespace Security.Tests.ObreTor
         /// <summary>Writes the settings file; defaultProfiles: its default_*_profile attributes.</summary>
         public void Settings(string defaultProfiles)
         {
-            var config = Directory.CreateDirectory(Path.Combine(Dir, "config", "CARMA", "Context menu handler settings")).FullName;
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
-            File.WriteAllText(Path.Combine(config, "ObreTorSettings.dat"),
-                "<carma_context_menu_handler_settings log_mode=\"0\" profile_folder=\"" + ProfileFolder + "\" service_file_path=\"\" " +
-                "enable_remote_mode=\"1\" remote_server_address=\"" + service.HttpUrl + "\" result_folder_mode=\"1\" " + defaultProfiles + ">" +
-                "<user_cert_store_address store0=\"" + Store + "\"/><verify_cert_store_address store0=\"" + Store + "\"/>" +
-                "<encryption_recepients_cert_store_address store0=\"" + Store + "\"/></carma_context_menu_handler_settings>");
+            string store = service != null ? Store : "sscu:My";
+            File.WriteAllText(SettingsFile,
+                "<carma_context_menu_handler_settings log_mode=\"0\" profile_folder=\"" + ProfileFolder + "\" service_file_path=\"" + serviceFile + "\" " +
+                "enable_remote_mode=\"" + (service != null ? 1 : 0) + "\" remote_server_address=\"" + service?.HttpUrl + "\" result_folder_mode=\"1\" " +
+                "enable_custom_initstring=\"" + (server != null ? 1 : 0) + "\" custom_init_string=\"" + (server != null ? "SERVER=&quot;" + server + "&quot;;" : "") + "\" " + defaultProfiles + ">" +
+                "<user_cert_store_address store0=\"" + store + "\"/><verify_cert_store_address store0=\"" + store + "\"/>" +
+                "<encryption_recepients_cert_store_address store0=\"" + store + "\"/></carma_context_menu_handler_settings>");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
         /// <summary>Writes a profile through ObreTor's ProfileConfiguration; returns its index.</summary>
