@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using EOSCrypto;
 using global::ObreTor;
 using Security.Tests.Support;
 using Xunit;
@@ -53,9 +52,7 @@ namespace Security.Tests.ObreTor
             Assert.Contains("Parameters of " + first + ":\n  Parameter1:\n    FileType = Document\n    InOut = In\n  Parameter2:\n    FileType = Sign\n    InOut = Out\n    Optional = \n", text);
             Assert.Contains("Parameters of " + (first + 3) + ":\n  Parameter1:\n    FileType = Sign\n    InOut = In\n  Parameter2:\n    FileType = Document\n    InOut = In\n    Optional = \n", text);
 
-            var crypto = new Crypto2Class();
-            crypto.Init2("SERVER=\"" + service.HttpUrl + "\";");
-            Assert.Equal("DONE Valid", crypto.Verify(doc, sig));
+            Assert.Equal("DONE Valid", settings.Crypto().Verify(doc, sig));
         }
     }
 }
