@@ -17,8 +17,8 @@ namespace RalraNor
     {
         /// <summary>
         /// These static initializers run when the class is first used. InstalledAsService queries
-        /// the service list, and GetInstallDir needs the registry key; if that key is missing,
-        /// carma is null and type initialization fails.
+        /// the service list, and GetInstallDir reads the registry key; if that key is missing,
+        /// InstallDir stays empty.
         /// </summary>
         public static bool IsService = InstalledAsService();
         private static UInt32 uiShowTrayIcon = 1;
@@ -134,6 +134,15 @@ namespace RalraNor
             strCertManUrl = "";
             uiCertInclude = 0;
             strTSPUrl = "";
+            uiGeneralTimeout = 30000;
+            uiOCSPTimeout = 30000;
+            uiTSPTimeout = 30000;
+            uiCRLTimeout = 30000;
+            proxyType = ProxyType.ProxyTypeNone;
+            strProxyLogin = "";
+            strProxyPassword = "";
+            strProxyAddress = "";
+            uiProxyPort = 80;
         }	//Clear()
         //  Методы, привязанные к кнопкам, флаг-кнопкам и т.д.
         //--------------------------------------------
@@ -815,6 +824,7 @@ namespace RalraNor
                     if (reg.GetValue(ConfigFileParser.strRegistryKeyName) != null)
                         reg.DeleteValue(ConfigFileParser.strRegistryKeyName);
                 }
+                reg.Close();
             }
         }
 
@@ -828,7 +838,7 @@ namespace RalraNor
             // key as a 32-bit one.
             using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             using (RegistryKey carma = hklm.OpenSubKey(@"Software\BRIRARIA\CARMA\", false))
-                value = ((string)carma.GetValue("InstallPath"));
+                value = ((string)carma?.GetValue("InstallPath")) ?? value;
             return value;
         }
 
@@ -861,8 +871,8 @@ namespace RalraNor
                 {
                     string key = AutoRunRegPath;
                     RegistryKey localMachine = rootNode;
-                    RegistryKey reg = localMachine.OpenSubKey(key, true);
-                    return (reg != null && reg.GetValue(ConfigFileParser.strRegistryKeyName) != null);
+                    using (RegistryKey reg = localMachine.OpenSubKey(key, true))
+                        return (reg != null && reg.GetValue(ConfigFileParser.strRegistryKeyName) != null);
                 }
                 catch (System.Security.SecurityException)
                 {
@@ -1222,12 +1232,11 @@ namespace RalraNor
                 string[] pairs = mainSettings.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string pair in pairs)
                 {
-                    // Rows without '=' are skipped. Rows with more than one '=' split into three
-                    // or more parts and are dropped by the length check below, so a value
-                    // containing '=' is never read.
+                    // Rows without '=' are skipped. Rows are split at the first '=' only, so a
+                    // value containing '=' is read whole.
                     if (pair.IndexOf('=') != -1)
                     {
-                        string[] localPair = pair.Split(new char[] { '=' });
+                        string[] localPair = pair.Split(new char[] { '=' }, 2);
                         if (localPair.Length <= 2)
                         {
                             // Each row is offered to every reader, and only the reader whose name
@@ -1271,9 +1280,7 @@ namespace RalraNor
                             ReadLong(localPair, "ProxyPort", 1, (int)65535, ref ConfigFileParser.uiProxyPort);
 
                             // ProxyType is reset per row and assigned only when it is non-zero. A
-                            // stored value of 0 therefore never overwrites proxyType, and Clear()
-                            // does not reset it, so the value left from an earlier load or
-                            // assignment stays.
+                            // stored value of 0 keeps ProxyTypeNone, which Clear() has set.
                             uint proxyTypeValue = 0;
                             ReadLong(localPair, "ProxyType", 0, (int)3, ref proxyTypeValue);
                             if (proxyTypeValue != 0)

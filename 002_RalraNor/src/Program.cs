@@ -41,15 +41,22 @@ namespace RalraNor
             {
                 // Leading and trailing punctuation is trimmed and case ignored, so
                 // "--SaveToCommon" and "/gensslcertificate" both match. args[1] is always the
-                // value, whatever position the keyword has, and the form is never shown.
+                // value, whatever position the keyword has, and the form is never shown. Without a
+                // value the exit code is 1.
                 if (str.Trim(charsToTrim).ToUpper().CompareTo("SAVETOCOMMON") == 0)
                 {
-                    sf.SaveSettingsToCommon(true, true, args[1]);
+                    if (args.Length > 1)
+                        sf.SaveSettingsToCommon(true, true, args[1]);
+                    else
+                        Environment.ExitCode = 1;
                     return;
                 }
                 else if (str.Trim(charsToTrim).ToUpper().CompareTo("GENSSLCERTIFICATE") == 0)
                 {
-                    Utils.GenSSLCertificate(true, args[1]);
+                    if (args.Length > 1)
+                        Utils.GenSSLCertificate(true, args[1]);
+                    else
+                        Environment.ExitCode = 1;
                     return;
                 }
             }
@@ -195,16 +202,19 @@ namespace RalraNor
             }
             finally
             {
-                // удаляем файлы
-                File.Delete(Path.Combine(gnutlsFolder, fileRootCer));
-                // The root key is deleted with the rest, so every run creates a new root.
-                // File.Delete ignores a file that was never created.
-                File.Delete(Path.Combine(gnutlsFolder, fileRootPem));
-                File.Delete(Path.Combine(gnutlsFolder, fileServerPem));
-                File.Delete(Path.Combine(gnutlsFolder, fileCarmaCsrPem));
-                File.Delete(Path.Combine(gnutlsFolder, fileServerCer));
-                File.Delete(Path.Combine(gnutlsFolder, certRootTemplate));
-                File.Delete(Path.Combine(gnutlsFolder, certTemplate));
+                // удаляем файлы (папки gnutls может не быть: тогда и файлов нет)
+                if (Directory.Exists(gnutlsFolder))
+                {
+                    File.Delete(Path.Combine(gnutlsFolder, fileRootCer));
+                    // The root key is deleted with the rest, so every run creates a new root.
+                    // File.Delete ignores a file that was never created.
+                    File.Delete(Path.Combine(gnutlsFolder, fileRootPem));
+                    File.Delete(Path.Combine(gnutlsFolder, fileServerPem));
+                    File.Delete(Path.Combine(gnutlsFolder, fileCarmaCsrPem));
+                    File.Delete(Path.Combine(gnutlsFolder, fileServerCer));
+                    File.Delete(Path.Combine(gnutlsFolder, certRootTemplate));
+                    File.Delete(Path.Combine(gnutlsFolder, certTemplate));
+                }
             }
         }
 
@@ -221,16 +231,16 @@ namespace RalraNor
         // Метод для создания конфигурационного файла для GnuTLS
         private static void CreateConfigForGnuTLS(string[] domains, string file, bool isRoot)
         {
-            // Root and server share the same subject and serial 2; only the root gets "ca". 3650
-            // days is about ten years.
+            // Root and server get their own common name and serial (1 and 2), so the server
+            // certificate's issuer is the root; only the root gets "ca". 3650 days is about ten years.
             string options =
                 "organization = \"Sample Software Group\"\n" +
                 "locality = \"Moscow\"\n" +
                 "state = Moscow\n" +
                 "country = RU\n" +
                 (isRoot ? "ca\n" : "") +
-                "cn = \"Carma server SSL Certificate\"\n\n" +
-                "serial = 2\n" +
+                "cn = \"Carma " + (isRoot ? "root" : "server") + " SSL Certificate\"\n\n" +
+                "serial = " + (isRoot ? "1" : "2") + "\n" +
                 "expiration_days = 3650\n";
             // Only the server template gets subject alternative names.
             if (!isRoot)

@@ -73,12 +73,15 @@ namespace Security.Tests.RalraNor
 
         static T C<T>(string name) where T : Control => Gui.Control<T>(Window, name);
 
-        // mono RalraNor.exe args in a working folder, with HOME and the config folder in the temp folder.
-        (int code, string output) Run(string file, string args, string workDir)
+        // mono RalraNor.exe args in a working folder, with HOME and the config folder in the temp folder
+        // (and the given registry folder).
+        (int code, string output) Run(string file, string args, string workDir, string registry = null)
         {
             var info = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = workDir };
             info.EnvironmentVariables["HOME"] = dir;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(dir, "config");
+            if (registry != null)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             using (var p = Process.Start(info))
             {
                 string output = p.StandardOutput.ReadToEnd();
@@ -90,11 +93,12 @@ namespace Security.Tests.RalraNor
         [Fact]
         public void WindowShowsUserFileAndSavesChangedValueAndListEntry()
         {
-            WriteIni(UserFile, "[Service settings]\r\nLogFile=svc.log\r\nHttpPort=9090\r\nEnableHttps=1\r\n\r\n[Custom CDP list]\r\n0=http://127.0.0.1/a.crl\r\n");
+            WriteIni(UserFile, "[Service settings]\r\nLogFile=svc.log\r\nHttpPort=9090\r\nEnableHttps=1\r\nTSPUrl=http://127.0.0.1/tsp?a=1\r\n\r\n[Custom CDP list]\r\n0=http://127.0.0.1/a.crl\r\n");
             Gui.Run(() => Main(), () =>
             {
                 if (Window == null) return false;
                 Assert.Equal("svc.log", C<TextBox>("textBoxLogFile").Text);
+                Assert.Equal("http://127.0.0.1/tsp?a=1", C<TextBox>("textBoxTSPUrl").Text);
                 Assert.True(C<CheckBox>("checkBoxEnableHttps").Checked);
                 Assert.Equal(new object[] { "http://127.0.0.1/a.crl" }, C<ListBox>("listBoxCustomCDP").Items.Cast<object>());
                 C<NumericUpDown>("numericUpDownHttpPort").Value = 9191;
@@ -124,6 +128,11 @@ namespace Security.Tests.RalraNor
             var r = Run("mono", $"\"{Exe}\" SaveToCommon \"{temp}\"", dir);
             Assert.Equal(0, r.code);
             Assert.Contains("PipeName=pipe-from-temp", File.ReadAllText(commonFile, Encoding.Unicode));
+            // The same without the installer's registry value.
+            WriteIni(temp, "[Service settings]\r\nPipeName=pipe-without-install\r\n");
+            r = Run("mono", $"\"{Exe}\" SaveToCommon \"{temp}\"", dir, Path.Combine(dir, "registry"));
+            Assert.Equal(0, r.code);
+            Assert.Contains("PipeName=pipe-without-install", File.ReadAllText(commonFile, Encoding.Unicode));
 
             WriteIni(UserFile, "[Service settings]\r\nPipeName=pipe-from-window\r\n");
             Gui.Run(() => Main(),
@@ -158,6 +167,12 @@ namespace Security.Tests.RalraNor
             var cert = new X509Certificate2(Path.Combine(Common, "server.cer"));
             var san = cert.Extensions.Cast<X509Extension>().First(e => e.Oid.Value == "2.5.29.17");
             Assert.Contains("DNS Name=host.local", new AsnEncodedData(san.Oid, san.RawData).Format(true));
+            // The server certificate is issued by root.cer.
+            var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
+            chain.ChainPolicy.ExtraStore.Add(new X509Certificate2(Path.Combine(Common, "root.cer")));
+            Assert.True(chain.Build(cert), string.Join(", ", chain.ChainStatus.Select(s => s.Status)));
 
             // The window shows the domains one per line, and its button makes a new certificate for them.
             string current = Environment.CurrentDirectory;
@@ -181,6 +196,24 @@ namespace Security.Tests.RalraNor
                 Environment.CurrentDirectory = current;
             }
             Assert.NotEqual(cert.Thumbprint, new X509Certificate2(Path.Combine(Common, "server.cer")).Thumbprint);
+        }
+
+        [Fact]
+        public void KeywordWithoutValueExitsWithOne()
+        {
+            try
+            {
+                foreach (string keyword in new[] { "SaveToCommon", "GenSSLCertificate" })
+                {
+                    Environment.ExitCode = 0;
+                    Main(keyword);
+                    Assert.Equal(1, Environment.ExitCode);
+                }
+            }
+            finally
+            {
+                Environment.ExitCode = 0;
+            }
         }
 
         // Presses a button that opens a modal window after this timer step has returned (a modal loop
