@@ -252,7 +252,8 @@ namespace ObreTor
 
             fullStoreAddresTextBox.Text = strFullStoreAddress;
             
-            this.bStoreAddressWasSelected = true;
+            // The refilled tree has no store picked yet, so nothing counts as selected.
+            this.bStoreAddressWasSelected = false;
 
             return;
         }

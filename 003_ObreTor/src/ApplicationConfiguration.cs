@@ -269,7 +269,7 @@ namespace ObreTor
 
                 StreamWriter ConfigFile = new StreamWriter(CommonApplicationDataFolder + "\\ObreTorSettings.dat", false, Encoding.UTF8);
 
-                using (XmlWriter writer = XmlWriter.Create(ConfigFile))
+                using (XmlWriter writer = XmlWriter.Create(ConfigFile, new XmlWriterSettings { CloseOutput = true }))
                 {
                     writer.WriteStartElement("carma_context_menu_handler_settings");
                     writer.WriteAttributeString("log_mode", Convert.ToInt32(LogMode).ToString());
@@ -320,8 +320,8 @@ namespace ObreTor
                     writer.WriteEndElement();
                 }
 
-                // XmlWriter.Create leaves the StreamWriter open (CloseOutput defaults to false),
-                // so this Close is what flushes the file to disk.
+                // The XmlWriter closes the StreamWriter (CloseOutput), also when writing throws;
+                // this Close is then a no-op.
                 ConfigFile.Close();
             }
             catch (Exception exSaveSettingsFile)
@@ -537,6 +537,7 @@ namespace ObreTor
             }
             catch (Exception exReadSettings)
             {
+                ClearConfiguration();
                 MessageBoxEx.Show("Произошла ошибка чтения файла настроек приложения.\r\n" +
                                 "Сообщение об ошибке: " + exReadSettings.Message +
                                 ". Будут использованы параметры по умолчанию",

@@ -77,7 +77,11 @@ namespace ObreTor
             // The submenu count is chosen by mode rather than counted from the entries added
             // below, so it has to be edited along with them.
             value = 12;
-            if ( appConfig.EnableRemoteMode || noPluginInstalled )
+            if ( appConfig.EnableRemoteMode )
+            {
+                value = 5;
+            }
+            if ( noPluginInstalled )
             {
                 value = 2;
             }
@@ -145,7 +149,7 @@ namespace ObreTor
             value = 11;
             if (appConfig.EnableRemoteMode)
             {
-                value = 4;
+                value = 5;
             }
             if (noPluginInstalled)
             {

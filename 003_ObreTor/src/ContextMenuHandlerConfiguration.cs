@@ -466,10 +466,12 @@ namespace ObreTor
                         currentConfiguration.EncryptStoreAddressList.Add("sscu:My");
                     }
                 }
+                storeConfigButton.Dispose();
                 return;
             }
 
             storeConfigButton.ShowDialog(this);
+            storeConfigButton.Dispose();
 
             // если что то поменялось 
             currentConfiguration = new ApplicationConfiguration();

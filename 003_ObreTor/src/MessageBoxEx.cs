@@ -18,7 +18,11 @@ namespace ObreTor
                 LoadFormHandler.StopThread();
             }
             // The top-most owner form keeps the box above other windows.
-            DialogResult result = System.Windows.Forms.MessageBox.Show(new Form() { TopMost = true }, text, caption, buttons, icon);
+            DialogResult result;
+            using (Form owner = new Form() { TopMost = true })
+            {
+                result = System.Windows.Forms.MessageBox.Show(owner, text, caption, buttons, icon);
+            }
             if (isAlive)
             {
                 LoadFormHandler.StartThread();

@@ -488,7 +488,7 @@ namespace ObreTor
                 foreach (TreeNode childNode in parentNode.Nodes)
                 {
                     //Excecuted if the node indeed has a corresponding node describing the presence of a private key
-                    if (childNode.Nodes["HasPrivateKey"] != null)
+                    if (childNode.Nodes["HasPrivateKey"] != null && (childNode.NodeFont == null || !childNode.NodeFont.Bold))
                     {
                         childNode.NodeFont = new Font(tree.Font, FontStyle.Bold);
                         childNode.Nodes["HasPrivateKey"].NodeFont = new Font(tree.Font, FontStyle.Bold);
@@ -699,7 +699,7 @@ namespace ObreTor
                 AddStoreToCollectionForm storeAddForm = new AddStoreToCollectionForm();
                 storeAddForm.InitializeForm(ref bIsDemoMode, engineerLevelProfile.EnableRemoteMode, strPKIInitString);
                 DialogResult dr = storeAddForm.ShowDialog(owner);
-                if (dr == DialogResult.OK)
+                if (dr == DialogResult.OK && storeAddForm.bStoreAddressWasSelected)
                 {
                     TreeNode node = new TreeNode(storeAddForm.strStoreAddress);
                     AddStoreNodeToTree(ref treeView, ref node, ref bStoreAddressWasSelected);

@@ -360,8 +360,7 @@ namespace ObreTor
                 // если файл с профилями уже есть, перебираем профили в ним
                 if (xmlProfileIndex != null)
                 {
-                    // This node list is taken before any insert. The InsertAfter call below
-                    // indexes into this list as it was before the new node was added.
+                    // This node list is taken before any insert.
                     XmlNodeList xmlProfiles = xmlProfileIndex.SelectNodes("/profile_index/profile");
                     foreach (XmlNode xmlCurrentProfile in xmlProfiles)
                     {
@@ -412,10 +411,10 @@ namespace ObreTor
                         }
                         else
                         {
-                            // iGapStartingIndex is an index number, but here it is used as a
-                            // position in xmlProfiles. With indexes 0, 1, 4 the gap start is 1,
-                            // and the new entry 3 is placed after the node at position 1.
-                            xmlProfileIndex.DocumentElement.InsertAfter(xmlNode, xmlProfiles[iGapStartingIndex]);
+                            // The new entry goes right before the entry that ends the gap. With
+                            // indexes 0, 1, 4 the gap end is 4, and the new entry 3 is placed
+                            // before it.
+                            xmlProfileIndex.DocumentElement.InsertBefore(xmlNode, xmlProfileIndex.SelectSingleNode("/profile_index/profile[@index='" + iGapFinishinigIndex + "']"));
                         }
                         // The index is saved before the profile file is written. If writing the
                         // profile then fails, profile.xml lists an entry whose file may be
@@ -433,7 +432,7 @@ namespace ObreTor
                     strProfilePath = strProfileFolder + "\\" + iLastProfileIndex.ToString() + ".xml";
                     // создаем и записываем файл с профилями
                     streamProfile = new StreamWriter(strProfileFolder + "\\profile.xml", false, System.Text.Encoding.UTF8);
-                    using(XmlWriter writer = XmlWriter.Create(streamProfile))
+                    using(XmlWriter writer = XmlWriter.Create(streamProfile, new XmlWriterSettings { CloseOutput = true }))
                     {
                         writer.WriteStartElement("profile_index");
                         writer.WriteStartElement("profile");
@@ -451,7 +450,7 @@ namespace ObreTor
                 // The profile file is rewritten whole. Only the parameter block that matches
                 // iProfileType is written, and the other parameter objects are ignored.
                 streamProfile = new StreamWriter(strProfilePath, false, System.Text.Encoding.UTF8);
-                using (XmlWriter writer = XmlWriter.Create(streamProfile))
+                using (XmlWriter writer = XmlWriter.Create(streamProfile, new XmlWriterSettings { CloseOutput = true }))
                 {
                     writer.WriteStartElement("profile");
                     // The type and name are written into the profile file as well. ReadProfile
@@ -843,9 +842,15 @@ namespace ObreTor
                 streamProfile.Close();
                 return null;
             }
-            // Malformed XML throws from Load, and the stream is left unclosed on that path.
-            profileSecret.Load(streamProfile);
-            streamProfile.Close();
+            // Malformed XML throws from Load; the stream is closed on that path too.
+            try
+            {
+                profileSecret.Load(streamProfile);
+            }
+            finally
+            {
+                streamProfile.Close();
+            }
 
             return profileSecret;
         }

@@ -92,7 +92,7 @@ namespace ObreTor
                         {
                             bool bInvalidPathCharacter = false;
                             // Invalid characters are checked before CreateDirectory, so the user
-                            // gets a specific message. That path does not open the folder picker.
+                            // gets a specific message. That path then opens the folder picker.
                             char[] invalidPathChars = Path.GetInvalidPathChars();
                             foreach (char c in invalidPathChars)
                             {
@@ -108,6 +108,7 @@ namespace ObreTor
                                 MessageBoxEx.Show("Путь к папке для сохранения " + strTypeOfData + " содержит недопустимые символы!" +
                                                " Пожалуйста, выберите папку для сохранения " + strTypeOfData + " вручную",
                                                 "Ошибка параметров профиля");
+                                bShowSaveForm = true;
                             }
                             else
                             {
@@ -213,9 +214,11 @@ namespace ObreTor
             if (folderDialog.ShowDialog(owner) == DialogResult.OK)
             {
                 strFileFolder = folderDialog.SelectedPath;
+                folderDialog.Dispose();
                 return true;
             }
 
+            folderDialog.Dispose();
             return false;
         }
 
@@ -239,9 +242,11 @@ namespace ObreTor
             {
                 strFileName = Path.GetFileName(saveDialog.FileName);
                 strFileFolder = Path.GetDirectoryName(saveDialog.FileName);
+                saveDialog.Dispose();
                 return true;
             }
 
+            saveDialog.Dispose();
             return false;
         }
     }

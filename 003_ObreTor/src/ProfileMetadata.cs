@@ -138,8 +138,8 @@ namespace ObreTor
                 // подписать и отправить по email
                 case (int)ContextMenuHandler.Command.SignEmail:
                     {
-                        AddParameter( resultDict, "Parameter1", FileType.Sign, InOutParameter.In, false );
-                        AddParameter( resultDict, "Parameter2", FileType.Document, InOutParameter.In, true );
+                        AddParameter( resultDict, "Parameter1", FileType.Document, InOutParameter.In, false );
+                        AddParameter( resultDict, "Parameter2", FileType.Sign, InOutParameter.Out, true );
                         break;
                     }
                 // настройки приложения и удаление профиля параметров не имеют

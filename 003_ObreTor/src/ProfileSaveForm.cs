@@ -54,6 +54,7 @@ namespace ObreTor
             if ( !(profileConfigToSave.WriteProfile()) )
             {
                 MessageBoxEx.Show("Не удалось сохранить профиль!", "Ошибка сохранения профиля");
+                return;
             }
             // Appending a profile raises the count by one. Each default that matched the
             // count-based id is raised by one so it matches again.

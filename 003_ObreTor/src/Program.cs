@@ -30,9 +30,11 @@ namespace ObreTor
                 // the braced CLSID that InnerRegisterObject stores under the ProgId.
                 RegistryKey key = Registry.ClassesRoot.CreateSubKey("ObreTor.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
                 string id = Convert.ToString(key.GetValue(""));
+                key.Close();
                 string strRegistryFilePath = "CLSID\\" + id + "\\InprocServer32";
                 key = Registry.ClassesRoot.CreateSubKey(strRegistryFilePath, RegistryKeyPermissionCheck.ReadSubTree);
                 string fullPath = Convert.ToString(key.GetValue("CodeBase"));
+                key.Close();
                 string pattern = @"file:\\\";
                 strStartFilePath = fullPath.Substring(pattern.Length);
             }
@@ -610,7 +612,7 @@ namespace ObreTor
                 {
                     using (var eosExtKey = CreateSubKey(key, "EOSExtension"))
                     {
-                        eosExtKey.DeleteSubKey("ObreTor.ContextMenuHandler");
+                        eosExtKey.DeleteSubKey("ObreTor.ContextMenuHandler", false);
                     }
                     var clsid = "{42C079D1-AFEB-47a7-817D-F79BAF64FDB9}";
                     RemoveCOMInformation(key, clsid, "ObreTor.ContextMenuHandler");

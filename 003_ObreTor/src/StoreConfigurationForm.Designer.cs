@@ -171,6 +171,9 @@ namespace ObreTor
 
             if (bMasterMode && storeConfigurationTabControl.SelectedIndex <= iLastSelectedTabIndex)
             {
+                // Going back skips the page check, but the page gone back to is checked again
+                // when it is left forward.
+                iLastSelectedTabIndex = storeConfigurationTabControl.SelectedIndex;
                 return;
             }
 

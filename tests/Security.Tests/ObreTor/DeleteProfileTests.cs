@@ -54,5 +54,57 @@ namespace Security.Tests.ObreTor
                 Assert.Equal("5", (string)settings.Attribute("default_encrypt_profile"));
             }
         }
+
+        // Low numbers freed by deletion are taken one after another: each new profile gets a file of its own.
+        [Fact]
+        public void ProfilesWrittenAfterDeletionsKeepTheirOwnFiles()
+        {
+            using (var env = new ObreTorSettings())
+            {
+                foreach (var name in new[] { "A", "B", "C", "D", "E", "F" })
+                {
+                    if (name == "E")
+                        foreach (var gone in new[] { "A", "B" })
+                            Assert.True(new ProfileConfiguration(env.ProfileFolder).DeleteProfile(gone, 0));
+                    env.Profile(ProfileConfiguration.ProfileTypes.SignProfile, name, p => p.signatureParams.strUserCert = "cert " + name);
+                }
+                foreach (var name in new[] { "C", "D", "E", "F" })
+                {
+                    var profile = new ProfileConfiguration(env.ProfileFolder);
+                    Assert.True(profile.ReadProfile(name, 0));
+                    Assert.Equal("cert " + name, profile.signatureParams.strUserCert);
+                }
+                var index = XDocument.Load(Path.Combine(env.ProfileFolder, "profile.xml")).Root.Elements("profile");
+                Assert.Equal(new[] { "1", "2", "3", "4" }, index.Select(e => (string)e.Attribute("index")));
+            }
+        }
+
+        // The profile cannot be written (its folder is gone): the save window stays open and offers no default.
+        [Fact]
+        public void FailedSaveKeepsTheSaveWindowOpen()
+        {
+            using (var env = new ObreTorSettings())
+            {
+                var profile = new ProfileConfiguration(env.ProfileFolder) { iProfileType = 0 };
+                Directory.Delete(env.ProfileFolder);
+                ProfileSaveForm form = null;
+                Gui.Run(() => { using (form = new ProfileSaveForm()) { form.AttachProfileParameters(profile); form.ShowDialog(); } },
+                    () =>
+                    {
+                        if (form == null || !form.Visible) return false;
+                        Gui.Control<TextBox>(form, "textBox1").Text = "A";
+                        return ObreTorSettings.Press(form, "button1");
+                    },
+                    () => ObreTorSettings.Answer("Не удалось записать профиль", DialogResult.OK),
+                    () => ObreTorSettings.Answer("Не удалось сохранить профиль!", DialogResult.OK),
+                    () =>
+                    {
+                        string text = Gui.MessageText();
+                        Assert.DoesNotContain("по-умолчанию", text ?? "");
+                        return text == null && form.Visible && Gui.Close(form);
+                    });
+                Assert.Equal("2", (string)XDocument.Load(env.SettingsFile).Root.Attribute("default_sign_profile"));
+            }
+        }
     }
 }

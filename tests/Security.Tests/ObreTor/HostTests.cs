@@ -16,7 +16,8 @@ namespace Security.Tests.ObreTor
         public HostTests(ServiceFixture service) { this.service = service; }
 
         // Job 4: the host example (003_ObreTor/example) finds the handler through its registration, prints the menu
-        // with ids offset by the profiles, the parameters of Sign and Verify, and signs through SignWithDefaultProfile.
+        // with ids offset by the profiles and, in remote mode, counts that take in every entry, the parameters of Sign,
+        // Verify and SignEmail (a document in, as Sign), and signs through SignWithDefaultProfile.
         [Fact]
         public void HostExample_PrintsOffsetMenuAndParameters_AndSignsWithDefaultProfile()
         {
@@ -37,7 +38,7 @@ namespace Security.Tests.ObreTor
             try
             {
                 var host = Assembly.Load("HostExample").GetType("HostExample.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-                string[] args = { first.ToString(), (first + 3).ToString(), "SignWithDefaultProfile", Win(doc), Win(sig), "false" };
+                string[] args = { first.ToString(), (first + 3).ToString(), (first + 10).ToString(), "SignWithDefaultProfile", Win(doc), Win(sig), "false" };
                 Gui.Run(() => host.Invoke(null, new object[] { args }),
                     () => Gui.Find<SignForm>() is SignForm form && form.Visible && Field<TabControl>(form, "SignatureMaster").SelectedIndex == 2 && Press(form, "button9"),
                     () => Answer("успешно создана", DialogResult.OK));
@@ -47,10 +48,13 @@ namespace Security.Tests.ObreTor
                 Console.SetOut(console);
             }
             string text = output.ToString().Replace("\r", "");
+            Assert.Contains("Menu:\n  NumberOfItems = 5\n", text);
+            Assert.Contains("  КАРМА:\n    NumberOfItems = 5\n", text);
             Assert.Contains("  Проверить подпись = " + (first + 3) + "\n", text);
             Assert.Contains("    Изменить тип подписи = " + (first + 13) + "\n    Flag6 = MF_SEPARATOR\n    Настройки приложения = " + (first + 8) + "\n", text);
             Assert.Contains("Parameters of " + first + ":\n  Parameter1:\n    FileType = Document\n    InOut = In\n  Parameter2:\n    FileType = Sign\n    InOut = Out\n    Optional = \n", text);
             Assert.Contains("Parameters of " + (first + 3) + ":\n  Parameter1:\n    FileType = Sign\n    InOut = In\n  Parameter2:\n    FileType = Document\n    InOut = In\n    Optional = \n", text);
+            Assert.Contains("Parameters of " + (first + 10) + ":\n  Parameter1:\n    FileType = Document\n    InOut = In\n  Parameter2:\n    FileType = Sign\n    InOut = Out\n    Optional = \n", text);
 
             Assert.Equal("DONE Valid", settings.Crypto().Verify(doc, sig));
         }

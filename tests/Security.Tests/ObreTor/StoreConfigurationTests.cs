@@ -118,6 +118,25 @@ namespace Security.Tests.ObreTor
                     () =>
                     {
                         if (Gui.Find<AddStoreToCollectionForm>() != null) return false;
+                        Later(stores, "addUserStoreButton");
+                        return true;
+                    },
+                    () =>
+                    {
+                        // A pick, then a search at another location: Add without a pick in the new list adds nothing.
+                        var add = Gui.Find<AddStoreToCollectionForm>();
+                        if (add == null) return false;
+                        var tree = Gui.Control<TreeView>(add, "storeTreeView");
+                        tree.SelectedNode = tree.Nodes[2];
+                        Gui.Control<ComboBox>(add, "storeLocationComboBox").SelectedIndex = 2;
+                        Gui.Click(add, "storeSearchButton");
+                        Gui.Click(add, "addButton");
+                        return true;
+                    },
+                    () =>
+                    {
+                        if (Gui.Find<AddStoreToCollectionForm>() != null) return false;
+                        Assert.Equal(new[] { "sscu:My", "sscu:Root" }, user.Nodes.Cast<TreeNode>().Select(n => n.Text));
                         Gui.Click(stores, "nextButton1");
                         return true;
                     },
@@ -131,6 +150,58 @@ namespace Security.Tests.ObreTor
                 var saved = XDocument.Load(env.SettingsFile).Root;
                 Assert.Equal(new[] { "sscu:My", "sscu:Root" }, saved.Element("user_cert_store_address").Attributes().Select(a => a.Value));
                 Assert.Equal(new[] { "sscu:My" }, saved.Element("verify_cert_store_address").Attributes().Select(a => a.Value));
+            }
+        }
+
+        // Wizard (a store list is empty): back a page, remove its stores, forward again: the page is checked anew.
+        [Fact]
+        public void WizardChecksAPageGoneBackToWhenItIsLeftForward()
+        {
+            using (var env = new ObreTorSettings(server: service.HttpUrl))
+            {
+                File.WriteAllText(env.SettingsFile, File.ReadAllText(env.SettingsFile).Replace("<verify_cert_store_address store0=\"sscu:My\"/>", "<verify_cert_store_address/>"));
+                StoreConfigurationForm stores = null;
+                TabControl tabs = null;
+                Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"),
+                    () =>
+                    {
+                        var settings = Gui.Find<ContextMenuHandlerConfiguration>();
+                        if (settings == null) return false;
+                        Later(settings, "storeSelection");
+                        return true;
+                    },
+                    () =>
+                    {
+                        if ((stores = Gui.Find<StoreConfigurationForm>()) == null) return false;
+                        tabs = Gui.Control<TabControl>(stores, "storeConfigurationTabControl");
+                        Gui.Click(stores, "nextButton1");
+                        Gui.Click(stores, "nextButton2");
+                        Gui.Click(stores, "cancelButton3");
+                        Assert.Equal(1, tabs.SelectedIndex);
+                        var verify = Gui.Control<TreeView>(stores, "verifyStoresAndCerts");
+                        verify.SelectedNode = verify.Nodes[0];
+                        Later(stores, "removeVerifyStoreButton");
+                        return true;
+                    },
+                    () => ObreTorSettings.Answer("удалить данное хранилище", DialogResult.Yes),
+                    () =>
+                    {
+                        if (Gui.Control<TreeView>(stores, "verifyStoresAndCerts").Nodes.Count != 0) return false;
+                        Later(stores, "nextButton2");
+                        return true;
+                    },
+                    () => ObreTorSettings.Answer("Не выбрано ни одно хранилище", DialogResult.OK),
+                    () =>
+                    {
+                        Assert.Equal(1, tabs.SelectedIndex);
+                        return Gui.Close(stores);
+                    },
+                    () =>
+                    {
+                        if (Gui.Find<StoreConfigurationForm>() != null) return false;
+                        Gui.Click(Gui.Find<ContextMenuHandlerConfiguration>(), "button5");
+                        return true;
+                    });
             }
         }
     }
