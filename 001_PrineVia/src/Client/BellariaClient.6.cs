@@ -316,7 +316,7 @@ namespace PrineVia.Client
             if (String.IsNullOrEmpty(dataFilename))
                 data = new MemoryStream(new byte[]{ 0 });
             else
-                data = new FileStream(dataFilename, FileMode.Open);
+                data = new FileStream(dataFilename, FileMode.Open, FileAccess.Read);
             using (data)
             {
                 byte[] signature = String.IsNullOrEmpty(signatureFilename)?null:File.ReadAllBytes(signatureFilename);

@@ -187,7 +187,7 @@ namespace PrineVia.Client
         {
             // FileMode.Open throws if the file does not exist, and the file stays open until the
             // encrypted bytes have been read in full.
-            using (var fileStream = new FileStream(dataFilename, FileMode.Open))
+            using (var fileStream = new FileStream(dataFilename, FileMode.Open, FileAccess.Read))
             {
                 return StreamToByteArray(EncryptStream(fileStream, senderCertId, recipientsCertIds));
             }
@@ -201,9 +201,9 @@ namespace PrineVia.Client
         /// <param name="recipientsCertIds">IDs of the recipients' certificates</param>
         public Stream EncryptStream(string dataFilename, string senderCertId, string[] recipientsCertIds)
         {
-            // This FileStream is not disposed here, so it stays open as long as EncryptStream or
-            // the caller keeps it.
-            return EncryptStream(new FileStream(dataFilename, FileMode.Open), senderCertId, recipientsCertIds);
+            // The whole file has been sent when EncryptStream returns, so it is closed here.
+            using (var fileStream = new FileStream(dataFilename, FileMode.Open, FileAccess.Read))
+                return EncryptStream(fileStream, senderCertId, recipientsCertIds);
         }
    }
 }

@@ -74,7 +74,7 @@ namespace PrineVia.Client
         {
             // FileMode.Open throws if the file does not exist. The file is read to the end and
             // closed before the byte array is returned.
-            using (FileStream srcFileStream = new FileStream(fileName, FileMode.Open))
+            using (FileStream srcFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 return Decrypt(srcFileStream, recipientCertId);
         }
         /// <summary>

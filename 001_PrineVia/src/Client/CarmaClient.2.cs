@@ -138,8 +138,10 @@ namespace PrineVia.Client
                     {
                         CheckVersion();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        error = ex.Message;
+                        return false;
                     }
                 }
 

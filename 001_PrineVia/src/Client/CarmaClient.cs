@@ -230,7 +230,7 @@ namespace PrineVia.Client
                 {
                     if (!string.IsNullOrEmpty(t))
                     {
-                        string[] tknkv = t.Split(new[] { '=' });
+                        string[] tknkv = t.Split(new[] { '=' }, 2);
                         string key = tknkv[0];
                         string val = tknkv[1];
                         if (key == "SERVER")

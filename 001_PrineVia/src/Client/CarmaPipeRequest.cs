@@ -62,10 +62,12 @@ namespace PrineVia.Client
         {
             var protocolString = "pipe://";
             var lowerUrl = url.ToLowerInvariant();
+            // Only the scheme and the server name are case-insensitive; the pipe name and the local
+            // path keep their case.
             if (lowerUrl.StartsWith(protocolString))
-                lowerUrl = lowerUrl.Substring(protocolString.Length);
-            var urlParts = lowerUrl.Split('/');
-            serverName = urlParts[0];
+                url = url.Substring(protocolString.Length);
+            var urlParts = url.Split('/');
+            serverName = urlParts[0].ToLowerInvariant();
             if (urlParts.Length > 1)
                 pipeName = urlParts[1];
             if (urlParts.Length > 2)
@@ -112,11 +114,17 @@ namespace PrineVia.Client
             //закрываем запрос, что бы не клал сервер
             requestStream.CloseStream();           
 
-            // The first read must contain the complete header block, ending with an empty line.
-            // Without it, IndexOf returns -1 and Substring throws.
+            // Reads go on until the complete header block, ending with an empty line, is in the
+            // buffer; the server may send it in several parts.
             byte[] receivedData = new byte[ioBufferSize];
             //читаем первую порцию с запасом, что бы проверить что в заголовке
             int bytesRead = pipeClient.Read(receivedData, 0, ioBufferSize);
+            int partRead = bytesRead;
+            while (partRead > 0 && bytesRead < ioBufferSize && Encoding.UTF8.GetString(receivedData, 0, bytesRead).IndexOf("\r\n\r\n") == -1)
+            {
+                partRead = pipeClient.Read(receivedData, bytesRead, ioBufferSize - bytesRead);
+                bytesRead += partRead;
+            }
 
             //Извлекаем полученные заголовки
             var responseStr = Encoding.UTF8.GetString(receivedData);

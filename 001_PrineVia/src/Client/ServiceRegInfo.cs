@@ -84,7 +84,7 @@ namespace PrineVia.Client
 
         public static ServiceRegInfo Deserialize(byte[] dataBytes)
         {
-            var jsonString = Encoding.UTF8.GetString(dataBytes);
+            var jsonString = Encoding.UTF8.GetString(dataBytes).TrimEnd('\0');
             return jsonSerializer.Deserialize<ServiceRegInfo>(jsonString);
         }
 
@@ -109,7 +109,7 @@ namespace PrineVia.Client
 
         /// <summary>
         /// Always reads exactly MMF_OBJECT_SIZE (65536) bytes, so the mapping must be at least that
-        /// large. Bytes after the JSON are decoded together with it.
+        /// large. Zero bytes after the JSON are trimmed by Deserialize.
         /// </summary>
         private static ServiceRegInfo _Load(string mmfObjectFullPath)
         {

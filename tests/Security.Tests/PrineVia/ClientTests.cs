@@ -1,11 +1,16 @@
 // Jobs of 001_PrineVia's client against the stand-in crypto service.
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.IO.Compression;
+using System.IO.MemoryMappedFiles;
+using System.IO.Pipes;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using PrineVia;
 using PrineVia.Client;
 using PrineVia.PKI;
@@ -92,6 +97,29 @@ namespace Security.Tests.PrineVia
             Assert.False(info.IsAttached);
             Assert.True(c.GetSignInfo(attached).Single().IsAttached);
             Assert.Equal(data, c.GetSignedData(attached));
+        }
+
+        // A data file another program holds open for reading is read as well, and EncryptStream lets it go again.
+        [Fact]
+        public void Data_file_held_open_by_a_reader_is_read_and_released()
+        {
+            var c = Http();
+            var file = WriteTemp("held.txt", data);
+            var signature = WriteTemp("held.txt.sig", c.Sign2(data, null, fx.Alice.CertId, CertInclude.OnlyEndCert, false));
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(fx.Alice.CertId, c.GetSignInfo(file, signature).Single().SignCert.CertId);
+                var encrypted = WriteTemp("held.txt.enc", c.Encrypt(file, fx.Alice.CertId, new[] { fx.Bob.CertId }));
+                using (new FileStream(encrypted, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.Equal(data, c.Decrypt(encrypted, fx.Bob.CertId));
+            }
+            using (var encrypted = new MemoryStream())
+            {
+                using (var result = c.EncryptStream(file, fx.Alice.CertId, new[] { fx.Bob.CertId }))
+                    result.CopyTo(encrypted);
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+                Assert.Equal(data, c.Decrypt(encrypted.ToArray(), fx.Bob.CertId));
+            }
         }
 
         string WriteTemp(string name, byte[] content)
@@ -212,6 +240,83 @@ namespace Security.Tests.PrineVia
 
             var down = new BellariaHttpClient(fx.HttpUrl + "/missing");
             Assert.Contains("404", Assert.Throws<Exception>(() => down.Init("")).Message);
+        }
+
+        // The service's registration (shared memory "carma": JSON, then zero bytes up to 64 KB) moves a client
+        // given a bare local address to the registered HTTP point.
+        [Fact]
+        public void Registration_in_shared_memory_gives_the_local_http_point()
+        {
+            var json = Encoding.UTF8.GetBytes("{\"version\":1,\"connectionPoints\":[{\"protocol\":\"http\",\"url\":\"" + fx.HttpUrl + "\",\"accessToken\":\"\"}]}");
+            using (var mmf = MemoryMappedFile.CreateNew(@"Global\carma", 65536))
+            {
+                using (var view = mmf.CreateViewStream())
+                    view.Write(json, 0, json.Length);
+                var c = new BellariaHttpClient("http://127.0.0.1/");
+                c.Init("CLIENT_ID=tests");
+                Assert.Equal(fx.HttpUrl + "/", c.UrlAddress);
+            }
+        }
+
+        // A pipe service of its own, for replies the stand-in does not give: one request per connection, each
+        // answered with the next reply, its header block in two writes. Gives the request lines it got.
+        // As the service does, it opens the next pipe instance before closing the current one.
+        static Task<List<string>> ServePipe(string name, params string[] replies)
+        {
+            Func<NamedPipeServerStream> open = () => new NamedPipeServerStream(name, PipeDirection.InOut,
+                NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            return Task.Run(() =>
+            {
+                var lines = new List<string>();
+                var next = open();
+                foreach (var reply in replies)
+                {
+                    next.WaitForConnection();
+                    var pipe = next;
+                    next = open();
+                    using (pipe)
+                    {
+                        var head = new List<byte>();
+                        while (!Encoding.ASCII.GetString(head.ToArray()).EndsWith("\r\n\r\n") && pipe.IsConnected)
+                            head.Add((byte)pipe.ReadByte());
+                        var request = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.None);
+                        for (int i = int.Parse(request.First(l => l.StartsWith("Content-Length")).Split(':')[1]); i > 0; i--)
+                            pipe.ReadByte();
+                        lines.Add(request[0]);
+                        var body = Encoding.UTF8.GetBytes(reply);
+                        var part = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n");
+                        pipe.Write(part, 0, part.Length);
+                        pipe.Flush();
+                        Thread.Sleep(200);
+                        var rest = Encoding.ASCII.GetBytes("\r\n").Concat(body).ToArray();
+                        pipe.Write(rest, 0, rest.Length);
+                        pipe.Flush();
+                    }
+                }
+                next.Dispose();
+                return lines;
+            });
+        }
+
+        // Over the pipe: the pipe name and local path keep their case, a header block in two parts is read,
+        // and a service older than the client's minimum version fails the version-checking ping.
+        [Fact]
+        public async Task Pipe_keeps_url_case_reads_split_headers_and_ping_reports_old_version()
+        {
+            var name = "SecTest" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var served = ServePipe(name, "{\"errorCode\":0}", "{\"errorCode\":0,\"carmaVersion\":\"56.0.1\"}");
+            try
+            {
+                string error;
+                Assert.False(new BellariaPipeClient("pipe://localhost/" + name + "/Api?Doc=A").PingService(true, out error));
+                Assert.Contains("(56.0.1)", error);
+                Assert.Same(served, await Task.WhenAny(served, Task.Delay(10000)));
+                Assert.Equal(new[] { "POST /Api?Doc=A HTTP/1.0", "GET /Api?Doc=A HTTP/1.0" }, await served);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + name));
+            }
         }
 
         // Streamed requests over the pipe: several chunks joined by streamId, replies larger than
