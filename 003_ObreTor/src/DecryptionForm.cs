@@ -381,6 +381,7 @@ namespace ObreTor
                 if (bThrowOuterExceptions) throw err;
                 return;
             }
+            bool bResultFileIsNew = false;
             try
             {
                 List<String> recipients = GetRecipients(strFileName, appConfig, true, false);
@@ -409,6 +410,7 @@ namespace ObreTor
                     index++;
                 }
                 strResultFileName = strTempResultFileName;
+                bResultFileIsNew = true;
                 // Decrypt2 is given only the copy's path, so the container is copied to the result
                 // name first and must not stay read-only.
                 File.Copy(strFileName, strResultFileName);
@@ -434,9 +436,10 @@ namespace ObreTor
                 {
                     MessageBoxEx.Show(string.Format("Не удалось расшифровать зашифрованный контейнер {0} с указанными параметрами!\r\nСообщение об ошибке: {1}", strFileName, errMessage), "Ошибка расшифрования", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-                // An IOException leaves the file at strResultFileName in place; any other failure
-                // deletes it, and errors from that delete are ignored.
-                if (!(err is System.IO.IOException))
+                // An IOException, or a failure before the free name was picked, leaves the file at
+                // strResultFileName in place; any other failure deletes it, and errors from that
+                // delete are ignored.
+                if (!(err is System.IO.IOException) && bResultFileIsNew)
                 {
                     try
                     {
@@ -602,7 +605,7 @@ namespace ObreTor
                 browseResultFolderButton.Enabled = false;
             }
 
-			if(bSilentMode)
+			if(this.bSilentMode)
 			{
 				bSaveFolderToProfile = false;
 				if(strResultFileName == "")
@@ -701,9 +704,24 @@ namespace ObreTor
 				if(MessageBoxEx.Show("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + err.Message + ".\r\nЖелаете, чтобы расшифрованный файл был все равно сохранен под данным именем?",
                     "Сохранение расшифрованного файла", MessageBoxButtons.YesNo, MessageBoxIcon.None) == DialogResult.Yes)
 				{
-                    File.Delete(decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
-                    File.Copy(strFileName, decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
-
+					try
+					{
+						// Deleting the container itself would lose it, so its own name is refused.
+						if (string.Compare(Path.GetFullPath(strFileName), Path.GetFullPath(decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text), true) == 0)
+							throw new System.IO.IOException("Имя расшифрованного файла совпадает с именем зашифрованного контейнера");
+						File.Delete(decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
+						File.Copy(strFileName, decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
+					}
+					catch (System.Exception err2)
+					{
+						MessageBoxEx.Show("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + err2.Message, "Сохранение расшифрованного файла");
+						bShowDialogOnError = true;
+						decFileName.ReadOnly = false;
+						decFileFolder.ReadOnly = false;
+						decFileMask.ReadOnly = false;
+						browseResultFolderButton.Enabled = true;
+						return;
+					}
 				}
 				else
 				{
@@ -917,6 +935,7 @@ namespace ObreTor
 								return false;
 							}
 							Close();
+							return false;
 						}
 						else
 							return false;
@@ -935,6 +954,7 @@ namespace ObreTor
 							return false;
 						}
 						Close();
+						return false;
 					}
 					else
 						return false;

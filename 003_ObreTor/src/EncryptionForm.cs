@@ -532,13 +532,13 @@ namespace ObreTor
 			// "recipientCertId1".."recipientCertIdN". With two recipients the dictionary holds
 			// recipientsCount=2, recipientCertId1 and recipientCertId2.
 			object strKeyName = "recipientsCount";
-			object strKeyValue = currentProfileConfig.encryptionParams.strRecepientCertificatesList.Count;
+			object strKeyValue = strNewRecepientCertificatesList.Count;
 			RecepientsCertificates.Add(ref strKeyName, ref strKeyValue);
 
-			for (int k = 0; k < currentProfileConfig.encryptionParams.strRecepientCertificatesList.Count; k++)
+			for (int k = 0; k < strNewRecepientCertificatesList.Count; k++)
 			{
 				strKeyName = "recipientCertId" + System.Convert.ToString(k + 1);
-				strKeyValue = currentProfileConfig.encryptionParams.strRecepientCertificatesList[k];
+				strKeyValue = strNewRecepientCertificatesList[k];
 				RecepientsCertificates.Add(ref strKeyName, ref strKeyValue);
 			}
 
@@ -558,6 +558,7 @@ namespace ObreTor
 					}
 					else
 					{
+						System.IO.File.Delete(strUserCertFileName);
 						bShowDialogOnError = true;
 						encFileName.ReadOnly = false;
 						encFileFolder.ReadOnly = false;
@@ -898,6 +899,7 @@ namespace ObreTor
 				ref this.recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
 
 			this.selectedRecepientsCertificatesTree.Nodes.Clear();
+			this.strNewRecepientCertificatesList.Clear();
 			if (this.selectedRecepientsCertificatesTree.Nodes.Count == 0)
 			{
 				SetSelectedRecepientCertListFromProfile();
@@ -1104,6 +1106,8 @@ namespace ObreTor
 							string tempRecepientId = "";
 							EncryptionMasterTreeHandler.ApplyCertIdFromProfile(ref tempRecepientId,
 								ref this.recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
+							this.selectedRecepientsCertificatesTree.Nodes.Clear();
+							this.strNewRecepientCertificatesList.Clear();
 							SetSelectedRecepientCertListFromProfile();
 
 							// No restores the profile's recipients and lets the move go ahead.
@@ -1434,8 +1438,12 @@ namespace ObreTor
 				encFileMask.AppendText(".");
 				encFileMask.AppendText(tempStr);
 			}
-			// Every edit of the extension overwrites any file name the user typed.
-			encFileName.Text = strFileName.Substring(strFileName.LastIndexOf("\\")+1) + encFileMask.Text;
+			// Every edit of the extension overwrites any file name the user typed, unless the
+			// caller gave the result name.
+			if (strResultFileName == "")
+			{
+				encFileName.Text = strFileName.Substring(strFileName.LastIndexOf("\\")+1) + encFileMask.Text;
+			}
 		}
 
 		private void browseResultFolderButton_Click(object sender, EventArgs e)

@@ -87,12 +87,8 @@ namespace ObreTor
 
                 //имя файла для подписи
                 string strFileNameForSign = "";
-                if (strFileName.LastIndexOf(".") != -1)
-                {
-                    // Name after the last backslash, taken only when the path contains a dot, e.g.
-                    // "b.txt".
-                    strFileNameForSign = strFileName.Substring(strFileName.LastIndexOf("\\") + 1);
-                }
+                // Name after the last backslash, e.g. "b.txt" (or "b" for a name without a dot).
+                strFileNameForSign = strFileName.Substring(strFileName.LastIndexOf("\\") + 1);
 
                 //расширение файла подписи
                 string strSignFileExtension = "";
@@ -291,6 +287,12 @@ namespace ObreTor
                         //удалить файл в котором сформировался мастером расшифровывания 
                         System.IO.File.Delete(MastorForDecr.strResultFileName);
                     }
+                    else
+                    {
+                        // The check could not be done: the decrypted file is removed and failure returned.
+                        System.IO.File.Delete(MastorForDecr.strResultFileName);
+                        return false;
+                    }
                 }
                 catch(System.Runtime.InteropServices.COMException ex)
                 {
@@ -306,7 +308,7 @@ namespace ObreTor
                     }
                     return false;
                 }
-                // Reached whenever Verify returned without a COMException.
+                // Reached when Verify returned true.
                 return true;
                 }
                 else

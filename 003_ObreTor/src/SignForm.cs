@@ -334,6 +334,7 @@ namespace ObreTor
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
             }
@@ -634,12 +635,7 @@ namespace ObreTor
                     if (dialogResult == DialogResult.Yes)
                     {
                         currentProfileConfig.signatureParams.bUseAttachedSignature = attachedSignatureCheckbox.Checked;
-                        // The Base64 choice reaches the profile only while bSaveFolderToProfile is
-                        // still true.
-                        if (bSaveFolderToProfile)
-                        {
-                            currentProfileConfig.signatureParams.bUseBase64 = base64CheckBox.Checked;
-                        }
+                        currentProfileConfig.signatureParams.bUseBase64 = base64CheckBox.Checked;
                         bProfileWasChanged = true;
                     }
                     else

@@ -314,6 +314,9 @@ namespace ObreTor
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.closeButton;
+            // No dialog result on the button (setting CancelButton may give it Cancel): button1_Click closes the
+            // form itself, and keeps it open while no signature is chosen in selection mode.
+            this.closeButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.ClientSize = new System.Drawing.Size(594, 437);
             this.Controls.Add(this.extractFileButton);
             this.Controls.Add(this.closeButton);

@@ -107,6 +107,58 @@ namespace Security.Tests.ObreTor
             File.Delete(inTemp);
         }
 
+        // A .dcl whose result name is taken by a file of the user's: cancelling the recipient choice leaves that file.
+        [Fact]
+        public void Dcl_RecipientChoiceCancelled_KeepsTheFileOfThatName()
+        {
+            string dcl = settings.Container("memo.txt.dcl", "x", service.Alice, service.Bob);
+            string mine = settings.Doc("memo.txt", "мой файл");
+            Gui.Run(() => Main(dcl),
+                () => { var choose = Gui.Find<ChooseRecipientForm>(); return choose != null && choose.Visible && Press(choose, "cancelButton"); },
+                () => Answer("Операция отменена", DialogResult.OK));
+            Assert.Equal("мой файл", File.ReadAllText(mine));
+        }
+
+        // The file page: No to a name without the container's extension decrypts nothing; Yes to saving over the
+        // container's own name gives a message and keeps the container.
+        [Fact]
+        public void FilePage_NoToExtension_And_ContainersOwnName()
+        {
+            string bin = settings.Container("data.bin", "x", service.Alice);
+            DecryptionForm form = null;
+            Gui.Run(() => Main("MethodName:Decrypt", "FileName:" + Win(bin)),
+                () => Answer("не соответствует расширению", DialogResult.Yes),
+                () => (form = Gui.Find<DecryptionForm>()) != null && form.Visible,
+                () => { Select(Field<TreeView>(form, "certificatesTree"), service.Alice.CertId); return Press(form, "button4"); },
+                () => { Field<TextBox>(form, "decFileName").Text = "data.txt"; return Press(form, "button17"); },
+                () => Answer("не найдено в имени", DialogResult.No));
+            Assert.False(File.Exists(Path.Combine(settings.Dir, "data.txt")));
+
+            string enc = settings.Container("own.txt.enc", "y", service.Alice);
+            byte[] container = File.ReadAllBytes(enc);
+            Gui.Run(() => Main("MethodName:Decrypt", "FileName:" + Win(enc)),
+                () => (form = Gui.Find<DecryptionForm>()) != null && form.Visible,
+                () => { Select(Field<TreeView>(form, "certificatesTree"), service.Alice.CertId); return Press(form, "button4"); },
+                () => { Field<TextBox>(form, "decFileName").Text = "own.txt.enc"; return Press(form, "button17"); },
+                () => Answer("все равно сохранен", DialogResult.Yes),
+                () => Answer("совпадает с именем зашифрованного контейнера", DialogResult.OK),
+                () => Gui.Close(form));
+            Assert.Equal(container, File.ReadAllBytes(enc));
+        }
+
+        // DecryptAndVerify (silent) on a container with no key here opens the wizard; once the user closes it, the
+        // job ends.
+        [Fact]
+        public void DecryptAndVerify_NoKeyHere_WizardClosed_EndsThere()
+        {
+            int alice = settings.Profile(ProfileConfiguration.ProfileTypes.DecryptProfile, "Алиса", p => p.decryptionParams.strUserCert = service.Alice.CertId);
+            settings.Settings($"default_sign_profile=\"2\" default_encrypt_profile=\"3\" default_decrypt_profile=\"{alice}\"");
+            string enc = settings.Container("carol.txt.enc", "x", service.Carol);
+            DecryptionForm form = null;
+            Gui.Run(() => Main("MethodName:DecryptAndVerify", "FileName:" + Win(enc)),
+                () => (form = Gui.Find<DecryptionForm>()) != null && form.Visible && Gui.Close(form));
+        }
+
         // stubs/Shell first on PATH, reporting to a fresh log.
         string UseShellStub()
         {

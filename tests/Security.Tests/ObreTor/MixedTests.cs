@@ -54,6 +54,36 @@ namespace Security.Tests.ObreTor
             Assert.Empty(Directory.GetFiles(Path.GetTempPath()).Except(before).Where(f => File.ReadAllText(f).Contains("Приказ")));
         }
 
+        // DecryptAndVerify on a container whose signer's certificate is in no store: the message, false, and no
+        // decrypted file left behind.
+        [Fact]
+        public void DecryptAndVerify_SignerInNoStore_ReturnsFalse_LeavesNoFile()
+        {
+            var settings = new ObreTorSettings(service);
+            int decrypt = settings.Profile(ProfileConfiguration.ProfileTypes.DecryptProfile, "Алиса", p => p.decryptionParams.strUserCert = service.Alice.CertId);
+            settings.Settings($"default_sign_profile=\"2\" default_encrypt_profile=\"3\" default_decrypt_profile=\"{decrypt}\"");
+            // Dave signs (no certificate in the signature) from a store made just for it, then it is removed.
+            string enc = settings.Doc("dave.txt.sig.enc", "Письмо Дейва");
+            string store = Directory.CreateDirectory(Path.Combine(service.StoreRoot, "sscu", "Dave" + System.Guid.NewGuid().ToString("N"))).FullName;
+            File.Copy(Path.Combine(service.WorkDir, "certs", "dave-nopass.pfx"), Path.Combine(store, "dave.pfx"));
+            var crypto = settings.Crypto();
+            crypto.Sign2(enc, enc, service.Dave.CertId, 1, 0, "", "", 0, 0);
+            Directory.Delete(store, true);
+            var recipients = new Scripting.DictionaryClass();
+            object key = "recipientsCount", value = 1;
+            recipients.Add(ref key, ref value);
+            key = "recipientCertId1"; value = service.Alice.CertId;
+            recipients.Add(ref key, ref value);
+            crypto.EncryptMulty(enc, service.Alice.CertId, recipients, 0);
+
+            var before = Directory.GetFiles(Path.GetTempPath()).ToList();
+            bool verified = true;
+            Gui.Run(() => verified = MixedOperations.DecryptAndVerifyFile(Win(enc), false, false),
+                () => Answer("сертификат подписанта отсутствует", DialogResult.OK));
+            Assert.False(verified);
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath()).Except(before).Where(f => File.ReadAllText(f).Contains("Письмо Дейва")));
+        }
+
         static IEnumerable<string> Texts(Control control)
         {
             IEnumerable<string> own = new[] { control.Text };

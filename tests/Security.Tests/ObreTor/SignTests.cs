@@ -165,6 +165,20 @@ namespace Security.Tests.ObreTor
             Assert.Equal(1, coSigners("SignInfo2"));
         }
 
+        // CoSign: the results window closed without a signature chosen: nothing is signed and nothing more is asked.
+        [Fact]
+        public void CoSign_ResultsClosedWithoutChoice_SignsNothing()
+        {
+            var settings = new ObreTorSettings(service);
+            string sig = settings.Doc("doc.txt.sig", "Счёт № 13");
+            crypto.Sign2(sig, sig, service.Alice.CertId, 1, 2, "", "", 0, 0);
+            byte[] before = File.ReadAllBytes(sig);
+            Wizard(new[] { "MethodName:CoSign", "FileName:" + Win(sig) }, ChooseAlice(),
+                () => Answer("заверяющей подписи необходимо", DialogResult.OK),
+                () => { var result = Gui.Find("SignatureVerificationResultForm"); return result != null && result.Visible && Gui.Close(result); });
+            Assert.Equal(before, File.ReadAllBytes(sig));
+        }
+
         // Job 5: Next with no certificate, and Finish with an empty result name: the form's message, and the
         // wizard stays on its page with nothing written.
         [Fact]

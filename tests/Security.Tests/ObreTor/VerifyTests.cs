@@ -164,7 +164,8 @@ namespace Security.Tests.ObreTor
         }
 
         // A detached signature opened alone is checked against the file beside it named without ".sig"; in the co-sign
-        // selection mode the signer whose detail line is chosen is the index returned.
+        // selection mode "Готово" with nothing chosen warns and keeps the window, and the signer whose detail line is
+        // chosen is the index returned.
         [Fact]
         public void DetachedOpenedAlone_UsesTheDataFileBesideIt_AndSelectionReturnsTheSignerIndex()
         {
@@ -180,7 +181,15 @@ namespace Security.Tests.ObreTor
             Gui.Run(() => verify.GetType().GetMethod("Verify").Invoke(verify, args), () =>
             {
                 var form = Result();
-                if (form == null) return false;
+                if (form == null || !form.Visible) return false;
+                Tree(form).SelectedNode = null;
+                return Press(form, "closeButton");
+            },
+            () => Answer("Не выбрана подпись", DialogResult.OK),
+            () =>
+            {
+                var form = Result();
+                if (form == null || !form.Visible) return false;
                 var tree = Tree(form);
                 tree.SelectedNode = tree.Nodes[1].Nodes[0];
                 Gui.Click(form, "closeButton");
