@@ -66,15 +66,9 @@ namespace Security.Tests.ObreTor
             string enc = settings.Doc("dave.txt.sig.enc", "Письмо Дейва");
             string store = Directory.CreateDirectory(Path.Combine(service.StoreRoot, "sscu", "Dave" + System.Guid.NewGuid().ToString("N"))).FullName;
             File.Copy(Path.Combine(service.WorkDir, "certs", "dave-nopass.pfx"), Path.Combine(store, "dave.pfx"));
-            var crypto = settings.Crypto();
-            crypto.Sign2(enc, enc, service.Dave.CertId, 1, 0, "", "", 0, 0);
+            settings.Crypto().Sign2(enc, enc, service.Dave.CertId, 1, 0, "", "", 0, 0);
             Directory.Delete(store, true);
-            var recipients = new Scripting.DictionaryClass();
-            object key = "recipientsCount", value = 1;
-            recipients.Add(ref key, ref value);
-            key = "recipientCertId1"; value = service.Alice.CertId;
-            recipients.Add(ref key, ref value);
-            crypto.EncryptMulty(enc, service.Alice.CertId, recipients, 0);
+            settings.Encrypt(enc, service.Alice);
 
             var before = Directory.GetFiles(Path.GetTempPath()).ToList();
             bool verified = true;

@@ -101,7 +101,12 @@ namespace Security.Tests.ObreTor
         /// <summary>A file with the given text, encrypted in place by Alice to the recipients (DER).</summary>
         public string Container(string name, string text, params TestCert[] recipients)
         {
-            string file = Doc(name, text);
+            return Encrypt(Doc(name, text), recipients);
+        }
+
+        /// <summary>The file encrypted in place by Alice to the recipients (DER).</summary>
+        public string Encrypt(string file, params TestCert[] recipients)
+        {
             var list = new DictionaryClass();
             object key = "recipientsCount", value = recipients.Length;
             list.Add(ref key, ref value);

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -30,6 +31,30 @@ namespace Security.Tests.ObreTor
             form.BeginInvoke((MethodInvoker)(() => Gui.Click(form, button)));
         }
 
+        // ObreTor's settings window opens the store window; the steps run there, and once it is closed the
+        // settings are kept with "Готово".
+        private static void RunStores(params Func<bool>[] steps)
+        {
+            Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"), new Func<bool>[]
+                {
+                    () =>
+                    {
+                        var settings = Gui.Find<ContextMenuHandlerConfiguration>();
+                        if (settings == null) return false;
+                        Later(settings, "storeSelection");
+                        return true;
+                    }
+                }.Concat(steps).Concat(new Func<bool>[]
+                {
+                    () =>
+                    {
+                        if (Gui.Find<StoreConfigurationForm>() != null) return false;
+                        Gui.Click(Gui.Find<ContextMenuHandlerConfiguration>(), "button5");
+                        return true;
+                    }
+                }).ToArray());
+        }
+
         [Fact]
         public void StoresAreAddedMarkedRemovedResetAndSaved()
         {
@@ -43,14 +68,7 @@ namespace Security.Tests.ObreTor
             {
                 StoreConfigurationForm stores = null;
                 TreeView user = null;
-                Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"),
-                    () =>
-                    {
-                        var settings = Gui.Find<ContextMenuHandlerConfiguration>();
-                        if (settings == null) return false;
-                        Later(settings, "storeSelection");
-                        return true;
-                    },
+                RunStores(
                     () =>
                     {
                         if ((stores = Gui.Find<StoreConfigurationForm>()) == null) return false;
@@ -139,12 +157,6 @@ namespace Security.Tests.ObreTor
                         Assert.Equal(new[] { "sscu:My", "sscu:Root" }, user.Nodes.Cast<TreeNode>().Select(n => n.Text));
                         Gui.Click(stores, "nextButton1");
                         return true;
-                    },
-                    () =>
-                    {
-                        if (Gui.Find<StoreConfigurationForm>() != null) return false;
-                        Gui.Click(Gui.Find<ContextMenuHandlerConfiguration>(), "button5");
-                        return true;
                     });
 
                 var saved = XDocument.Load(env.SettingsFile).Root;
@@ -162,14 +174,7 @@ namespace Security.Tests.ObreTor
                 File.WriteAllText(env.SettingsFile, File.ReadAllText(env.SettingsFile).Replace("<verify_cert_store_address store0=\"sscu:My\"/>", "<verify_cert_store_address/>"));
                 StoreConfigurationForm stores = null;
                 TabControl tabs = null;
-                Gui.Run(() => ObreTorSettings.Main("MethodName:Settings"),
-                    () =>
-                    {
-                        var settings = Gui.Find<ContextMenuHandlerConfiguration>();
-                        if (settings == null) return false;
-                        Later(settings, "storeSelection");
-                        return true;
-                    },
+                RunStores(
                     () =>
                     {
                         if ((stores = Gui.Find<StoreConfigurationForm>()) == null) return false;
@@ -195,12 +200,6 @@ namespace Security.Tests.ObreTor
                     {
                         Assert.Equal(1, tabs.SelectedIndex);
                         return Gui.Close(stores);
-                    },
-                    () =>
-                    {
-                        if (Gui.Find<StoreConfigurationForm>() != null) return false;
-                        Gui.Click(Gui.Find<ContextMenuHandlerConfiguration>(), "button5");
-                        return true;
                     });
             }
         }
