@@ -62,14 +62,13 @@ namespace PrineVia.Client
         {
             var protocolString = "pipe://";
             var lowerUrl = url.ToLowerInvariant();
-            // Only the scheme and the server name are case-insensitive; the pipe name and the local
-            // path keep their case.
+            // The scheme, server and pipe names ignore case; the local path keeps its case.
             if (lowerUrl.StartsWith(protocolString))
                 url = url.Substring(protocolString.Length);
             var urlParts = url.Split('/');
             serverName = urlParts[0].ToLowerInvariant();
             if (urlParts.Length > 1)
-                pipeName = urlParts[1];
+                pipeName = urlParts[1].ToLowerInvariant();
             if (urlParts.Length > 2)
                 localUrl = string.Join("/", urlParts.Skip(2));
             

@@ -304,7 +304,7 @@ namespace Security.Tests.PrineVia
         public async Task Pipe_keeps_url_case_reads_split_headers_and_ping_reports_old_version()
         {
             var name = "SecTest" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            var served = ServePipe(name, "{\"errorCode\":0}", "{\"errorCode\":0,\"carmaVersion\":\"56.0.1\"}");
+            var served = ServePipe(name.ToLowerInvariant(), "{\"errorCode\":0}", "{\"errorCode\":0,\"carmaVersion\":\"56.0.1\"}");
             try
             {
                 string error;
@@ -315,7 +315,7 @@ namespace Security.Tests.PrineVia
             }
             finally
             {
-                File.Delete(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + name));
+                File.Delete(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + name.ToLowerInvariant()));
             }
         }
 
