@@ -1,4 +1,4 @@
-// Stand-in for the crypto service (BrirariaCryptoSvc) that 002_RalraNor configures and 001_PrineVia's
+// Stand-in for the crypto service (BrirariaCryptoSvc) that RalraNor configures and PrineVia's
 // client calls: start-up, settings and listeners.
 // Usage: CryptoService.exe [storeRoot] [settingsFile]
 //   storeRoot    folder of the certificate stores <root>/<location>/<name>/ (default <ApplicationData>/CARMA/Stores)

@@ -1,5 +1,5 @@
 // Stand-in for the crypto service's request processing: the JSON (+ \0 + data) requests of
-// 001_PrineVia's client (BellariaClient.GetRequestObj and its callers), streamed chunks, and errorCode replies.
+// PrineVia's client (BellariaClient.GetRequestObj and its callers), streamed chunks, and errorCode replies.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the crypto service's reading of the settings file RalraNor writes
-// (UTF-16 INI, section [Service settings]; see 002_RalraNor/src/ConfigFileParser.cs).
+// (UTF-16 INI, section [Service settings]; see RalraNor/src/ConfigFileParser.cs).
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Jobs of 001_PrineVia's client against the stand-in crypto service.
+// Jobs of PrineVia's client against the stand-in crypto service.
 using System;
 using System.IO;
 using System.Collections.Generic;
