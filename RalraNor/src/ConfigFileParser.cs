@@ -570,22 +570,22 @@ namespace RalraNor
         //--------------------------------------------
         public decimal GetGeneralTimeout()
         {
-            return (decimal)ConfigFileParser.uiGeneralTimeout;
+            return ConfigFileParser.uiGeneralTimeout;
         }
         //--------------------------------------------
         public decimal GetCRLTimeout()
         {
-            return (decimal)ConfigFileParser.uiCRLTimeout;
+            return ConfigFileParser.uiCRLTimeout;
         }
         //--------------------------------------------
         public decimal GetOCSPTimeout()
         {
-            return (decimal)ConfigFileParser.uiOCSPTimeout;
+            return ConfigFileParser.uiOCSPTimeout;
         }
         //--------------------------------------------
         public decimal GetTSPTimeout()
         {
-            return (decimal)ConfigFileParser.uiTSPTimeout;
+            return ConfigFileParser.uiTSPTimeout;
         }
         //--------------------------------------------
         public void AssignShowTrayIcon(bool ShowTrayIcon)
@@ -717,12 +717,12 @@ namespace RalraNor
         //--------------------------------------------
         public decimal GetHttpPort()
         {
-            return (decimal)ConfigFileParser.uiHttpPort;
+            return ConfigFileParser.uiHttpPort;
         }
         //--------------------------------------------
         public decimal GetHttpsPort()
         {
-            return (decimal)ConfigFileParser.uiHttpsPort;
+            return ConfigFileParser.uiHttpsPort;
         }
         //--------------------------------------------
         public bool GetEnableAuth()
@@ -898,7 +898,7 @@ namespace RalraNor
 
                 // Only file names are kept. The text after the last directory separator is cut off,
                 // so "C:\x\mod.dll" gives "mod.dll".
-                result = new List<string>(Directory.GetFiles(modulesDir, "*.dll").ToList().Select(s => s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1)));
+                result = new List<string>(Directory.GetFiles(modulesDir, "*.dll").Select(s => s.Substring(s.LastIndexOf(Path.DirectorySeparatorChar) + 1)));
             }
             return result;
         }
@@ -1243,7 +1243,7 @@ namespace RalraNor
                             // matches the key changes its field. A key repeated in the file takes
                             // its last value. Unknown keys are ignored, and keys missing from the
                             // file keep the defaults set by Clear().
-                            ReadLong(localPair, "LogMode", 0, (int)3, ref ConfigFileParser.uiLogMode);
+                            ReadLong(localPair, "LogMode", 0, 3, ref ConfigFileParser.uiLogMode);
                             ReadString(localPair, "LogFile", ref ConfigFileParser.strLogFileName);
                             ReadBool(localPair, "ShowTrayIcon", ref uiShowTrayIcon);
                             ReadBool(localPair, "IgnoreUnknownRevocationStatus", ref uiIgnoreUnknownRevocationStatus);
@@ -1258,8 +1258,8 @@ namespace RalraNor
                             ReadBool(localPair, "EnableHttps", ref uiEnableHttps);
                             ReadBool(localPair, "EnableDedicatedHttpPort", ref uiEnableDedicatedHttpPort);
                             ReadBool(localPair, "EnableDedicatedHttpsPort", ref uiEnableDedicatedHttpsPort);
-                            ReadLong(localPair, "HttpPort", 0, (int)65535, ref uiHttpPort);
-                            ReadLong(localPair, "HttpsPort", 0, (int)65535, ref uiHttpsPort);
+                            ReadLong(localPair, "HttpPort", 0, 65535, ref uiHttpPort);
+                            ReadLong(localPair, "HttpsPort", 0, 65535, ref uiHttpsPort);
                             ReadBool(localPair, "EnableAuth", ref uiEnableAuth);
                             ReadString(localPair, "AuthUsername", ref strAuthUsername);
                             ReadString(localPair, "AuthPassword", ref strAuthPassword);
@@ -1277,12 +1277,12 @@ namespace RalraNor
                             ReadString(localPair, "ProxyAddress", ref ConfigFileParser.strProxyAddress);
                             // ProxyPort must be at least 1, unlike HttpPort and HttpsPort, which
                             // accept 0.
-                            ReadLong(localPair, "ProxyPort", 1, (int)65535, ref ConfigFileParser.uiProxyPort);
+                            ReadLong(localPair, "ProxyPort", 1, 65535, ref ConfigFileParser.uiProxyPort);
 
                             // ProxyType is reset per row and assigned only when it is non-zero. A
                             // stored value of 0 keeps ProxyTypeNone, which Clear() has set.
                             uint proxyTypeValue = 0;
-                            ReadLong(localPair, "ProxyType", 0, (int)3, ref proxyTypeValue);
+                            ReadLong(localPair, "ProxyType", 0, 3, ref proxyTypeValue);
                             if (proxyTypeValue != 0)
                                 this.proxyType = (ProxyType)proxyTypeValue;
 
@@ -1321,7 +1321,7 @@ namespace RalraNor
                         string[] localPair = pair.Split(new char[] { '=' });
                         if (localPair.Length <= 2)
                         {
-                            ReadLong(localPair, "EncryptionAlg", 0, (int)4, ref ConfigFileParser.uiMod_Spki_EncryptionAlg);
+                            ReadLong(localPair, "EncryptionAlg", 0, 4, ref ConfigFileParser.uiMod_Spki_EncryptionAlg);
                             ReadBool(localPair, "UpdateCrl", ref ConfigFileParser.uiMod_Spki_UpdateCrl);
                             ReadBool(localPair, "LoadAnyProfile", ref ConfigFileParser.uiMod_Spki_LoadAnyProfile);
                             ReadBool(localPair, "UseAIACDP", ref ConfigFileParser.uiMod_Spki_UseAIACDP);
