@@ -806,14 +806,12 @@ namespace RalraNor
             // last ReadLoadAtStartup got registry access. Otherwise the call does nothing.
             if ((!IsService) && (!NonElevatedUser))
             {
-                string key = AutoRunRegPath;
-                RegistryKey localMachine = rootNode;
                 // The Run key is opened for writing and created if missing. Enabling stores the
                 // bitness-specific executable path under strRegistryKeyName, and disabling deletes
                 // that value only if it exists.
-                RegistryKey reg = localMachine.OpenSubKey(key, true);
+                RegistryKey reg = rootNode.OpenSubKey(AutoRunRegPath, true);
                 if (reg == null)
-                    reg = localMachine.CreateSubKey(key);
+                    reg = rootNode.CreateSubKey(AutoRunRegPath);
                 if (value)
                 {
                     reg.SetValue(ConfigFileParser.strRegistryKeyName,
@@ -869,9 +867,7 @@ namespace RalraNor
             {
                 try
                 {
-                    string key = AutoRunRegPath;
-                    RegistryKey localMachine = rootNode;
-                    using (RegistryKey reg = localMachine.OpenSubKey(key, true))
+                    using (RegistryKey reg = rootNode.OpenSubKey(AutoRunRegPath, true))
                         return (reg != null && reg.GetValue(ConfigFileParser.strRegistryKeyName) != null);
                 }
                 catch (System.Security.SecurityException)
