@@ -193,7 +193,7 @@ namespace RalraNor
             ConfigFileParser.uiCertInclude = CertInclude;
         }
         //--------------------------------------------------------
-        public UInt32 GetCertInclue()
+        public UInt32 GetCertInclude()
         {
             return ConfigFileParser.uiCertInclude;
         }
@@ -292,7 +292,7 @@ namespace RalraNor
                 ConfigFileParser.uiAllowRemoteServerStoragesAccess = 0;
         }
         //--------------------------------------------
-        public void AllowRemotePrivateKeyAccessCheckBox(bool AllowRemotePrivateKeyAccess)
+        public void AssignAllowRemotePrivateKeyAccess(bool AllowRemotePrivateKeyAccess)
         {
             if (AllowRemotePrivateKeyAccess)
                 ConfigFileParser.uiAllowRemotePrivateKeyAccess = 1;

@@ -66,7 +66,7 @@ namespace RalraNor
             comboBoxDefaultModule.Text = configParser.GetDefaultModule();
             checkBoxEnableCertMan.Checked = configParser.GetCertManEnabled();
             textBoxCertManUrl.Text = configParser.GetCertManUrl();
-            numericUpDownCertInclude.Value = configParser.GetCertInclue();
+            numericUpDownCertInclude.Value = configParser.GetCertInclude();
             textBoxTSPUrl.Text = configParser.GetTspUrl();
             numericUpDownMod_Spki_EncryptionAlg.Value = configParser.GetMod_Spki_EncryptionAlg();
             checkBoxMod_Spki_UpdateCrl.Checked = configParser.GetMod_Spki_UpdateCrl();
@@ -97,7 +97,7 @@ namespace RalraNor
             configParser.AssignCheckSignCertExpired(checkBoxCheckSignCertExpired.Checked);
             configParser.AssignFullCheckSignCert(checkBoxFullCheckSignCert.Checked);
             configParser.AssignAllowRemoteServerStoragesAccess(checkBoxAllowRemoteServerStoragesAccess.Checked);
-            configParser.AllowRemotePrivateKeyAccessCheckBox(checkBoxAllowRemotePrivateKeyAccess.Checked);
+            configParser.AssignAllowRemotePrivateKeyAccess(checkBoxAllowRemotePrivateKeyAccess.Checked);
             configParser.AssignAllowServicePrivateKeyAccess(checkBoxAllowServicePrivateKeyAccess.Checked);
             configParser.AssignForceCRLDownload(checkBoxForceCRLDownload.Checked);
             configParser.AssignUseOnlyCustomCDPs(checkBoxUseOnlyCustomCDPs.Checked);
