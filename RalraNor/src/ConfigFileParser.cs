@@ -40,7 +40,7 @@ namespace RalraNor
         static UInt32 uiUseOnlyCustomCDPs = 0;	// 0 or 1 // Не использовать CRLDistributionPoint из сертификата
         // вместо этого, использовать CRLDistributionPoin, указанную пользователем
         // создать CustomCRLDistributionPoints и добавить список
-        static UInt32 uiCheckOSCP = 0;			// 0 or 1 // проверять сертификаты на отзыв с помощью OCSP
+        static UInt32 uiCheckOCSP = 0;			// 0 or 1 // проверять сертификаты на отзыв с помощью OCSP
         static UInt32 uiUnloadPFXAfterUsage = 1;
         static UInt32 uiAllowServicePrivateKeyAccess = 0;	// 0 or 1 	разрешить серверу обращаться к
 													// закрытым ключам на локальной машине
@@ -87,7 +87,7 @@ namespace RalraNor
         public List<string> strCustomCDPList = new List<string>(0);
         /*  Свойство : ErrorHandlersList  */
         public List<string> strErrorHandlersList = new List<string>(0);
-        static bool uiLoadAtStartup = false;
+        static bool bLoadAtStartup = false;
         //--------------------------------------------
         //метод устанавливает свойства объекта на значения по умолчанию
         private void Clear()
@@ -101,7 +101,7 @@ namespace RalraNor
             uiAllowRemotePrivateKeyAccess = 0;
             uiForceCRLDownload = 0;
             uiUseOnlyCustomCDPs = 0;
-            uiCheckOSCP = 0;
+            uiCheckOCSP = 0;
             uiAllowServicePrivateKeyAccess = 0;
             strLogFileName = "BrirariaCryptoSvc.log";
             strOCSPFileName = "";
@@ -316,9 +316,9 @@ namespace RalraNor
                 ConfigFileParser.uiUseOnlyCustomCDPs = 0;
         }
         //--------------------------------------------
-        public void AssignUnloadPFXAfterUsage(bool UnloadPXFAfterUsage)
+        public void AssignUnloadPFXAfterUsage(bool UnloadPFXAfterUsage)
         {
-            if (UnloadPXFAfterUsage)
+            if (UnloadPFXAfterUsage)
                 ConfigFileParser.uiUnloadPFXAfterUsage = 1;
             else
                 ConfigFileParser.uiUnloadPFXAfterUsage = 0;
@@ -335,9 +335,9 @@ namespace RalraNor
         public void AssignCheckOCSP(bool CheckOCSP)
         {
             if (CheckOCSP)
-                ConfigFileParser.uiCheckOSCP = 1;
+                ConfigFileParser.uiCheckOCSP = 1;
             else
-                ConfigFileParser.uiCheckOSCP = 0;
+                ConfigFileParser.uiCheckOCSP = 0;
         }
         //--------------------------------------------
         public void AssignEnableHttp(bool enable)
@@ -452,13 +452,13 @@ namespace RalraNor
 
         public void AssignLoadAtStartup(bool loadAtStartUp)
         {
-            uiLoadAtStartup = loadAtStartUp;
+            bLoadAtStartup = loadAtStartUp;
         }
         //  Методы, возвращающие значения ---------------
         //--------------------------------------------
         public bool GetLoadAtStartup()
         {
-            return uiLoadAtStartup;
+            return bLoadAtStartup;
         }
         //--------------------------------------------
         public bool GetIgnoreUnknownRevocationStatus()
@@ -519,7 +519,7 @@ namespace RalraNor
         //--------------------------------------------
         public bool GetCheckOCSP()
         {
-            if (ConfigFileParser.uiCheckOSCP == 0)
+            if (ConfigFileParser.uiCheckOCSP == 0)
                 return false;
             return true;
         }
@@ -780,7 +780,7 @@ namespace RalraNor
             {
                 Directory.CreateDirectory(strIniFileDir);
             }
-            SetLoadAtStartup(Registry.LocalMachine, uiLoadAtStartup);
+            SetLoadAtStartup(Registry.LocalMachine, bLoadAtStartup);
             return WriteConfigFile(strIniFileName);
         }
         //--------------------------------------------
@@ -796,7 +796,7 @@ namespace RalraNor
             {
                 Directory.CreateDirectory(strIniFileDir);
             }
-            SetLoadAtStartup(Registry.CurrentUser, uiLoadAtStartup);
+            SetLoadAtStartup(Registry.CurrentUser, bLoadAtStartup);
             return WriteConfigFile(strIniFileName);
         }
 
@@ -958,7 +958,7 @@ namespace RalraNor
                 configWriter.WriteLine("ForceCRLDownload=" + Convert.ToString(ConfigFileParser.uiForceCRLDownload));
                 configWriter.WriteLine("UseOnlyCustomCDPs=" + Convert.ToString(ConfigFileParser.uiUseOnlyCustomCDPs));
                 configWriter.WriteLine("AllowServicePrivateKeyAccess=" + Convert.ToString(ConfigFileParser.uiAllowServicePrivateKeyAccess));
-                configWriter.WriteLine("CheckOCSP=" + Convert.ToString(ConfigFileParser.uiCheckOSCP));
+                configWriter.WriteLine("CheckOCSP=" + Convert.ToString(ConfigFileParser.uiCheckOCSP));
                 configWriter.WriteLine("OCSPFileName=" + ConfigFileParser.strOCSPFileName);
                 configWriter.WriteLine("GeneralTimeout=" + Convert.ToString(ConfigFileParser.uiGeneralTimeout));
                 configWriter.WriteLine("CRLTimeout=" + Convert.ToString(ConfigFileParser.uiCRLTimeout));
@@ -1040,10 +1040,10 @@ namespace RalraNor
 
             // Autostart state is read before the file. If it is enabled, the entry is written
             // again, so the stored path is refreshed from the current InstallDir.
-            uiLoadAtStartup = ReadLoadAtStartup(Registry.CurrentUser);
+            bLoadAtStartup = ReadLoadAtStartup(Registry.CurrentUser);
 
             //иначе, пробуем его прочитать
-            if (uiLoadAtStartup)
+            if (bLoadAtStartup)
                 SetLoadAtStartup(Registry.CurrentUser, true);
             return ParseConfigFile(strIniFileName, true);
         }
@@ -1064,7 +1064,7 @@ namespace RalraNor
 
             // Unlike the user path, the common path only reads the autostart flag and does not
             // rewrite the entry.
-            uiLoadAtStartup = ReadLoadAtStartup(Registry.LocalMachine);
+            bLoadAtStartup = ReadLoadAtStartup(Registry.LocalMachine);
 
             //иначе, пробуем его прочитать
             return ParseConfigFile(strIniFileName, false);
@@ -1261,7 +1261,7 @@ namespace RalraNor
                             ReadString(localPair, "AuthPassword", ref strAuthPassword);
                             ReadBool(localPair, "EnablePipe", ref uiEnablePipe);
                             ReadString(localPair, "PipeName", ref strPipeName);
-                            ReadBool(localPair, "CheckOCSP", ref uiCheckOSCP);
+                            ReadBool(localPair, "CheckOCSP", ref uiCheckOCSP);
                             ReadString(localPair, "OCSPFileName", ref strOCSPFileName);
                             // LogFile is read a second time here with the same key, so the result
                             // matches the first read.
