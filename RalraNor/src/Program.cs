@@ -349,9 +349,9 @@ namespace RalraNor
     public class SelectCDPTypeForm : System.Windows.Forms.Form
     {
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button button2;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button buttonEnterURL;
+        private System.Windows.Forms.Button buttonChooseFile;
+        private System.Windows.Forms.Button buttonCancel;
 
         public SelectCDPTypeForm()
         {
@@ -363,7 +363,7 @@ namespace RalraNor
         /// </summary>
         public string strNewCDP = "";
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonChooseFile_Click(object sender, EventArgs e)
         {
             System.Windows.Forms.OpenFileDialog oOpenFileDlg = new System.Windows.Forms.OpenFileDialog();
             oOpenFileDlg.Title = "Выберите файл CRL:";
@@ -392,12 +392,12 @@ namespace RalraNor
             }
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void buttonCancel_Click(object sender, EventArgs e)
         {
             Close();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonEnterURL_Click(object sender, EventArgs e)
         {
             URLForm urlF = new URLForm();
             urlF.ShowDialog(this);
@@ -420,53 +420,53 @@ namespace RalraNor
 
         private void InitializeComponent()
         {
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
-            this.button3 = new System.Windows.Forms.Button();
+            this.buttonEnterURL = new System.Windows.Forms.Button();
+            this.buttonChooseFile = new System.Windows.Forms.Button();
+            this.buttonCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
-            // button1
+            // buttonEnterURL
             // 
-            this.button1.Location = new System.Drawing.Point(12, 12);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(106, 51);
-            this.button1.TabIndex = 0;
-            this.button1.Text = "Ввести URL";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.buttonEnterURL.Location = new System.Drawing.Point(12, 12);
+            this.buttonEnterURL.Name = "buttonEnterURL";
+            this.buttonEnterURL.Size = new System.Drawing.Size(106, 51);
+            this.buttonEnterURL.TabIndex = 0;
+            this.buttonEnterURL.Text = "Ввести URL";
+            this.buttonEnterURL.UseVisualStyleBackColor = true;
+            this.buttonEnterURL.Click += new System.EventHandler(this.buttonEnterURL_Click);
             // 
-            // button2
+            // buttonChooseFile
             // 
-            this.button2.Location = new System.Drawing.Point(124, 12);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(106, 51);
-            this.button2.TabIndex = 0;
-            this.button2.Text = "Выбрать место расположения файла";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.buttonChooseFile.Location = new System.Drawing.Point(124, 12);
+            this.buttonChooseFile.Name = "buttonChooseFile";
+            this.buttonChooseFile.Size = new System.Drawing.Size(106, 51);
+            this.buttonChooseFile.TabIndex = 0;
+            this.buttonChooseFile.Text = "Выбрать место расположения файла";
+            this.buttonChooseFile.UseVisualStyleBackColor = true;
+            this.buttonChooseFile.Click += new System.EventHandler(this.buttonChooseFile_Click);
             // 
-            // button3
+            // buttonCancel
             // 
-            this.button3.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.button3.Location = new System.Drawing.Point(12, 69);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(218, 38);
-            this.button3.TabIndex = 0;
-            this.button3.Text = "Отмена";
-            this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button3_Click);
+            this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.buttonCancel.Location = new System.Drawing.Point(12, 69);
+            this.buttonCancel.Name = "buttonCancel";
+            this.buttonCancel.Size = new System.Drawing.Size(218, 38);
+            this.buttonCancel.TabIndex = 0;
+            this.buttonCancel.Text = "Отмена";
+            this.buttonCancel.UseVisualStyleBackColor = true;
+            this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
             // 
             // SelectCDPTypeForm
             // 
-            this.AcceptButton = this.button2;
+            this.AcceptButton = this.buttonChooseFile;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.CancelButton = this.button3;
+            this.CancelButton = this.buttonCancel;
             this.ClientSize = new System.Drawing.Size(235, 119);
             this.ControlBox = false;
-            this.Controls.Add(this.button3);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.buttonCancel);
+            this.Controls.Add(this.buttonChooseFile);
+            this.Controls.Add(this.buttonEnterURL);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

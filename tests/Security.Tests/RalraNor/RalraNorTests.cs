@@ -230,7 +230,7 @@ namespace Security.Tests.RalraNor
             File.WriteAllText(crl, "");
             Gui.Run(() => Main(),
                 () => { if (Window == null) return false; Press(Window, "buttonAddCDP"); return true; },
-                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "button1"); return true; },
+                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "buttonEnterURL"); return true; },
                 () =>
                 {
                     var f = Gui.Find<global::RalraNor.URLForm>(); if (f == null) return false;
@@ -239,7 +239,7 @@ namespace Security.Tests.RalraNor
                     return true;
                 },
                 () => { if (Gui.Find("SelectCDPTypeForm") != null || C<ListBox>("listBoxCustomCDP").Items.Count == 0) return false; Press(Window, "buttonAddCDP"); return true; },
-                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "button2"); return true; },
+                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "buttonChooseFile"); return true; },
                 Gui.FileDialog("Выберите файл CRL:", "", crl),
                 () =>
                 {
@@ -257,14 +257,14 @@ namespace Security.Tests.RalraNor
             File.WriteAllText(txt, "");
             Gui.Run(() => Main(),
                 () => { if (Window == null) return false; Press(Window, "buttonAddCDP"); return true; },
-                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "button1"); return true; },
+                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null) return false; Press(f, "buttonEnterURL"); return true; },
                 () => { var f = Gui.Find<global::RalraNor.URLForm>(); if (f == null) return false; Gui.Click(f, "buttonCancel"); return true; },
                 // An empty URL keeps the type form open; its file button is tried with a file that is no .crl.
-                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find<global::RalraNor.URLForm>() != null) return false; Press(f, "button2"); return true; },
+                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find<global::RalraNor.URLForm>() != null) return false; Press(f, "buttonChooseFile"); return true; },
                 Gui.FileDialog("Выберите файл CRL:", "", txt),
                 () => { if (Gui.MessageText() == null) return false; Assert.Equal("Выбранный файл не является файлом CRL!", Gui.MessageText()); Gui.Answer(DialogResult.OK); return true; },
                 () => { var form = Gui.Find("DialogForm"); if (form == null) return false; form.Close(); return true; },
-                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find("DialogForm") != null) return false; Gui.Click(f, "button3"); return true; },
+                () => { var f = Gui.Find("SelectCDPTypeForm"); if (f == null || Gui.Find("DialogForm") != null) return false; Gui.Click(f, "buttonCancel"); return true; },
                 () =>
                 {
                     if (Gui.Find("SelectCDPTypeForm") != null) return false;
