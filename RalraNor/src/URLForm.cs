@@ -8,7 +8,7 @@ namespace RalraNor
     /// </summary>
     public class URLForm : System.Windows.Forms.Form
     {
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label labelURL;
         private System.Windows.Forms.TextBox textBoxURL;
         private System.Windows.Forms.Button buttonOK;
         private System.Windows.Forms.Button buttonCancel;
@@ -31,18 +31,18 @@ namespace RalraNor
 
         private void InitializeComponent()
         {
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelURL = new System.Windows.Forms.Label();
             this.textBoxURL = new System.Windows.Forms.TextBox();
             this.buttonOK = new System.Windows.Forms.Button();
             this.buttonCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
-            // label1
+            // labelURL
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(12, 9);
-            this.label1.Name = "label1";
-            this.label1.Text = "Введите URL списка отзыва:";
+            this.labelURL.AutoSize = true;
+            this.labelURL.Location = new System.Drawing.Point(12, 9);
+            this.labelURL.Name = "labelURL";
+            this.labelURL.Text = "Введите URL списка отзыва:";
             // 
             // textBoxURL
             // 
@@ -76,7 +76,7 @@ namespace RalraNor
             this.AcceptButton = this.buttonOK;
             this.CancelButton = this.buttonCancel;
             this.ClientSize = new System.Drawing.Size(384, 91);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelURL);
             this.Controls.Add(this.textBoxURL);
             this.Controls.Add(this.buttonOK);
             this.Controls.Add(this.buttonCancel);
