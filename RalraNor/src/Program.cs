@@ -94,7 +94,7 @@ namespace RalraNor
                     // Format(true) gives one entry per line, such as "DNS Name=host.local"; the
                     // pattern captures the text after '=', here "host.local", up to the line
                     // break.
-                    string extText = new AsnEncodedData(ext.Oid, ext.RawData).Format(true); ;
+                    string extText = new AsnEncodedData(ext.Oid, ext.RawData).Format(true);
                     // Mono formats an IP entry as "Unknown (135)=7F000001"; it is turned into "IP Address=127.0.0.1".
                     extText = Regex.Replace(extText, @"Unknown \(135\)=([0-9A-F]+)", m => "IP Address=" + new IPAddress(Enumerable.Range(0, m.Groups[1].Value.Length / 2).Select(i => Convert.ToByte(m.Groups[1].Value.Substring(i * 2, 2), 16)).ToArray()));
                     string domainPattern = @"(?:DNS|IP)[^=]*=([^\r\n]+)";
