@@ -13,7 +13,7 @@ namespace Security.Tests.ObreTor
         readonly ServiceFixture service;
         public ConvertTests(ServiceFixture service) { this.service = service; }
 
-        // Job 1: ConvertSignType on an attached signature writes a detached one and the data; on that detached one
+        // ConvertSignType on an attached signature writes a detached one and the data; on that detached one
         // with the data, an attached one. Each result verifies.
         [Fact]
         public void ConvertSignType_AttachedToDetachedAndBack_EachVerifies()

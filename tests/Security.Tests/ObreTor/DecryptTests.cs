@@ -22,7 +22,7 @@ namespace Security.Tests.ObreTor
             settings = new ObreTorSettings(service);
         }
 
-        // Job 2: MethodName:Decrypt FileName:<doc>.enc — the recipients listed, the one with a key here usable, the other
+        // MethodName:Decrypt FileName:<doc>.enc — the recipients listed, the one with a key here usable, the other
         // coloured and refused; decrypted to the name typed on the file page.
         [Fact]
         public void Decrypt_ListsRecipients_MarksTheOneWithKey_DecryptsToChosenName()
@@ -55,7 +55,7 @@ namespace Security.Tests.ObreTor
             Assert.Equal("Отчёт за квартал", File.ReadAllText(Path.Combine(settings.Dir, "chosen.txt")));
         }
 
-        // Job 3: ObreTor.exe <doc>.dcl — two recipients with keys here: one is chosen; the file is decrypted beside the
+        // ObreTor.exe <doc>.dcl — two recipients with keys here: one is chosen; the file is decrypted beside the
         // container, handed to xdg-open (stubs/Shell) and deleted when the user says so.
         [Fact]
         public void Dcl_ChosenRecipient_DecryptedBeside_Opened_DeletedOnYes()

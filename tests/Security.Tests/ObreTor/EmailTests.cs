@@ -40,7 +40,7 @@ namespace Security.Tests.ObreTor
             return Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
 
-        // Job 2a: EmailFiles FileName:a FileName2:b gives one message with both attachments.
+        // EmailFiles FileName:a FileName2:b gives one message with both attachments.
         [Fact]
         public void EmailFiles_OneMessageWithBothAttachments()
         {
@@ -53,7 +53,7 @@ namespace Security.Tests.ObreTor
             Assert.Equal("Subject: Отправка: a.txt; b c.sig\n\nОтправка:\r\na.txt\r\nb c.sig", File.ReadAllText(Path.Combine(dir, "message.txt")));
         }
 
-        // Job 2b: SignEmail signs with the default profile, then ObreTor starts again (GetStartPath) with /EmailFiles:
+        // SignEmail signs with the default profile, then ObreTor starts again (GetStartPath) with /EmailFiles:
         // the document and its detached signature; with a profile that signs attached, the signature alone.
         [Fact]
         public void SignEmail_MailsDocumentAndDetachedSignature_OrTheAttachedSignatureAlone()

@@ -15,7 +15,7 @@ namespace Security.Tests.ObreTor
         readonly ServiceFixture service;
         public EncryptTests(ServiceFixture service) { this.service = service; }
 
-        // Job 1: MethodName:Encrypt FileName:<doc> — own certificate, Base64, two recipients, result beside the source.
+        // MethodName:Encrypt FileName:<doc> — own certificate, Base64, two recipients, result beside the source.
         [Fact]
         public void Encrypt_ToTwoChosenRecipients_EachCanDecrypt()
         {

@@ -15,7 +15,7 @@ namespace Security.Tests.ObreTor
         readonly ServiceFixture service;
         public HostTests(ServiceFixture service) { this.service = service; }
 
-        // Job 4: the host example (ObreTor/example) finds the handler through its registration, prints the menu
+        // The host example (ObreTor/example) finds the handler through its registration, prints the menu
         // with ids offset by the profiles and, in remote mode, counts that take in every entry, the parameters of Sign,
         // Verify and SignEmail (a document in, as Sign), and signs through SignWithDefaultProfile.
         [Fact]

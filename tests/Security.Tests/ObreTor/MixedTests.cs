@@ -15,7 +15,7 @@ namespace Security.Tests.ObreTor
         readonly ServiceFixture service;
         public MixedTests(ServiceFixture service) { this.service = service; }
 
-        // Jobs 4 and 5: MethodName:SignAndEncrypt with the default profiles (attached signature by Alice, encrypted to
+        // MethodName:SignAndEncrypt with the default profiles (attached signature by Alice, encrypted to
         // Bob), then MethodName:DecryptAndVerify on its result with Bob's default decryption profile.
         [Fact]
         public void SignAndEncrypt_ThenDecryptAndVerify_ShowsTheSigner()

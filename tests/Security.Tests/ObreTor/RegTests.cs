@@ -41,7 +41,7 @@ namespace Security.Tests.ObreTor
 
     public class RegTests
     {
-        // Job 3: RegServer writes the entries GetStartPath reads back; UnregServer removes both classes' entries.
+        // RegServer writes the entries GetStartPath reads back; UnregServer removes both classes' entries.
         [Fact]
         public void RegServer_GetStartPathGivesTheExecutable_UnregServerRemovesTheEntries()
         {

@@ -60,7 +60,7 @@ namespace Security.Tests.ObreTor
             return steps.ToArray();
         }
 
-        // Job 1: the wizard opens on the default profile at its last page; Finish writes a detached signature
+        // The wizard opens on the default profile at its last page; Finish writes a detached signature
         // into the profile's folder under its mask; ForceAttached ForceBase64 give an attached Base64 one.
         [Fact]
         public void Sign_WithDefaultProfile_DetachedThenForcedAttachedBase64()
@@ -87,7 +87,7 @@ namespace Security.Tests.ObreTor
             Assert.Equal("DONE Valid", crypto.Verify(sig, "attached"));
         }
 
-        // Job 2: no default profile: choose a certificate, sign beside the source, save the choices as a new
+        // No default profile: choose a certificate, sign beside the source, save the choices as a new
         // default profile; the next start opens on it.
         [Fact]
         public void Sign_WithoutDefault_SavesChoicesAsNewDefaultProfile()
@@ -118,7 +118,7 @@ namespace Security.Tests.ObreTor
                 () => Answer("успешно создана", DialogResult.OK));
         }
 
-        // Job 3: AddSign on an attached signature adds the chosen signer to it in place.
+        // AddSign on an attached signature adds the chosen signer to it in place.
         [Fact]
         public void AddSign_OnAttachedSignature_HoldsTwoSigners()
         {
@@ -134,7 +134,7 @@ namespace Security.Tests.ObreTor
             Assert.Equal("DONE Valid", crypto.Verify(sig, "attached"));
         }
 
-        // Job 4: CoSign verifies first, the second signer is picked in the results window and gets a countersignature.
+        // CoSign verifies first, the second signer is picked in the results window and gets a countersignature.
         [Fact]
         public void CoSign_PickedSigner_GetsCountersignature()
         {
@@ -179,7 +179,7 @@ namespace Security.Tests.ObreTor
             Assert.Equal(before, File.ReadAllBytes(sig));
         }
 
-        // Job 5: Next with no certificate, and Finish with an empty result name: the form's message, and the
+        // Next with no certificate, and Finish with an empty result name: the form's message, and the
         // wizard stays on its page with nothing written.
         [Fact]
         public void NextWithoutCertificate_FinishWithoutName_MessageAndWizardStays()
