@@ -74,7 +74,7 @@ namespace Security.Tests.ObreTor
         }
 
         [Fact]
-        public void Job1_VerifyDetached_ShowsTheSignerValid_AndInvalidWithItsReasonAfterTheDataChanged()
+        public void VerifyDetached_ShowsTheSignerValid_AndInvalidWithItsReasonAfterTheDataChanged()
         {
             string data = DataFile("a.txt"), sig = data + ".sig";
             crypto.Sign2(data, sig, service.Alice.CertId, 0, 2, "", "a.txt", 0, 0);
@@ -89,7 +89,7 @@ namespace Security.Tests.ObreTor
         }
 
         [Fact]
-        public void Job2_OpenAttachedSig_ShowsTheSigner_AndExtractionWritesTheContentUnderItsUri()
+        public void OpenAttachedSig_ShowsTheSigner_AndExtractionWritesTheContentUnderItsUri()
         {
             string sig = DataFile("b.txt") + ".sig", extracted = Path.Combine(dir, "extracted.txt");
             crypto.Sign2(Path.Combine(dir, "b.txt"), sig, service.Bob.CertId, 1, 2, "", "b.txt", 0, 0);
@@ -115,7 +115,7 @@ namespace Security.Tests.ObreTor
         }
 
         [Fact]
-        public void Job3_TwoSignersAndAComment_GiveTwoSignerNodes_AndTheCommentOpensInItsWindow()
+        public void TwoSignersAndAComment_GiveTwoSignerNodes_AndTheCommentOpensInItsWindow()
         {
             string sig = DataFile("c.txt") + ".sig";
             crypto.Sign2(Path.Combine(dir, "c.txt"), sig, service.Alice.CertId, 1, 2, "Согласовано", "c.txt", 0, 0);
@@ -147,7 +147,7 @@ namespace Security.Tests.ObreTor
         }
 
         [Fact]
-        public void Job4_SignerCertificateInNoStore_GivesTheMissingCertificateMessage()
+        public void SignerCertificateInNoStore_GivesTheMissingCertificateMessage()
         {
             // Dave's key is put in a store just for signing (no certificate in the signature), then removed.
             string data = DataFile("d.txt"), sig = data + ".sig";
