@@ -270,7 +270,7 @@ namespace EOSCrypto
             {
                 SignInfo[] signs = IsAttachedSpec(sigFileName) ? c.GetSignInfo(ServiceLink.ReadCms(dataFileName))
                                                                : c.GetSignInfo(File.ReadAllBytes(dataFileName), ServiceLink.ReadCms(sigFileName));
-                info = ServiceLink.List("SignInfoCount", "SignInfo", signs.Select(s => (object)ServiceLink.SignDict(s)));
+                info = ServiceLink.List("SignInfoCount", "SignInfo", signs.Select(s => ServiceLink.SignDict(s)));
             }
             catch (Exception e)
             {

@@ -68,7 +68,7 @@ namespace ComObjects
         {
             object k = key;
             object v = value;
-            ((Scripting.IDictionary)dict).Add(ref k, ref v);
+            dict.Add(ref k, ref v);
         }
 
         public static string Get(object dict, string key)
@@ -122,7 +122,7 @@ namespace ComObjects
         {
             Dictionary dict = new DictionaryClass();
             foreach (KeyValuePair<string, object> kv in info.SourceDictionary)
-                Put(dict, kv.Key, kv.Key == "CoSigners" ? List("SignInfoCount", "SignInfo", info.CoSigners.Select(c => (object)SignDict(c)))
+                Put(dict, kv.Key, kv.Key == "CoSigners" ? List("SignInfoCount", "SignInfo", info.CoSigners.Select(c => SignDict(c)))
                                                         : ToScripting(kv.Value, kv.Key));
             Put(dict, "VerifyResult", info.VerifyResult.ToTechnicalResultString());
             return dict;
