@@ -58,8 +58,7 @@ namespace ComObjects
             if (e is NeedCertException)
                 return new COMException("NEED " + ((NeedCertException)e).NeedCertId + " " + e.Message,
                                         FacilityBellaria | BellariaServiceException.BELLARIA_E_FINDCERT);
-            string error;
-            if (e is BellariaServiceException && client != null && client.PingService(false, out error))
+            if (e is BellariaServiceException && client != null && client.PingService(false, out _))
                 return new COMException(e.Message, FacilityBellaria | code);
             return new COMException(e.Message, E_FAIL);
         }
@@ -210,8 +209,7 @@ namespace ComObjects
             List<byte[]> items = new List<byte[]>();
             for (int p = start; p < start + length; )
             {
-                int s, l;
-                int end = Element(element, p, out s, out l);
+                int end = Element(element, p, out _, out _);
                 items.Add(element.Skip(p).Take(end - p).ToArray());
                 p = end;
             }
