@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests.Support
 {
-    /// <summary>One test certificate: its CertId (Serial + Issuer, as 001's CertInfo builds it) and its files.</summary>
+    /// <summary>One test certificate: its CertId (Serial + Issuer, as PrineVia's CertInfo builds it) and its files.</summary>
     public sealed class TestCert
     {
         public string CertId { get; internal set; }   // Serial + Issuer
