@@ -58,8 +58,7 @@ namespace ComObjects
             if (e is NeedCertException)
                 return new COMException("NEED " + ((NeedCertException)e).NeedCertId + " " + e.Message,
                                         FacilityBellaria | BellariaServiceException.BELLARIA_E_FINDCERT);
-            string error;
-            if (e is BellariaServiceException && client != null && client.PingService(false, out error))
+            if (e is BellariaServiceException && client != null && client.PingService(false, out _))
                 return new COMException(e.Message, FacilityBellaria | code);
             return new COMException(e.Message, E_FAIL);
         }
@@ -68,7 +67,7 @@ namespace ComObjects
         {
             object k = key;
             object v = value;
-            ((Scripting.IDictionary)dict).Add(ref k, ref v);
+            dict.Add(ref k, ref v);
         }
 
         public static string Get(object dict, string key)
@@ -122,7 +121,7 @@ namespace ComObjects
         {
             Dictionary dict = new DictionaryClass();
             foreach (KeyValuePair<string, object> kv in info.SourceDictionary)
-                Put(dict, kv.Key, kv.Key == "CoSigners" ? List("SignInfoCount", "SignInfo", info.CoSigners.Select(c => (object)SignDict(c)))
+                Put(dict, kv.Key, kv.Key == "CoSigners" ? List("SignInfoCount", "SignInfo", info.CoSigners.Select(c => SignDict(c)))
                                                         : ToScripting(kv.Value, kv.Key));
             Put(dict, "VerifyResult", info.VerifyResult.ToTechnicalResultString());
             return dict;
@@ -210,8 +209,7 @@ namespace ComObjects
             List<byte[]> items = new List<byte[]>();
             for (int p = start; p < start + length; )
             {
-                int s, l;
-                int end = Element(element, p, out s, out l);
+                int end = Element(element, p, out _, out _);
                 items.Add(element.Skip(p).Take(end - p).ToArray());
                 p = end;
             }
