@@ -1,6 +1,0 @@
-namespace PrineVia.Client
-{
-	public partial class BellariaClient
-	{
-	}
-}
