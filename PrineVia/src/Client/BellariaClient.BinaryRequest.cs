@@ -66,7 +66,7 @@ namespace PrineVia.Client
             if (resultObj["errorCode"] != 0)
             {
                 // Исключение требующего действия со стороны имеющего электронную подпись
-                if (resultObj["errorCode"] == 16104)
+                if (resultObj["errorCode"] == BellariaServiceException.BELLARIA_E_FINDCERT)
                     throw new NeedCertException(resultObj["needCertId"]);
 
                 // Иное исключение сервера

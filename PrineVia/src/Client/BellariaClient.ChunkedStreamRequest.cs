@@ -57,7 +57,7 @@ namespace PrineVia.Client
 
                 if (result["errorCode"] != 0)
                 {
-                    if (result["errorCode"] == 16104)
+                    if (result["errorCode"] == BellariaServiceException.BELLARIA_E_FINDCERT)
                     {
                         throw new NeedCertException(result["needCertId"].ToString());
                     }

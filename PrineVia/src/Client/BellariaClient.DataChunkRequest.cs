@@ -44,7 +44,7 @@ namespace PrineVia.Client
             {
                 // Code 16104 carries needCertId, so the caller can supply that certificate and
                 // retry.
-                if (ret["errorCode"] == 16104)
+                if (ret["errorCode"] == BellariaServiceException.BELLARIA_E_FINDCERT)
                 {
                     throw new NeedCertException(ret["needCertId"]);
                 }

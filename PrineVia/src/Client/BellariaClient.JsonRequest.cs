@@ -49,7 +49,7 @@ namespace PrineVia.Client
             {
                 // This code alone becomes NeedCertException carrying needCertId, so callers can
                 // tell it apart.
-                if (result["errorCode"] == 16104)
+                if (result["errorCode"] == BellariaServiceException.BELLARIA_E_FINDCERT)
                 {
                     throw new NeedCertException(result["needCertId"]);
                 }

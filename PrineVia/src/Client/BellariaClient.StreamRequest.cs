@@ -94,7 +94,7 @@ namespace PrineVia.Client
                 // the service asks for a certificate.
                 if (responseObj["errorCode"] != 0)
                 {
-                    if (responseObj["errorCode"] == 16104)
+                    if (responseObj["errorCode"] == BellariaServiceException.BELLARIA_E_FINDCERT)
                     {
                         throw new NeedCertException(responseObj["needCertId"]);
                     }
