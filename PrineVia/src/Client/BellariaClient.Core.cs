@@ -123,28 +123,28 @@ namespace PrineVia.Client
         public void GetLocalhostUrl()
         {
             var protocol = string.Empty;
-            var tmp = string.Empty;
-            var originalSubpath = string.Empty;
+            var hostAndPath = string.Empty;
+            var host = string.Empty;
             var subpath = string.Empty;
             if (url.Contains("://"))
             {
                 protocol = url.Split(new[] { ':' })[0];
-                tmp = url.Substring(protocol.Length + 3);
-                if (tmp.Contains(@"/"))
+                hostAndPath = url.Substring(protocol.Length + 3);
+                if (hostAndPath.Contains(@"/"))
                 {
-                    originalSubpath = tmp.Split(new[] { '/' })[0];
-                    subpath = tmp.Substring(originalSubpath.Length);
+                    host = hostAndPath.Split(new[] { '/' })[0];
+                    subpath = hostAndPath.Substring(host.Length);
                 }
                 else
                 {
-                    originalSubpath = tmp;
+                    host = hostAndPath;
                     subpath = "/";
                 }
             }
 
-            if ((string.IsNullOrEmpty(tmp)) ||
-                (originalSubpath == "localhost") ||
-                (originalSubpath == "127.0.0.1"))
+            if ((string.IsNullOrEmpty(hostAndPath)) ||
+                (host == "localhost") ||
+                (host == "127.0.0.1"))
             {
                 if (string.IsNullOrEmpty(protocol))
                 {
