@@ -87,17 +87,17 @@ namespace PrineVia.Client {
 			// When no data file is given, a one-byte in-memory stream stands in so the stream
 			// overload always receives a non-null stream; an empty signature path passes a null
 			// signature instead.
-			Stream fs=null;
+			Stream data=null;
 
 			if (String.IsNullOrEmpty(dataFilename)) {
-				fs = new MemoryStream(new byte[1]);
+				data = new MemoryStream(new byte[1]);
 			}else{
-				fs=new FileStream(dataFilename,FileMode.Open,FileAccess.Read);
+				data=new FileStream(dataFilename,FileMode.Open,FileAccess.Read);
 			}
 
-			using(fs){
-				var dsig=String.IsNullOrEmpty(signatureFilename)?null:File.ReadAllBytes(signatureFilename);
-				ShowSign(fs,dsig);
+			using(data){
+				var signature=String.IsNullOrEmpty(signatureFilename)?null:File.ReadAllBytes(signatureFilename);
+				ShowSign(data,signature);
 			}
 		}
 

@@ -182,15 +182,15 @@ namespace PrineVia.Client
             // other status keeps the loop running.
             if (type == MsgType.WaitResult)
             {
-                bool forever = false;
-                while (!forever)
+                bool answered = false;
+                while (!answered)
                 {
                     mutex.WaitOne();
 
                     recStatus = GetStatus(stream);
                     if (recStatus == MsgStatus.Ok || recStatus == MsgStatus.Response)
                     {
-                        forever = true;
+                        answered = true;
                     }
 
                     mutex.ReleaseMutex();

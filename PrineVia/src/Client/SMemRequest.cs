@@ -35,16 +35,16 @@ namespace PrineVia.Client
             start._Open(mainPointName + "_smem_main");
             // A null payload is sent as one zero byte, so the main point always receives a chunk
             // and answers.
-            var r = start.Send(null, true);
-            return ConnectionPointName = Encoding.Unicode.GetString(r);
+            var reply = start.Send(null, true);
+            return ConnectionPointName = Encoding.Unicode.GetString(reply);
         }
         /// <summary>
         /// Открыть соединение по имени
         /// </summary>
         public void Open(string name)
         {
-            var cP = GetConnectionPoint(name);
-            _Open(cP);
+            var connectionPoint = GetConnectionPoint(name);
+            _Open(connectionPoint);
         }
 
         protected void _Open(string name)
@@ -77,10 +77,10 @@ namespace PrineVia.Client
             using (MemoryStream ms = new MemoryStream(dataBytes ?? new byte[1]))
             {
                 byte[] buffer = new byte[SMemMessage.MaxBufferSize];
-                int i = 0;
-                while ((i = ms.Read(buffer, 0, buffer.Length)) > 0)
+                int readCount = 0;
+                while ((readCount = ms.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    message.data = buffer.Take(i).ToArray();
+                    message.data = buffer.Take(readCount).ToArray();
                     // Only the last chunk is marked End and subscribes to the response, so the
                     // answer belongs to the final chunk. For example, 2.5 MB goes as 1 MB, 1 MB
                     // and 0.5 MB chunks, and the third one is End.

@@ -55,14 +55,14 @@ namespace PrineVia.Client
                 // SourceDictionary holds object arrays. Each co-signer is parsed recursively under
                 // the same key rules.
                 dictionary["CoSigners"] = BellariaClient.ResultArrayToObjectArray(dictionary["CoSigners"]);
-                var c = (object[])dictionary["CoSigners"];
-                result.CoSigners = c.Select(p => ParseDictionary((Dictionary<string, object>)p)).ToArray();
+                var coSigners = (object[])dictionary["CoSigners"];
+                result.CoSigners = coSigners.Select(p => ParseDictionary((Dictionary<string, object>)p)).ToArray();
             }
             if (dictionary.ContainsKey("Extensions"))
             {
                 dictionary["Extensions"] = BellariaClient.ResultArrayToObjectArray(dictionary["Extensions"]);
-                var c = (object[])dictionary["Extensions"];
-                result.Extensions = c.Select(p => BellariaCMSSignatureExtension.ParseDictionary((Dictionary<string, object>)p)).ToArray();
+                var extensions = (object[])dictionary["Extensions"];
+                result.Extensions = extensions.Select(p => BellariaCMSSignatureExtension.ParseDictionary((Dictionary<string, object>)p)).ToArray();
             }
             // The time strings are replaced with parsed DateTime values, so readers of
             // SourceDictionary get DateTime here, not text.
