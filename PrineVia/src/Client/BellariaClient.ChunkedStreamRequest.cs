@@ -77,7 +77,7 @@ namespace PrineVia.Client
                     {
                         if (firstZeroByte > -1)
                         {
-                            long chunkSize = (long)Convert.ToInt64(result["fileDataSize"].ToString());
+                            long chunkSize = Convert.ToInt64(result["fileDataSize"].ToString());
 
                             // This counts the bytes after the header and its zero separator. For
                             // example, a 100-byte reply with the zero at index 40 leaves 59 bytes.

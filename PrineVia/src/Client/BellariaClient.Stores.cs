@@ -72,7 +72,7 @@ namespace PrineVia.Client
 		{
 			using (var dataStream = new MemoryStream(data))
 			{
-				return Sign2((Stream)dataStream, signature, cert, certInclude, isAttached, addSigner, comment, uri);
+				return Sign2(dataStream, signature, cert, certInclude, isAttached, addSigner, comment, uri);
 			}
 		}
 	}

@@ -106,7 +106,7 @@ namespace PrineVia.Client
         public SMemMessage(MemoryMappedViewStream viewStream, Mutex workingMutex)
         {
             stream = viewStream;
-            side = (int)1;
+            side = 1;
             mutex = workingMutex;
         }
 
