@@ -12,9 +12,7 @@ namespace PrineVia.Client {
 
 			var result = RequestJsonBin(requestObj, encodedData);
 
-			string[] recipientCerts = ResultArrayToStringArray(result["certificates"]);
-
-			return recipientCerts;
+			return ResultArrayToStringArray(result["certificates"]);
 		}
 
 		public CertInfo[] SetCertWithPrivateKey(byte[] cert, string password) {
@@ -57,9 +55,7 @@ namespace PrineVia.Client {
 			// The service returns the certificate Base64-encoded in "fileData"; malformed text
 			// makes FromBase64String throw.
 			var certBase64 = (String)result["fileData"];
-			var certBin = Convert.FromBase64String(certBase64);
-
-			return certBin;
+			return Convert.FromBase64String(certBase64);
 		}
 
 		public void Import(byte[] zip) {
