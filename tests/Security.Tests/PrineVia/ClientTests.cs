@@ -1,4 +1,4 @@
-// Jobs of PrineVia's client against the stand-in crypto service.
+// Tests of PrineVia's client against the stand-in crypto service.
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -33,7 +33,6 @@ namespace Security.Tests.PrineVia
 
         static byte[] Changed(byte[] d) { var c = (byte[])d.Clone(); c[0] ^= 1; return c; }
 
-        // 1
         [Fact]
         public void Init_and_ping_over_http_and_pipe()
         {
@@ -46,7 +45,6 @@ namespace Security.Tests.PrineVia
             }
         }
 
-        // 2
         [Fact]
         public void Stores_certificates_info_export_parse_and_import()
         {
@@ -75,7 +73,6 @@ namespace Security.Tests.PrineVia
             Assert.Contains(fx.Carol.CertId, c.EnumCertificates(new CarmaStoreNameAddress { location = "sscu", address = "", name = "Imported" }));
         }
 
-        // 3
         [Fact]
         public void Sign_file_detached_and_attached_verify_sign_info_and_signed_data()
         {
@@ -129,7 +126,6 @@ namespace Security.Tests.PrineVia
             return path;
         }
 
-        // 4
         [Fact]
         public void CoSign_and_sign_hash()
         {
@@ -146,7 +142,6 @@ namespace Security.Tests.PrineVia
             Assert.False(c.Verify(Changed(data), hashSignature).IsSignValid);
         }
 
-        // 5
         [Fact]
         public void Encrypt_to_two_list_recipients_and_decrypt_with_each()
         {
@@ -164,7 +159,6 @@ namespace Security.Tests.PrineVia
             Assert.Equal(content, c.Decrypt(File.ReadAllBytes(file + ".enc"), fx.Bob.CertId));
         }
 
-        // 6
         [Fact]
         public void Hash_sign_raw_verify_raw_and_sign_hash_raw()
         {
@@ -180,7 +174,6 @@ namespace Security.Tests.PrineVia
             Assert.Equal(signature, c.SignHashRaw(Sha256(data), fx.Alice.CertId));
         }
 
-        // 7
         [Fact]
         public void Crypto_service_provider_and_hash_algorithm()
         {
@@ -207,7 +200,6 @@ namespace Security.Tests.PrineVia
                 Assert.Equal(Sha256(big), algorithm.ComputeHash(new MemoryStream(big)));
         }
 
-        // 8
         [Fact]
         public void Error_paths_need_cert_service_error_and_non_2xx()
         {
