@@ -12,9 +12,7 @@ namespace PrineVia.Client {
 
 			var result = RequestJsonBin(requestObj, encodedData);
 
-			string[] recipientCerts = ResultArrayToStringArray(result["certificates"]);
-
-			return recipientCerts;
+			return ResultArrayToStringArray(result["certificates"]);
 		}
 
 		public CertInfo[] SetCertWithPrivateKey(byte[] cert, string password) {
@@ -57,9 +55,7 @@ namespace PrineVia.Client {
 			// The service returns the certificate Base64-encoded in "fileData"; malformed text
 			// makes FromBase64String throw.
 			var certBase64 = (String)result["fileData"];
-			var certBin = Convert.FromBase64String(certBase64);
-
-			return certBin;
+			return Convert.FromBase64String(certBase64);
 		}
 
 		public void Import(byte[] zip) {
@@ -87,17 +83,17 @@ namespace PrineVia.Client {
 			// When no data file is given, a one-byte in-memory stream stands in so the stream
 			// overload always receives a non-null stream; an empty signature path passes a null
 			// signature instead.
-			Stream fs=null;
+			Stream data=null;
 
 			if (String.IsNullOrEmpty(dataFilename)) {
-				fs = new MemoryStream(new byte[1]);
+				data = new MemoryStream(new byte[1]);
 			}else{
-				fs=new FileStream(dataFilename,FileMode.Open,FileAccess.Read);
+				data=new FileStream(dataFilename,FileMode.Open,FileAccess.Read);
 			}
 
-			using(fs){
-				var dsig=String.IsNullOrEmpty(signatureFilename)?null:File.ReadAllBytes(signatureFilename);
-				ShowSign(fs,dsig);
+			using(data){
+				var signature=String.IsNullOrEmpty(signatureFilename)?null:File.ReadAllBytes(signatureFilename);
+				ShowSign(data,signature);
 			}
 		}
 
