@@ -36,14 +36,14 @@ namespace ObreTor
             storeSearch.Enabled = storeLocationComboBox.SelectedIndex != 0;
 
             Dictionary storeDict = new DictionaryClass() as Dictionary;
-            Object key = (Object)"StoreLocation";
-            Object val = (Object)strLocation;
+            Object key = "StoreLocation";
+            Object val = strLocation;
             (storeDict as IDictionary).Add(ref key, ref val);
-            key = (Object)"StoreAddress";
-            val = (Object)strAddress;
+            key = "StoreAddress";
+            val = strAddress;
             (storeDict as IDictionary).Add(ref key, ref val);
 
-            Object storeList = (Object)storeDict;
+            Object storeList = storeDict;
             try
             {
                 EosPKI.EnumStore(ref storeList);
@@ -111,7 +111,7 @@ namespace ObreTor
         {
             Dictionary storeDict = new DictionaryClass() as Dictionary;
             AddStoreAddrToDict(strFullStoreAddress, ref storeDict);
-            Object certList = (Object)storeDict;
+            Object certList = storeDict;
             try
             {
                 EosPKI.EnumCertificates(ref certList);
@@ -134,7 +134,7 @@ namespace ObreTor
                 string strCertId = Convert.ToString(certs["CertID" + i.ToString()]);
                 TreeNode certNode = new TreeNode(strCertId);
                 certNode.Name = strCertId;
-                Object info = (Object)(new DictionaryClass() as Dictionary);
+                Object info = new DictionaryClass() as Dictionary;
                 try
                 {
                     EosPKI.GetCertInfo3(strCertId, 1, ref info);

@@ -102,28 +102,28 @@ namespace ObreTor
                 Dictionary moreStoresDict = new DictionaryClass() as Dictionary;
                 if (storeAddress.Count > 1)
                 {
-                    Object key = (Object)"Count";
+                    Object key = "Count";
                     // Count excludes the first store. Example: three addresses give Count 2 with
                     // keys AdditionalStore1 and AdditionalStore2.
-                    Object val = (Object)(storeAddress.Count - 1);
+                    Object val = storeAddress.Count - 1;
                     (moreStoresDict as IDictionary).Add(ref key, ref val);
                 }
                 for (int i = 1; i < storeAddress.Count; i++)
                 {
                     Dictionary addDict = new DictionaryClass() as Dictionary;
                     AddStoreAddrToDict(storeAddress[i], ref addDict);
-                    Object key = (Object)("AdditionalStore" + i.ToString());
-                    Object val = (Object)addDict;
+                    Object key = "AdditionalStore" + i.ToString();
+                    Object val = addDict;
                     (moreStoresDict as IDictionary).Add(ref key, ref val);
                 }
-                Object keyy = (Object)"AdditionalStores";
-                Object vall = (Object)moreStoresDict;
+                Object keyy = "AdditionalStores";
+                Object vall = moreStoresDict;
                 (storeList as IDictionary).Add(ref keyy, ref vall);
             }
 
             try
             {
-                EosPKI.SetCurrentStore((Object)storeList);
+                EosPKI.SetCurrentStore(storeList);
             }
             catch (System.Runtime.InteropServices.COMException comEx)
             {
@@ -226,12 +226,12 @@ namespace ObreTor
             // Tag is set to true around the programmatic text change and left true only when the
             // address is empty. Handlers that check Tag can use it to tell this change apart from
             // user input.
-            storeAddressTextbox.Tag = (object)true;
+            storeAddressTextbox.Tag = true;
             storeAddressTextbox.Clear();
             storeAddressTextbox.Text = strAddress;
             if (strAddress != "")
             {
-                storeAddressTextbox.Tag = (object)false;
+                storeAddressTextbox.Tag = false;
             }
             if (!FillCertificateStoreTree(strName,
                                        ref storeTree,
@@ -404,14 +404,14 @@ namespace ObreTor
             string strName = "";
             GetStoreParameters(strFullStoreAddress, out strLocation, out strAddress, out strName);
 
-            Object key = (Object)"StoreLocation";
-            Object val = (Object)strLocation;
+            Object key = "StoreLocation";
+            Object val = strLocation;
             (dict as IDictionary).Add(ref  key, ref val);
-            key = (Object)"StoreAddress";
-            val = (Object)strAddress;
+            key = "StoreAddress";
+            val = strAddress;
             (dict as IDictionary).Add(ref key, ref val);
-            key = (Object)"StoreName";
-            val = (Object)strName;
+            key = "StoreName";
+            val = strName;
 
             (dict as IDictionary).Add(ref key, ref val);
         }
@@ -684,7 +684,7 @@ namespace ObreTor
             foreach (TreeNode node in srcTreeView.Nodes)
             {
                 // Проверка на уникальность
-                if (!dstList.Contains((node.Text)))
+                if (!dstList.Contains(node.Text))
                 {
                     dstList.Add(node.Text);
                 }
