@@ -75,10 +75,10 @@ namespace ObreTor
             {
                 string strName = Convert.ToString(stores["Store" + i.ToString()]);
                 TreeNode node = new TreeNode(strName);
-                bool b = true;
+                bool bNoErrors = true;
                 try
                 {
-                    AddCertificatesToNodeCollection(node.Nodes, ref b, strPrefix + strName);
+                    AddCertificatesToNodeCollection(node.Nodes, ref bNoErrors, strPrefix + strName);
                 }
                 catch (System.ApplicationException ex)
                 {

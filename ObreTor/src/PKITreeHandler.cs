@@ -116,9 +116,9 @@ namespace ObreTor
                     Object val = addDict;
                     (moreStoresDict as IDictionary).Add(ref key, ref val);
                 }
-                Object keyy = "AdditionalStores";
-                Object vall = moreStoresDict;
-                (storeList as IDictionary).Add(ref keyy, ref vall);
+                Object storesKey = "AdditionalStores";
+                Object storesValue = moreStoresDict;
+                (storeList as IDictionary).Add(ref storesKey, ref storesValue);
             }
 
             try
@@ -253,13 +253,13 @@ namespace ObreTor
         public void ApplyCertIdFromProfile(ref string strUserCertId,
                                       ref TreeView treeView,
                                       ref bool bCertificateWasSelected,
-                                      ref List<string> profileList)
+                                      ref List<string> storeAddressList)
         {
-            ApplicationConfiguration engineerLevelProfile = new ApplicationConfiguration();
+            ApplicationConfiguration configuration = new ApplicationConfiguration();
             FillCertStoresAndCertsTree(strUserCertId,
                                        ref treeView,
-                                       engineerLevelProfile.EnableRemoteMode,
-                                       ref profileList,
+                                       configuration.EnableRemoteMode,
+                                       ref storeAddressList,
                                        ref bCertificateWasSelected);
 
             foreach (TreeNode node in treeView.Nodes)
@@ -272,27 +272,27 @@ namespace ObreTor
         /// Compares the tree's stores with the saved list while ignoring order. Leaving the page is
         /// refused when the tree holds no store.
         /// </summary>
-        public bool StoreSelectionPageLeft(ref List<string> profileList,
+        public bool StoreSelectionPageLeft(ref List<string> storeAddressList,
                                             ref TreeView treeView,
                                             bool bIsRemote,
                                             ref bool bStoreWasSelected,
                                             ref bool bStoreConfigurationWasChanged)
         {
-            List<string> newProfileList = new List<string>(0);
-            LoadListFromTree(ref treeView, ref newProfileList);
-            if (!IsListEqual(ref newProfileList, ref profileList))
+            List<string> newStoreAddressList = new List<string>(0);
+            LoadListFromTree(ref treeView, ref newStoreAddressList);
+            if (!IsListEqual(ref newStoreAddressList, ref storeAddressList))
             {
                 bStoreConfigurationWasChanged = true;
             }
-            if (newProfileList.Count != 0)
+            if (newStoreAddressList.Count != 0)
             {
                 bStoreWasSelected = true;
                 if (bStoreConfigurationWasChanged)
                 {
-                    profileList.Clear();
+                    storeAddressList.Clear();
                     // Replaces the caller's list reference with the new list. The old list object
                     // is cleared first, so other references to it also become empty.
-                    profileList = newProfileList;
+                    storeAddressList = newStoreAddressList;
                 }
             }
             else
@@ -318,7 +318,7 @@ namespace ObreTor
                                     ref string strOldCertId,
                                     string strNewCertId,
                                     ref TreeView treeView,
-                                    ref List<string> profileList)
+                                    ref List<string> storeAddressList)
         {
             if (bCertificateWasSelected)
             {
@@ -342,9 +342,9 @@ namespace ObreTor
                                 }
                                 else
                                 {
-                                    // Rebuilds the tree from profileList and reselects the old id,
+                                    // Rebuilds the tree from storeAddressList and reselects the old id,
                                     // so the displayed selection matches the id that is kept.
-                                    ApplyCertIdFromProfile(ref strOldCertId, ref treeView, ref bCertificateWasSelected, ref profileList);
+                                    ApplyCertIdFromProfile(ref strOldCertId, ref treeView, ref bCertificateWasSelected, ref storeAddressList);
                                     if (dr == DialogResult.Cancel)
                                     {
                                         return false;
@@ -418,8 +418,8 @@ namespace ObreTor
 
         public void AddStoreNodeToTree(ref TreeView tree, ref TreeNode node)
         {
-            bool b = true;
-            AddStoreNodeToTree(ref tree, ref node, ref b);
+            bool bCertStoreWasSelected = true;
+            AddStoreNodeToTree(ref tree, ref node, ref bCertStoreWasSelected);
         }
 
         /// <summary>
@@ -440,10 +440,10 @@ namespace ObreTor
                 }
             }
 
-            bool b = true;
+            bool bNoErrors = true;
             // Children are loaded before the node is attached, so the styling below already sees
             // this store's certificates.
-            AddCertificatesToNodeCollection(node.Nodes, ref b, node.Text);
+            AddCertificatesToNodeCollection(node.Nodes, ref bNoErrors, node.Text);
             tree.Nodes.Add(node);
             tree.ShowNodeToolTips = true;
 
@@ -554,8 +554,8 @@ namespace ObreTor
                                                ref List<string> srcList)
         {
             List<string> dstList = new List<string>(0);
-            bool b = true;
-            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref b);
+            bool bCertWasSelected = true;
+            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref bCertWasSelected);
         }
 
         public void FillCertStoresAndCertsTree(ref TreeView dstTreeView,
@@ -563,8 +563,8 @@ namespace ObreTor
                                                ref List<string> srcList,
                                                ref List<string> dstList)
         {
-            bool b = true;
-            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref b);
+            bool bCertWasSelected = true;
+            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref bCertWasSelected);
         }
 
         /// <summary>
@@ -656,18 +656,18 @@ namespace ObreTor
             bool bCertWasSelected = false;
             foreach (TreeNode parentNode in treeView.Nodes)
             {
-                bool bStoreWasFound = false;
+                bool bCertWasFound = false;
                 foreach (TreeNode node in parentNode.Nodes)
                 {
                     if (node.Text == strUserCertId)
                     {
                         treeView.SelectedNode = node;
                         bCertWasSelected = true;
-                        bStoreWasFound = true;
+                        bCertWasFound = true;
                         break;
                     }
                 }
-                if (bStoreWasFound)
+                if (bCertWasFound)
                 {
                     break;
                 }
@@ -693,11 +693,11 @@ namespace ObreTor
 
         public void AddStoreToCollection(ref bool bStoreAddressWasSelected, ref TreeView treeView, string strPKIInitString, System.Windows.Forms.IWin32Window owner)
         {
-            ApplicationConfiguration engineerLevelProfile = new ApplicationConfiguration();
+            ApplicationConfiguration configuration = new ApplicationConfiguration();
             try
             {
                 AddStoreToCollectionForm storeAddForm = new AddStoreToCollectionForm();
-                storeAddForm.InitializeForm(ref bIsDemoMode, engineerLevelProfile.EnableRemoteMode, strPKIInitString);
+                storeAddForm.InitializeForm(ref bIsDemoMode, configuration.EnableRemoteMode, strPKIInitString);
                 DialogResult dr = storeAddForm.ShowDialog(owner);
                 if (dr == DialogResult.OK && storeAddForm.bStoreAddressWasSelected)
                 {
