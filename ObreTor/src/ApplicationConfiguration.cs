@@ -144,7 +144,7 @@ namespace ObreTor
             ProfileConfiguration ProfileConfig = new ProfileConfiguration(ProfileFolder);
             // The default profile indices sit past the last profile index. If GetLastProfileIndex
             // returns 4, sign is 6, encrypt 7 and decrypt 8.
-            DefaultSignProfile = ProfileConfig.GetLastProfileIndex() + 1 + 1;
+            DefaultSignProfile = ProfileConfig.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign;
             DefaultEncryptProfile = DefaultSignProfile + 1;
             DefaultDecryptProfile = DefaultSignProfile + 2;
             UserStoreAddressList = new List<string>(0);

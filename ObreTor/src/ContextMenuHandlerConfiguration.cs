@@ -59,7 +59,7 @@ namespace ObreTor
             }
 
             // выставим нужный профиль по умолчанию
-            if (currentConfiguration.DefaultSignProfile != tempProfile.GetLastProfileIndex() + 1 + 1)
+            if (currentConfiguration.DefaultSignProfile != tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign)
             {
                 // ReadProfileByIndex loads into the shared tempProfile and replaces
                 // strProfileName. Each type is read and matched before the next one overwrites it.
@@ -92,7 +92,7 @@ namespace ObreTor
             // of 4 the markers are 6, 7 and 8. A stored value equal to the marker selects item 0.
             // Because the marker is recomputed from the current last index, it matches only while
             // that index is unchanged since saving.
-            if (currentConfiguration.DefaultEncryptProfile != tempProfile.GetLastProfileIndex() + 1 + 2)
+            if (currentConfiguration.DefaultEncryptProfile != tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt)
             {
                 if (!tempProfile.ReadProfileByIndex(currentConfiguration.DefaultEncryptProfile))
                 {
@@ -115,7 +115,7 @@ namespace ObreTor
             {
                 encryptProfileListComboBox.SelectedIndex = 0;
             }
-            if (currentConfiguration.DefaultDecryptProfile != tempProfile.GetLastProfileIndex() + 1 + 3)
+            if (currentConfiguration.DefaultDecryptProfile != tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt)
             {
                 if (!tempProfile.ReadProfileByIndex(currentConfiguration.DefaultDecryptProfile))
                 {
@@ -337,7 +337,7 @@ namespace ObreTor
                 // Same marker rule as when loading. Index 0 in every profile combo is the designer
                 // item "новый профиль", so it is stored as last index + 1 + 1, not as a real
                 // profile index.
-                currentConfiguration.DefaultSignProfile = tempProfile.GetLastProfileIndex() + 1 + 1;
+                currentConfiguration.DefaultSignProfile = tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign;
             }
 
             if (encryptProfileListComboBox.SelectedIndex != 0)
@@ -354,7 +354,7 @@ namespace ObreTor
             }
             else
             {
-                currentConfiguration.DefaultEncryptProfile = tempProfile.GetLastProfileIndex() + 1 + 2;
+                currentConfiguration.DefaultEncryptProfile = tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt;
             }
 
             if (decryptProfileListComboBox.SelectedIndex != 0)
@@ -371,7 +371,7 @@ namespace ObreTor
             }
             else
             {
-                currentConfiguration.DefaultDecryptProfile = tempProfile.GetLastProfileIndex() + 1 + 3;
+                currentConfiguration.DefaultDecryptProfile = tempProfile.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt;
             }
 
             // The dialog closes even if saving fails, after the message.

@@ -36,7 +36,7 @@ namespace ObreTor
             if (!ProfConfig.ReadProfileByIndex(ApplConfig.DefaultSignProfile))
             {
                 //читаем профиль запомнившегося для этих операций параметров подписывания
-                if (ApplConfig.DefaultSignProfile != ProfConfig.GetLastProfileIndex() + 1 + 1)
+                if (ApplConfig.DefaultSignProfile != ProfConfig.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign)
                 {
                     if (bThrowOuterExceptions)
                     {
@@ -141,7 +141,7 @@ namespace ObreTor
                 if (!ProfConfig.ReadProfileByIndex(ApplConfig.DefaultEncryptProfile))
                 {
                     //читаем профиль запомнившегося для этих операций параметров шифрования
-                    if (ApplConfig.DefaultEncryptProfile != ProfConfig.GetLastProfileIndex() + 1 + 2)
+                    if (ApplConfig.DefaultEncryptProfile != ProfConfig.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt)
                     {
                         if (bThrowOuterExceptions)
                         {
@@ -244,7 +244,7 @@ namespace ObreTor
             if (!ProfConfig.ReadProfileByIndex(ApplConfig.DefaultDecryptProfile))
                 {
                 //читаем профиль запомнившегося для этих операций параметров расшифровывания
-                if(ApplConfig.DefaultDecryptProfile != ProfConfig.GetLastProfileIndex() + 1 + 3)
+                if(ApplConfig.DefaultDecryptProfile != ProfConfig.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt)
                     {
                         if (bThrowOuterExceptions)
                         {

@@ -272,7 +272,7 @@ namespace ObreTor
                                         // last index of 9 these are 11, 12 and 13. When the
                                         // default already equals that value, no profile is read or
                                         // compared.
-                                        if (appConfiguration.DefaultSignProfile != profileLister.GetLastProfileIndex() + 1 + 1)
+                                        if (appConfiguration.DefaultSignProfile != profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign)
                                         {
                                             // ReadProfileByIndex overwrites the profileLister
                                             // state, so strProfileName below belongs to the
@@ -285,7 +285,7 @@ namespace ObreTor
                                             // being deleted.
                                             if (String.Compare(profileLister.strProfileName, currentNode.Text) == 0)
                                             {
-                                                appConfiguration.DefaultSignProfile = profileLister.GetLastProfileIndex() + 1 + 1;
+                                                appConfiguration.DefaultSignProfile = profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Sign;
                                                 // Saved at once, before the profile file itself is
                                                 // deleted below.
                                                 appConfiguration.SaveCurrentConfiguration();
@@ -295,13 +295,13 @@ namespace ObreTor
 
                                     case 1:
 
-                                        if (appConfiguration.DefaultEncryptProfile != profileLister.GetLastProfileIndex() + 1 + 2)
+                                        if (appConfiguration.DefaultEncryptProfile != profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt)
                                         {
                                             if (!profileLister.ReadProfileByIndex(appConfiguration.DefaultEncryptProfile))
                                                 MessageBoxEx.Show("Не удалось прочитать параметры профиля с индексом " + appConfiguration.DefaultEncryptProfile + ". Работа приложения будет прервана", "Ошибка удаления профиля");
                                             if (String.Compare(profileLister.strProfileName, currentNode.Text) == 0)
                                             {
-                                                appConfiguration.DefaultEncryptProfile = profileLister.GetLastProfileIndex() + 1 + 2;
+                                                appConfiguration.DefaultEncryptProfile = profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt;
                                                 appConfiguration.SaveCurrentConfiguration();
                                             }
                                         }
@@ -309,13 +309,13 @@ namespace ObreTor
 
                                     case 2:
 
-                                        if (appConfiguration.DefaultDecryptProfile != profileLister.GetLastProfileIndex() + 1 + 3)
+                                        if (appConfiguration.DefaultDecryptProfile != profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt)
                                         {
                                             if (!profileLister.ReadProfileByIndex(appConfiguration.DefaultDecryptProfile))
                                                 MessageBoxEx.Show("Не удалось прочитать параметры профиля с индексом " + appConfiguration.DefaultDecryptProfile + ". Работа приложения будет прервана", "Ошибка удаления профиля");
                                             if (String.Compare(profileLister.strProfileName, currentNode.Text) == 0)
                                             {
-                                                appConfiguration.DefaultDecryptProfile = profileLister.GetLastProfileIndex() + 1 + 3;
+                                                appConfiguration.DefaultDecryptProfile = profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt;
                                                 appConfiguration.SaveCurrentConfiguration();
                                             }
                                         }

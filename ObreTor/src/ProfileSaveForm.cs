@@ -48,9 +48,9 @@ namespace ObreTor
             // These flags must be evaluated before WriteProfile. Each compares a default against
             // an id derived from the profile count, and the write can change that count. Example:
             // last index 4 gives (4 + 1) + 1 = 6 for signing.
-            bool OldProfileCreatedIsDefaultSignProfile = ( appConfig.DefaultSignProfile == (profileConfigToSave.GetLastProfileIndex()+1)+1 );
-            bool OldProfileCreatedIsDefaultEncryptProfile = ( appConfig.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex()+1)+2 );
-            bool OldProfileCreatedIsDefaultDecryptProfile = ( appConfig.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex()+1)+3 );
+            bool OldProfileCreatedIsDefaultSignProfile = ( appConfig.DefaultSignProfile == (profileConfigToSave.GetLastProfileIndex()+1)+(int)Program.OperationType.Sign );
+            bool OldProfileCreatedIsDefaultEncryptProfile = ( appConfig.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex()+1)+(int)Program.OperationType.Encrypt );
+            bool OldProfileCreatedIsDefaultDecryptProfile = ( appConfig.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex()+1)+(int)Program.OperationType.Decrypt );
             if ( !(profileConfigToSave.WriteProfile()) )
             {
                 MessageBoxEx.Show("Не удалось сохранить профиль!", "Ошибка сохранения профиля");
@@ -90,7 +90,7 @@ namespace ObreTor
                     {
                         // Asks only while the default still equals the id derived from the current
                         // count.
-                        if (appConfig.DefaultSignProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + 1)
+                        if (appConfig.DefaultSignProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + (int)Program.OperationType.Sign)
                         {
                             DialogResult UserChoice = MessageBoxEx.Show("Установить данный профиль как профиль для подписания по-умолчанию?", "Сохранение профиля",
                                                 MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -116,7 +116,7 @@ namespace ObreTor
                 // если данный профиль требуется сохранить как профиль для шифрования по умолчанию
                 case (int)ProfileConfiguration.ProfileTypes.EncryptProfile:
                     {
-                        if (appConfig.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + 2)
+                        if (appConfig.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + (int)Program.OperationType.Encrypt)
                         {
                             DialogResult UserChoice = MessageBoxEx.Show("Установить данный профиль как профиль для шифрования по-умолчанию?", "Сохранение профиля",
                                                 MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -137,7 +137,7 @@ namespace ObreTor
                 // если данный профиль требуется сохранить как профиль для расшифрования по умолчанию
                 case (int)ProfileConfiguration.ProfileTypes.DecryptProfile:
                     {
-                        if (appConfig.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + 3)
+                        if (appConfig.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1) + (int)Program.OperationType.Decrypt)
                         {
                             DialogResult UserChoice = MessageBoxEx.Show("Установить данный профиль как профиль для расшифровывания по-умолчанию?", "Сохранение профиля",
                                                 MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

@@ -253,7 +253,7 @@ namespace ObreTor
 
                 // Without a profile folder, the configurator (base + 8) is the only operation
                 // allowed to go on. Every other operation exits quietly after the service start.
-                if (newConfiguration.ProfileFolder == "" && iFunction != (iStartingNumber + 8))
+                if (newConfiguration.ProfileFolder == "" && iFunction != (iStartingNumber + (int)ContextMenuHandler.Command.Settings))
                 {
                     return;
                 }
@@ -268,21 +268,21 @@ namespace ObreTor
                 // Offsets 10, 11 and 12 are the "and send by email" variants of sign, encrypt and
                 // sign-and-encrypt. They are remapped to the plain operation, and the mailing flag
                 // is set for use after the form closes.
-                if (iFunction == (iStartingNumber + 10))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignEmail))
                 {
                     iFunction = iStartingNumber;
                     returnToMailing = true;
                 }
                 else
-                if (iFunction == (iStartingNumber + 11))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.EncryptEmail))
                 {
-                    iFunction = iStartingNumber + 1;
+                    iFunction = iStartingNumber + (int)ContextMenuHandler.Command.Encrypt;
                     returnToMailing = true;
                 }
                 else
-                if (iFunction == (iStartingNumber + 12))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignEncryptEmail))
                 {
-                    iFunction = iStartingNumber + 4;
+                    iFunction = iStartingNumber + (int)ContextMenuHandler.Command.SignAndEncrypt;
                     returnToMailing = true;
                 }
                 if (iFunction == iStartingNumber) //Sign file with default profile, go to SignForm
@@ -350,12 +350,12 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 1)) //Encrypt file with chosen profile, go to EncryptionForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Encrypt)) //Encrypt file with chosen profile, go to EncryptionForm
                 {
                     string strProfileName = "";
 
 					// This is the same "no stored default" marker, using the Encrypt value 2.
-					if (newConfiguration.DefaultEncryptProfile != newProfileList.GetLastProfileIndex() + 1 + 2)
+					if (newConfiguration.DefaultEncryptProfile != newProfileList.GetLastProfileIndex() + 1 + (int)OperationType.Encrypt)
 					{
 						if (!newProfileList.ReadProfileByIndex(newConfiguration.DefaultEncryptProfile))
 						{
@@ -393,12 +393,12 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 2)) //Decrypt file with chosen profile, go to DecryptionForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Decrypt)) //Decrypt file with chosen profile, go to DecryptionForm
                 {
                     string strProfileName = "";
 
 					// This is the same "no stored default" marker, using the Decrypt value 3.
-					if (newConfiguration.DefaultDecryptProfile != newProfileList.GetLastProfileIndex() + 1 + 3)
+					if (newConfiguration.DefaultDecryptProfile != newProfileList.GetLastProfileIndex() + 1 + (int)OperationType.Decrypt)
 					{
 						if (!newProfileList.ReadProfileByIndex(newConfiguration.DefaultDecryptProfile))
 						{
@@ -417,7 +417,7 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 3)) //Verify file
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Verify)) //Verify file
                 {
                     // The source file name goes second and the signature name first, matching the
                     // parameter order VerifyClass expects in this call.
@@ -426,14 +426,14 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-				else if (iFunction == (iStartingNumber + 13)) //ConvertSign
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.ConvertSignType)) //ConvertSign
 				{
 					ConvertSignForm _convertSign = new ConvertSignForm();
 					_convertSign.Convert(newConfiguration.CryptoInitString, fileName);
 					LoadFormHandler.StopThread();
 					return;
 				}
-				else if (iFunction == (iStartingNumber + 14)) //Decrypt DCL file
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DecryptCB)) //Decrypt DCL file
 				{
 					// Strips the container extension and a " (n)" copy suffix. For example,
 					// "report.pdf (2).dcl" becomes "report.pdf (2)", its extension ".pdf (2)"
@@ -455,7 +455,7 @@ namespace ObreTor
 					LoadFormHandler.StopThread();
 					return;
 				}
-				else if (iFunction == (iStartingNumber + 4)) //Sign and encrypt file
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignAndEncrypt)) //Sign and encrypt file
                 {
                     string encryptedFileName = MixedOperations.SignAndEncryptFile(fileName, fileName2, bThrowExceptions);
                     if (returnToMailing && !String.IsNullOrEmpty(encryptedFileName))
@@ -475,13 +475,13 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 5)) //Decrypt and verify
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DecryptAndVerify)) //Decrypt and verify
                 {
                     MixedOperations.DecryptAndVerifyFile(fileName, bThrowExceptions, bIgnoreExtension);
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 6)) //Add sign with chosen profile, go to SignForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.AddSign)) //Add sign with chosen profile, go to SignForm
                 {
                     string strProfileName = "";
 
@@ -506,7 +506,7 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 7)) //Co-sign with chosen profile, go to SignForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.CoSign)) //Co-sign with chosen profile, go to SignForm
                 {
                     string strProfileName = "";
 
@@ -529,13 +529,13 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 8)) //Run configurator
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Settings)) //Run configurator
                 {
                     Application.Run(new ContextMenuHandlerConfiguration());
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 9))
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DeleteProfile))
                 {
                     ProfileDeleteForm _profileDeleteForm = new ProfileDeleteForm(newConfiguration.ProfileFolder);
                     _profileDeleteForm.FillProfileTree();
