@@ -521,7 +521,7 @@ namespace ObreTor
 				return false;
 			}
 			// The tree handler is built on EosPKI, so EosPKI is initialised first.
-			DecryptionMasterTreeHandler = new PKITreeHandler(EosPKI, 2);
+			DecryptionMasterTreeHandler = new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.DecryptProfile);
 			DecryptionMasterTreeHandler.SetCurrentStore(ref userStoreAddress);
 
 			try
@@ -536,7 +536,7 @@ namespace ObreTor
 				return false;
 			}
 
-            List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType(2 /* 2 - профиль расшифрования */);
+            List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.DecryptProfile);
 			int iProfileIndex = -1;
 			for(int iInd = 0; iInd < profileList.Count; iInd++)
 			{
@@ -787,7 +787,7 @@ namespace ObreTor
 				{
 					if(MessageBoxEx.Show("Вы желаете сохранить данные параметры расшифровывания в профиле?", "Сохранение профиля", MessageBoxButtons.YesNo, MessageBoxIcon.None) == DialogResult.Yes)
 					{
-						currentProfileConfig.iProfileType = 2; //2 - профиль расшифровывания
+						currentProfileConfig.iProfileType = (int)ProfileConfiguration.ProfileTypes.DecryptProfile;
                         ProfileSaveForm saveForm = new ProfileSaveForm();
 						saveForm.AttachProfileParameters(currentProfileConfig);
 						saveForm.ShowDialog(this);
@@ -1235,7 +1235,7 @@ namespace ObreTor
             // DecryptDCL has set no store yet: the user's stores become the current ones here.
             EosPKI.Init(appConfig.PKIInitString);
             List<string> storeAddress = appConfig.UserStoreAddressList;
-            new PKITreeHandler(EosPKI, 2).SetCurrentStore(ref storeAddress);
+            new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.DecryptProfile).SetCurrentStore(ref storeAddress);
             List<string> recipientsWithKey = recipients.FindAll(delegate(string certId) { return HasPrivateKey(certId, null); });
             if (recipientsWithKey.Count == 0)
                 recipientsWithKey.Add(recipients[0]);

@@ -94,11 +94,11 @@ namespace ObreTor
 			}
 
 			// —оздать основной объект работы с деревь€ми
-			EncryptionMasterTreeHandler = new PKITreeHandler(EosPKI, 1);
+			EncryptionMasterTreeHandler = new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.EncryptProfile);
 
 			// Combo item 0 is the fixed "new profile" entry, so a profile at list position k sits
 			// at index k + 1. If the name is not found, the selection falls back to index 0.
-			List<ProfileConfiguration.ProfileIndex> availableProfles = currentProfileConfig.GetProfileListByType(1);
+			List<ProfileConfiguration.ProfileIndex> availableProfles = currentProfileConfig.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.EncryptProfile);
 			int selectedIndex = -1;
 			for (int k = 0; k < availableProfles.Count; k++)
 			{
@@ -174,7 +174,7 @@ namespace ObreTor
 			this.bSilentMode = bSilentMode;
 
 			// ”становить стандартное им€ файла результата
-			if (resultFolderMode == 1)
+			if (resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
 			{
 				// Keeps the trailing backslash: "C:\data\a.txt" gives "C:\data\". A name without a
 				// backslash gives an empty folder.
@@ -689,7 +689,7 @@ namespace ObreTor
 						"Сохранение профиля", MessageBoxButtons.YesNo, MessageBoxIcon.None);
 					if (result == DialogResult.Yes)
 					{
-						currentProfileConfig.iProfileType = 1;
+						currentProfileConfig.iProfileType = (int)ProfileConfiguration.ProfileTypes.EncryptProfile;
 
 						// ¬ызвать диалог сохранени€
 						ProfileSaveForm profileDialog = new ProfileSaveForm();
@@ -961,7 +961,7 @@ namespace ObreTor
 
 			// The folder comes from the profile only when no result name was passed, mode 1 is
 			// off, and the field is still empty.
-			if ((strResultFileName != "") || (resultFolderMode == 1) ||
+			if ((strResultFileName != "") || (resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder) ||
 				(encFileFolder.Text != ""))
 			{
 				bResultFileSettingsAreCorrect = false;

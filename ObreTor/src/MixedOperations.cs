@@ -58,7 +58,7 @@ namespace ObreTor
 
             //инициализация
             //полный режим работы
-            if (MasterForSign.InitializeMaster(strProfileNameForSign, 0, true, true, false, 0))
+            if (MasterForSign.InitializeMaster(strProfileNameForSign, 0, true, true, false, (int)ApplicationConfiguration.ResultFolderModes.SaveToProfile))
             {
                 // на вопрос о создании папки сказали нет
                 if (MasterForSign.strResultFileName == "")
@@ -74,7 +74,7 @@ namespace ObreTor
                 string strResultFolderForSignFile;
                 // Mode 0 puts the intermediate signature in the temp folder; any other mode puts
                 // it beside the source file.
-                if (ApplConfig.ResultFolderMode == 0)
+                if (ApplConfig.ResultFolderMode == ApplicationConfiguration.ResultFolderModes.SaveToProfile)
                 {
                     strResultFolderForSignFile = System.IO.Path.GetTempPath();
                 }
@@ -265,7 +265,7 @@ namespace ObreTor
             DecryptionForm MastorForDecr = new DecryptionForm(strFileName, "", bThrowOuterExceptions);
 
             //инициализация
-            if (MastorForDecr.InitializeMaster(strProfileName, true, 0, bIgnoreExtension))
+            if (MastorForDecr.InitializeMaster(strProfileName, true, (int)ApplicationConfiguration.ResultFolderModes.SaveToProfile, bIgnoreExtension))
                 {
                 // или создание папки отказалось, или сам отказался давать имя файла
                 if (MastorForDecr.strResultFileName == "")

@@ -84,7 +84,7 @@ namespace ObreTor
                 //В зависимости от типа профиля выводим его в соответствующую ветку с параметрами
                 switch(curProfile.iProfileType)
                 {
-                    case 0:
+                    case (int)ProfileConfiguration.ProfileTypes.SignProfile:
                         strNodeTooltip += "Идентификатор сертификата пользователя: " + profileLister.signatureParams.strUserCert + "\r\n";
                         if (profileLister.signatureParams.bUseAttachedSignature)
                         {
@@ -102,7 +102,7 @@ namespace ObreTor
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[0].Nodes.Add(treeTmpNode);
                         break;
-                    case 1:
+                    case (int)ProfileConfiguration.ProfileTypes.EncryptProfile:
                         strNodeTooltip += "Идентификатор сертификата пользователя: " + profileLister.encryptionParams.strUserCert + "\r\n";
                         strNodeTooltip += "Список идентификаторов сертификатов получателей:\r\n";
                         // Each recipient goes on its own indented line. An empty list leaves only
@@ -121,7 +121,7 @@ namespace ObreTor
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[4].Nodes.Add(treeTmpNode);
                         break;
-                    case 2:
+                    case (int)ProfileConfiguration.ProfileTypes.DecryptProfile:
                         strNodeTooltip += "Идентификатор сертификата пользователя: " + profileLister.decryptionParams.strUserCert + "\r\n";
                         strNodeTooltip += "Папка для сохранения полученных расшифрованных файлов: " + profileLister.decryptionParams.strDecryptedFilesFolder + "\r\n";
                         strNodeTooltip += "Расширение файлов для зашифрованных контейнеров: " + profileLister.decryptionParams.strEncryptedContainerFileMask;
@@ -129,7 +129,7 @@ namespace ObreTor
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[5].Nodes.Add(treeTmpNode);
                         break;
-                    case 3:
+                    case (int)ProfileConfiguration.ProfileTypes.VerifyProfile:
                         if (profileLister.signatureVerificationParams.bUseAttachedSignature)
                         {
                             strNodeTooltip += "Используется режим проверки присоединенной подписи\r\n";
@@ -139,21 +139,21 @@ namespace ObreTor
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[3].Nodes.Add(treeTmpNode);
                         break;
-                    case 4:
+                    case (int)ProfileConfiguration.ProfileTypes.SignAndEncryptProfile:
                         strNodeTooltip += "Имя профиля операции создания подписи: " + profileLister.signAndEncryptParams.strSignatureProfileName + "\r\n";
                         strNodeTooltip += "Имя профиля операции шифрования: " + profileLister.signAndEncryptParams.strEncryptionProfileName;
                         treeTmpNode = new TreeNode(curProfile.strProfileName);
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[6].Nodes.Add(treeTmpNode);
                         break;
-                    case 5:
+                    case (int)ProfileConfiguration.ProfileTypes.DecryptAndVerifyProfile:
                         strNodeTooltip += "Имя профиля операции расшифровывания: " + profileLister.decryptAndVerifyParams.strDecryptionProfileName + "\r\n";
                         strNodeTooltip += "Имя профиля операции проверки подписи: " + profileLister.decryptAndVerifyParams.strSignatureVerificationProfileName;
                         treeTmpNode = new TreeNode(curProfile.strProfileName);
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[7].Nodes.Add(treeTmpNode);
                         break;   
-                    case 6:
+                    case (int)ProfileConfiguration.ProfileTypes.AddSignProfile:
                         strNodeTooltip += "Идентификатор сертификата пользователя: " + profileLister.signatureParams.strUserCert + "\r\n";
                         // The verification profile line is shown only when a name is set.
                         if(profileLister.signatureParams.strSignatureVerificationProfileName!="")
@@ -166,7 +166,7 @@ namespace ObreTor
                         treeTmpNode.ToolTipText = strNodeTooltip;
                         this.profilesTreeView.Nodes[0].Nodes[1].Nodes.Add(treeTmpNode);
                         break;
-                    case 7:
+                    case (int)ProfileConfiguration.ProfileTypes.CoSignProfile:
                         strNodeTooltip += "Идентификатор сертификата пользователя: " + profileLister.signatureParams.strUserCert + "\r\n";
                         if(profileLister.signatureParams.strSignatureVerificationProfileName!="")
                         {
@@ -236,14 +236,14 @@ namespace ObreTor
                     // iProfile at -1, and that value is passed to DeleteProfile.
                     switch(branchNode.Name)
                     {
-                        case "signatureCreationProfiles": iProfile = 0; break;
-                        case "encryptionProfiles": iProfile = 1; break;
-                        case "decryptionProfiles": iProfile = 2; break;
-                        case "signatureVerificationProfiles": iProfile = 3; break;
-                        case "signAndEncryptProfiles": iProfile = 4; break;
-                        case "decryptAndVerifyProfiles": iProfile = 5; break;
-                        case "addSignatureProfiles": iProfile = 6; break;
-                        case "coSignProfiles": iProfile = 7; break;
+                        case "signatureCreationProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.SignProfile; break;
+                        case "encryptionProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.EncryptProfile; break;
+                        case "decryptionProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.DecryptProfile; break;
+                        case "signatureVerificationProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.VerifyProfile; break;
+                        case "signAndEncryptProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.SignAndEncryptProfile; break;
+                        case "decryptAndVerifyProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.DecryptAndVerifyProfile; break;
+                        case "addSignatureProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.AddSignProfile; break;
+                        case "coSignProfiles": iProfile = (int)ProfileConfiguration.ProfileTypes.CoSignProfile; break;
                     }
 
                     //Перебираем все узлы дерева файлов с профилями
@@ -264,7 +264,7 @@ namespace ObreTor
                                 // this check.
                                 switch (iProfile)
                                 {
-                                    case 0:
+                                    case (int)ProfileConfiguration.ProfileTypes.SignProfile:
 
                                         // The context-menu default is reset to
                                         // GetLastProfileIndex() + 1 + 1 for signing, + 2 for
@@ -293,7 +293,7 @@ namespace ObreTor
                                         }
                                         break;
 
-                                    case 1:
+                                    case (int)ProfileConfiguration.ProfileTypes.EncryptProfile:
 
                                         if (appConfiguration.DefaultEncryptProfile != profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Encrypt)
                                         {
@@ -307,7 +307,7 @@ namespace ObreTor
                                         }
                                         break;
 
-                                    case 2:
+                                    case (int)ProfileConfiguration.ProfileTypes.DecryptProfile:
 
                                         if (appConfiguration.DefaultDecryptProfile != profileLister.GetLastProfileIndex() + 1 + (int)Program.OperationType.Decrypt)
                                         {

@@ -512,7 +512,7 @@ namespace ObreTor
                     MessageBoxEx.Show("Передано пустое имя обрабатываемого файла. Мастер будет закрыт", "Ошибка входных параметров");
                 }
 
-                if (iResultFolderMode == 1)
+                if (iResultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
                 {
                     // Новый стиль создания привязанной подписи. Файл с подписью добавляется к исходному файлу.
                     this.sigFileFolder.Text = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
@@ -684,7 +684,7 @@ namespace ObreTor
             {
                 // In result folder mode 1 the folder is fixed to the source file's folder, so it
                 // is not compared with the profile.
-                if (sigFileMask.Text != currentProfileConfig.signatureParams.strSignatureFileMask || (iResultFolderMode != 1 && currentProfileConfig.signatureParams.strSignatureFolder != sigFileFolder.Text))
+                if (sigFileMask.Text != currentProfileConfig.signatureParams.strSignatureFileMask || (iResultFolderMode != (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder && currentProfileConfig.signatureParams.strSignatureFolder != sigFileFolder.Text))
                 {
                     DialogResult dialogResult = MessageBoxEx.Show("Вы уверены, что хотите изменить настройки данного профиля?", "Изменение типа подписи или формата ее сохранения", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Yes)
