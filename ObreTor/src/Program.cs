@@ -52,8 +52,8 @@ namespace ObreTor
             {
                 bProfileFolderEmpty = true;
             }
-            ProfileConfiguration newProfieList = new ProfileConfiguration(newConfiguration.ProfileFolder);
-            uint iStartingNumber = Convert.ToUInt32(newProfieList.GetLastProfileIndex());
+            ProfileConfiguration newProfileList = new ProfileConfiguration(newConfiguration.ProfileFolder);
+            uint iStartingNumber = Convert.ToUInt32(newProfileList.GetLastProfileIndex());
             if (bProfileFolderEmpty)
             {
                 return Convert.ToUInt32(OperationType.Settings);
@@ -98,7 +98,7 @@ namespace ObreTor
                 int iFunction = -1;
 
                 bool bForceAttachedSignature = false;
-                bool bOverride = false;
+                bool bForceBase64 = false;
                 bool bThrowExceptions = false;
                 bool bBlockAttachedCheckbox = false;
                 bool bIgnoreExtension = false;
@@ -165,16 +165,16 @@ namespace ObreTor
 					if (cleanedString.ToLower().CompareTo( sendEmailSwitch.ToLower()) == 0)
 					{
 						LoadFormHandler.StopThread();
-						foreach (string thisArg2 in args)
+						foreach (string emailArg in args)
 						{
-							string cleanedString2 = thisArg2.TrimStart(limiters);
+							string cleanedEmailArg = emailArg.TrimStart(limiters);
 							// IndexOf accepts the switch anywhere, but Substring assumes it sits
 							// at the start of the trimmed argument. "FileName2:" does not contain
 							// "FileName:", so the two never match each other.
-							if (cleanedString2.ToLower().IndexOf(fileNameSwitch.ToLower()) != -1)
-								fileName = cleanedString2.Substring(fileNameSwitch.Length);
-							if (cleanedString2.ToLower().IndexOf(fileNameSwitch2.ToLower()) != -1)
-								fileName2 = cleanedString2.Substring(fileNameSwitch2.Length);
+							if (cleanedEmailArg.ToLower().IndexOf(fileNameSwitch.ToLower()) != -1)
+								fileName = cleanedEmailArg.Substring(fileNameSwitch.Length);
+							if (cleanedEmailArg.ToLower().IndexOf(fileNameSwitch2.ToLower()) != -1)
+								fileName2 = cleanedEmailArg.Substring(fileNameSwitch2.Length);
 						}
 						MAPIHandler newMessage = new MAPIHandler();
 						const string popupTitle = "Отправка: ";
@@ -223,7 +223,7 @@ namespace ObreTor
 					}
 					if (cleanedString.ToLower().IndexOf( ForceBase64Switch.ToLower()) != -1)
 					{
-						bOverride = true;
+						bForceBase64 = true;
 					}
 					if (cleanedString.ToLower().IndexOf( BlockAttachedCheckboxSwitch.ToLower()) != -1)
 					{
@@ -305,7 +305,7 @@ namespace ObreTor
 						}
 						strProfileName = newProfileList.strProfileName;
 					}
-                    if (newSignForm.InitializeMaster(strProfileName, 0, false, bForceAttachedSignature, bOverride,
+                    if (newSignForm.InitializeMaster(strProfileName, 0, false, bForceAttachedSignature, bForceBase64,
                         Convert.ToInt32(newConfiguration.ResultFolderMode)))
                     {
                         Application.Run(newSignForm);
