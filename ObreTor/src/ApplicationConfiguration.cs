@@ -614,8 +614,7 @@ namespace ObreTor
         {
             get
             {
-                string InitString = GetInitString();
-                return InitString;
+                return GetInitString();
             }
         }
 
@@ -623,8 +622,7 @@ namespace ObreTor
         {
             get
             {
-                string InitString = GetInitString();
-                return InitString;
+                return GetInitString();
             }
         }
     }

@@ -758,7 +758,7 @@ namespace ObreTor
                         serverInproc.SetValue("Class", ProgId);
                         serverInproc.SetValue("CodeBase", "file:///" + filePath);
                         serverInproc.SetValue("Assembly", String.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                        serverInproc.SetValue("RuntimeVersion", String.Format("{0}", runTimeVersion));
+                        serverInproc.SetValue("RuntimeVersion", runTimeVersion);
                         // The per-version subkey repeats the same values under the assembly
                         // version.
                         using (RegistryKey versionKey = CreateSubKey(serverInproc, version))
@@ -766,7 +766,7 @@ namespace ObreTor
                             versionKey.SetValue("Class", ProgId);
                             versionKey.SetValue("CodeBase", "file:///" + filePath);
                             versionKey.SetValue("Assembly", String.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                            versionKey.SetValue("RuntimeVersion", String.Format("{0}", runTimeVersion));
+                            versionKey.SetValue("RuntimeVersion", runTimeVersion);
                         }
                     }
 
