@@ -223,14 +223,14 @@ namespace ObreTor
             try
             {
                 // Получим папку для хранения файла конфигурации
-                string CommonApplicationDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-                CommonApplicationDataFolder += "\\CARMA\\Context menu handler settings";
+                string SettingsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+                SettingsFolder += "\\CARMA\\Context menu handler settings";
 
-                if (Directory.Exists(CommonApplicationDataFolder) == true)
+                if (Directory.Exists(SettingsFolder) == true)
                 {
-                    if (File.Exists(CommonApplicationDataFolder + "\\ObreTorSettings.dat"))
+                    if (File.Exists(SettingsFolder + "\\ObreTorSettings.dat"))
                     {
-                        File.Delete(CommonApplicationDataFolder + "\\ObreTorSettings.dat");
+                        File.Delete(SettingsFolder + "\\ObreTorSettings.dat");
                     }
                 }
             }
@@ -249,25 +249,25 @@ namespace ObreTor
             try
             {
                 // Получим папку для хранения файла конфигурации
-                string CommonApplicationDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+                string SettingsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                 // This folder and file name must match those in ReadCurrentConfiguration and
                 // DeleteConfiguration.
-                CommonApplicationDataFolder += "\\CARMA\\Context menu handler settings";
+                SettingsFolder += "\\CARMA\\Context menu handler settings";
 
-                if (Directory.Exists(CommonApplicationDataFolder) == false)
+                if (Directory.Exists(SettingsFolder) == false)
                 {
-                    Directory.CreateDirectory(CommonApplicationDataFolder);
+                    Directory.CreateDirectory(SettingsFolder);
                 }
                 
                 // Сохраним все пользовательские настройки
-                if (File.Exists(CommonApplicationDataFolder + "\\ObreTorSettings.dat"))
+                if (File.Exists(SettingsFolder + "\\ObreTorSettings.dat"))
                 {
                     // The old file is deleted before writing. If writing then fails, no settings
                     // file is left, and the next read writes defaults again.
-                    File.Delete(CommonApplicationDataFolder + "\\ObreTorSettings.dat");
+                    File.Delete(SettingsFolder + "\\ObreTorSettings.dat");
                 }
 
-                StreamWriter ConfigFile = new StreamWriter(CommonApplicationDataFolder + "\\ObreTorSettings.dat", false, Encoding.UTF8);
+                StreamWriter ConfigFile = new StreamWriter(SettingsFolder + "\\ObreTorSettings.dat", false, Encoding.UTF8);
 
                 using (XmlWriter writer = XmlWriter.Create(ConfigFile, new XmlWriterSettings { CloseOutput = true }))
                 {
@@ -341,13 +341,13 @@ namespace ObreTor
             try
             {
                 // Получим папку для хранения файла конфигурации
-                string CommonApplicationDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-                CommonApplicationDataFolder += "\\CARMA\\Context menu handler settings";
+                string SettingsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+                SettingsFolder += "\\CARMA\\Context menu handler settings";
 
                 // Если папки с конфигурацией не существует - создаем её
-                if (Directory.Exists(CommonApplicationDataFolder) == true)
+                if (Directory.Exists(SettingsFolder) == true)
                 {
-                    if (File.Exists(CommonApplicationDataFolder + "\\ObreTorSettings.dat") == false)
+                    if (File.Exists(SettingsFolder + "\\ObreTorSettings.dat") == false)
                     {
                         // A missing folder or file is not treated as an error. Defaults are
                         // written and the save result is returned.
@@ -359,7 +359,7 @@ namespace ObreTor
                     return this.SaveCurrentConfiguration();
                 }
 
-                Stream ipStreamFileSettings = new FileStream(CommonApplicationDataFolder + "\\ObreTorSettings.dat",
+                Stream ipStreamFileSettings = new FileStream(SettingsFolder + "\\ObreTorSettings.dat",
                                                              FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
 
                 if (ipStreamFileSettings.Length == 0)

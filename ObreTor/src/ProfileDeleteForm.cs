@@ -107,9 +107,9 @@ namespace ObreTor
                         strNodeTooltip += "Список идентификаторов сертификатов получателей:\r\n";
                         // Each recipient goes on its own indented line. An empty list leaves only
                         // the header line.
-                        foreach(string str in profileLister.encryptionParams.strRecepientCertificatesList)
+                        foreach(string strRecipientCertId in profileLister.encryptionParams.strRecepientCertificatesList)
                         {
-                            strNodeTooltip += "       " + str + "\r\n";
+                            strNodeTooltip += "       " + strRecipientCertId + "\r\n";
                         }
                         if(profileLister.encryptionParams.bUseBase64)
                         {

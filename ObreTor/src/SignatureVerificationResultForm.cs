@@ -48,9 +48,9 @@ namespace ObreTor
             {
                 // Comment nodes carry the comment text as a string in Tag, while image nodes carry
                 // the picture bytes as a byte array.
-                string data1 = (string)e.Node.Tag;
+                string strComment = (string)e.Node.Tag;
                 CommentViewForm cmntForm = new CommentViewForm();
-                cmntForm.AddTextToForm(data1, false);
+                cmntForm.AddTextToForm(strComment, false);
                 cmntForm.ShowDialog(this);
             }
             if (e.Node.Text.IndexOf("Просмотреть графическую подпись") != -1)
@@ -58,8 +58,8 @@ namespace ObreTor
                 GraphSignForm imageViewForm = new GraphSignForm();
                 imageViewForm.pictureBox1.SizeMode = PictureBoxSizeMode.AutoSize;
 
-                string temp = System.IO.Path.GetTempFileName();
-                FileStream fs = new FileStream(temp, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                string tempImagePath = System.IO.Path.GetTempFileName();
+                FileStream fs = new FileStream(tempImagePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 using (BinaryWriter bw = new BinaryWriter(fs))
                 {
                     bw.Write((byte[])e.Node.Tag);
@@ -67,7 +67,7 @@ namespace ObreTor
                 // The stream must be closed before the Bitmap opens the same file.
                 if (fs != null)
                     fs.Dispose();
-                Bitmap bmp = new Bitmap(temp);
+                Bitmap bmp = new Bitmap(tempImagePath);
                 imageViewForm.Size = bmp.Size;
                 imageViewForm.pictureBox1.Size = imageViewForm.Size;
                 imageViewForm.pictureBox1.Image = bmp;
@@ -76,8 +76,8 @@ namespace ObreTor
                 // before the temp file can be deleted.
                 if (bmp != null)
                     bmp.Dispose();
-                if (System.IO.File.Exists(temp))
-                    System.IO.File.Delete(temp);
+                if (System.IO.File.Exists(tempImagePath))
+                    System.IO.File.Delete(tempImagePath);
                 
             }
         }
