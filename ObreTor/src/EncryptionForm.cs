@@ -30,13 +30,13 @@ namespace ObreTor
 
 		public EncryptionForm(string strFileName, string strResultFileName, bool bThrowOuterExceptions)
 		{
-			// ѕрочитать конфигурацию
+			// Прочитать конфигурацию
 			ApplicationConfiguration localConfiguration = new ApplicationConfiguration();
 
-			// —оздать новую форму
+			// Создать новую форму
 			InitializeComponent();
 
-			// ”становить параметры по-умолчанию
+			// Установить параметры по-умолчанию
 			this.strFileName = strFileName;
 			this.userStoreAddress = localConfiguration.UserStoreAddressList;
 			this.encryptStoreAddress = localConfiguration.EncryptStoreAddressList;
@@ -44,13 +44,13 @@ namespace ObreTor
 			this.bThrowOuterExceptions = bThrowOuterExceptions;
 		}
 
-		// »нициализировать мастер подписания
+		// Инициализировать мастер подписания
 		public bool InitializeMaster(string strSelectedProfileName, bool bSilentMode, int resultFolderMode)
 		{
-			// ѕрочитать конфигурацию
+			// Прочитать конфигурацию
 			ApplicationConfiguration localConfiguration = new ApplicationConfiguration();
 
-			// »нициализировать поиск сертификатов и закрытых ключей
+			// Инициализировать поиск сертификатов и закрытых ключей
 			if ((strFileName == "") || (localConfiguration.ProfileFolder == ""))
 			{
 				// Returns without showing anything when there is no file to process or no profile
@@ -58,13 +58,13 @@ namespace ObreTor
 				return false;
 			}
 
-			// «аполнить список доступных профилей
+			// Заполнить список доступных профилей
 			this.resultFolderMode = resultFolderMode;
 			// The profile object has to exist before the combo box selection below triggers a
 			// profile load.
 			currentProfileConfig = new ProfileConfiguration(localConfiguration.ProfileFolder);
 
-			// »нициализаци€ компонент криптографии
+			// Инициализация компонент криптографии
 			try
 			{
 				EosPKI.Init(localConfiguration.PKIInitString);
@@ -93,7 +93,7 @@ namespace ObreTor
 				return false;
 			}
 
-			// —оздать основной объект работы с деревь€ми
+			// Создать основной объект работы с деревьями
 			EncryptionMasterTreeHandler = new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.EncryptProfile);
 
 			// Combo item 0 is the fixed "new profile" entry, so a profile at list position k sits
@@ -126,7 +126,7 @@ namespace ObreTor
 				profileListComboBox.SelectedIndex = selectedIndex;
 			}
 
-			// ”становить параметры контекстного меню
+			// Установить параметры контекстного меню
 			this.userCertificatesTree.ContextMenu = new ContextMenu();
 			MenuItem showFullUserCertInfo = new MenuItem("Показать полную информацию о сертификате");
 			showFullUserCertInfo.Click += new EventHandler(ShowFullUserCertInfo_Click);
@@ -173,7 +173,7 @@ namespace ObreTor
 
 			this.bSilentMode = bSilentMode;
 
-			// ”становить стандартное им€ файла результата
+			// Установить стандартное имя файла результата
 			if (resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
 			{
 				// Keeps the trailing backslash: "C:\data\a.txt" gives "C:\data\". A name without a
@@ -194,7 +194,7 @@ namespace ObreTor
 				this.encFileMask.Text = this.currentProfileConfig.encryptionParams.strEncryptedContainerFileMask;
 			}
 
-			// ≈сли указано им€ выходного файла, заблокировать изменение папки
+			// Если указано имя выходного файла, заблокировать изменение папки
 			if (strResultFileName != "")
 			{
 				// An explicit result path takes priority. It is split into name and folder, the
@@ -209,7 +209,7 @@ namespace ObreTor
 				this.browseResultFileButton.Enabled = false;
 			}
 
-			// ≈сли "молчащий режим", сразу подписать, если надо - вызвать форму
+			// Если "молчащий режим", сразу подписать, если надо - вызвать форму
 			if (bSilentMode)
 			{
 				bSaveFolderToProfile = false;
@@ -324,25 +324,25 @@ namespace ObreTor
 
 		private bool FileNameSelectionPageLeft()
 		{
-			// ”далить пробелы в начале и конце
+			// Удалить пробелы в начале и конце
 			encFileFolder.Text = encFileFolder.Text.Trim(new char[] { ' ' });
 			encFileName.Text = encFileName.Text.Trim(new char[] { ' ' });
 
-			// ѕроверить наличие имени файла в фокусе
+			// Проверить наличие имени файла в фокусе
 			if (encFileFolder.Text == "")
 			{
 				MessageBoxEx.Show("Пожалуйста, выберите папку для сохранения полученного файла зашифрованного контейнера.", "Ошибка параметров профиля");
 				return false;
 			}
 
-			// ѕроверить наличие имени файла в фокусе
+			// Проверить наличие имени файла в фокусе
 			if (encFileName.Text == "")
 			{
 				MessageBoxEx.Show("Пожалуйста, введите имя файла для сохранения полученного файла зашифрованного контейнера.", "Ошибка параметров профиля");
 				return false;
 			}
 
-			// ѕроверить корректность имени
+			// Проверить корректность имени
 			char[] alga = new char[] { '*', '?', '<', '>', '/', '|', ':', '\\', '\"' };
 			string errCharSet = "";
 			List<char> distinctAlga = new List<char>();
@@ -369,11 +369,11 @@ namespace ObreTor
 				return false;
 			}
 
-			// –азрешить последующие действи€
+			// Разрешить последующие действия
 			if (strResultFileName == "")
 			{
-				// ≈сли профиль не определен, или определен, но его редактирование запрещено - выдать диалог редактировани€ профил€
-				// ¬ противном случае сохранить изменени€ €вно
+				// Если профиль не определен, или определен, но его редактирование запрещено - выдать диалог редактирования профиля
+				// В противном случае сохранить изменения явно
 				if ((currentProfileConfig.strProfileName != "") && (currentProfileConfig.iProfileType != -1) && !bProfileWasChanged)
 				{
 					// The folder counts as a change only when the global mode does not use the
@@ -428,7 +428,7 @@ namespace ObreTor
 		/// </summary>
 		private bool EncryptFile()
 		{
-			// ”бедитьс€, что пользователь правильно выбрал все данные
+			// Убедиться, что пользователь правильно выбрал все данные
 			if (!bSilentMode && !FileNameSelectionPageLeft())
 			{
 				bShowDialogOnError = true;
@@ -440,7 +440,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// ”становить хранилище сертификатов
+			// Установить хранилище сертификатов
 			if (!EncryptionMasterTreeHandler.SetCurrentStore(ref userStoreAddress))
 			{
 				MessageBoxEx.Show("Не удалось установить хранилища сертификатов пользователя как рабочие! Пожалуйста, выберите другие хранилища!",
@@ -464,7 +464,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// ѕолучить сертификат пользовател€
+			// Получить сертификат пользователя
 			string strUserCertFileName = System.IO.Path.GetTempPath().TrimEnd(new char[] { '\\' }) + "\\tempCertFile.cer";
 
 			try
@@ -484,7 +484,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// ”становить хранилище сертификатов получателей
+			// Установить хранилище сертификатов получателей
 			if (!EncryptionMasterTreeHandler.SetCurrentStore(ref encryptStoreAddress))
 			{
 				MessageBoxEx.Show("Не удалось установить хранилища сертификатов получателей как рабочие! Пожалуйста, выберите другие хранилища!",
@@ -506,7 +506,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// ƒобавить сертификат пользовател€ во временное хранилище
+			// Добавить сертификат пользователя во временное хранилище
 			ApplicationConfiguration localConfiguration = new ApplicationConfiguration();
 			try
 			{
@@ -525,7 +525,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// —формировать список сертификатов получателей 
+			// Сформировать список сертификатов получателей 
 			Dictionary RecepientsCertificates = new Dictionary();
 
 			// The keys are "recipientsCount" followed by 1-based
@@ -542,13 +542,13 @@ namespace ObreTor
 				RecepientsCertificates.Add(ref strKeyName, ref strKeyValue);
 			}
 
-			// ѕопробовать сохранить файл зашифрованного контейнера и (или) подписанного сообщени€ в указанной папке
+			// Попробовать сохранить файл зашифрованного контейнера и (или) подписанного сообщения в указанной папке
 			string resultFileName = encFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + encFileName.Text;
 			try
 			{
 				if (System.IO.File.Exists(resultFileName))
 				{
-					// ѕосмотреть - необходимо ли заменить существующий файл
+					// Посмотреть - необходимо ли заменить существующий файл
 					DialogResult result = MessageBoxEx.Show
 						("Зашифрованный контейнер с таким именем файла уже существует.\r\nЖелаете, чтобы новый зашифрованный контейнер все равно сохранен под данным именем?",
 						"Сохранение файла зашифрованного контейнера", MessageBoxButtons.YesNo, MessageBoxIcon.None);
@@ -630,7 +630,7 @@ namespace ObreTor
 				}
 			}
 
-			// —оздать файл зашифрованного контейнера и (или) подписанного сообщени€
+			// Создать файл зашифрованного контейнера и (или) подписанного сообщения
 			try
 			{
 				EosCrypto.EncryptMulty(resultFileName, currentProfileConfig.encryptionParams.strUserCert,
@@ -654,7 +654,7 @@ namespace ObreTor
 				return true;
 			}
 
-			// ”далить временный файл с сертификатом пользовател€
+			// Удалить временный файл с сертификатом пользователя
 			System.IO.File.Delete(strUserCertFileName);
 
 			// The Temporary bit is checked again after encryption, because the result file may
@@ -668,7 +668,7 @@ namespace ObreTor
 			// The public field gives the caller the final path of the container.
 			strResultFileName = resultFileName;
 
-			// —охранить параметры профил€
+			// Сохранить параметры профиля
 			if (!bSilentMode)
 			{
 				MessageBoxEx.Show("Зашифрованный контейнер успешно создан!", "Успешное завершение операции");
@@ -691,7 +691,7 @@ namespace ObreTor
 					{
 						currentProfileConfig.iProfileType = (int)ProfileConfiguration.ProfileTypes.EncryptProfile;
 
-						// ¬ызвать диалог сохранени€
+						// Вызвать диалог сохранения
 						ProfileSaveForm profileDialog = new ProfileSaveForm();
 						profileDialog.AttachProfileParameters(currentProfileConfig);
 						profileDialog.ShowDialog(this);
@@ -713,7 +713,7 @@ namespace ObreTor
 						}
 					}
 				}
-				// ¬ конце цикла установки профил€ восстановить состо€ние идентификаторов
+				// В конце цикла установки профиля восстановить состояние идентификаторов
 				currentProfileConfig.encryptionParams.strRecepientCertificatesList = strNewRecepientCertificatesList;
 			}
 
@@ -780,7 +780,7 @@ namespace ObreTor
 			{
 				if (currentCertificateTree.SelectedNode.Level == 0)
 				{
-					// ”казано хранилище сертификатов, выход
+					// Указано хранилище сертификатов, выход
 					MessageBoxEx.Show("В списке выбрано хранилище сертификатов. Показ полной информации о сертификате невозможен", "Ошибка показа полной информации о сертификате",
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return;
@@ -887,10 +887,10 @@ namespace ObreTor
 				saveNewProfileCheckBox.Visible = false;
 			}
 
-			// «агрузить профиль из базы
+			// Загрузить профиль из базы
 			EncryptionMasterTreeHandler.ReadProfileFromBase(ref currentProfileConfig, ref profileListComboBox);
 
-			// ”становить сертификаты по умолчанию
+			// Установить сертификаты по умолчанию
 			EncryptionMasterTreeHandler.ApplyCertIdFromProfile(ref currentProfileConfig.encryptionParams.strUserCert,
 				ref this.userCertificatesTree, ref bUserCertificateWasSelected, ref userStoreAddress);
 
@@ -942,7 +942,7 @@ namespace ObreTor
 
 			if (strResultFileName == "")
 			{
-				// ”становить файл результата по умолчанию
+				// Установить файл результата по умолчанию
 				if (strFileName != "")
 				{
 					// The default name is the source file name plus the extension: "C:\d\a.txt"
@@ -955,8 +955,8 @@ namespace ObreTor
 				}
 			}
 
-			// «агрузить папки файла результата только, если папка файла результата не задана €вно и не запрещено универсальными настройками использовать папку исходного файла
-			// в этом случае должен использоватьс€ параметр из профил€
+			// Загрузить папки файла результата только, если папка файла результата не задана явно и не запрещено универсальными настройками использовать папку исходного файла
+			// в этом случае должен использоваться параметр из профиля
 			bool bResultFileSettingsAreCorrect = true;
 
 			// The folder comes from the profile only when no result name was passed, mode 1 is
@@ -973,7 +973,7 @@ namespace ObreTor
 				profileFolderLoader.LoadResultFilesFolder(ref currentProfileConfig, ref encFileFolder, "зашифрованных контейнеров");
 			}
 
-			// ”становить страницу загрузки
+			// Установить страницу загрузки
 			if (profileListComboBox.SelectedIndex == 0)
 			{
 				this.EncryptionMaster.SelectedIndex = 0;
@@ -1031,7 +1031,7 @@ namespace ObreTor
 		/// </summary>
 		private void EncryptionMaster_Selected(object sender, TabControlEventArgs e)
 		{
-			// ѕроверки вызываютс€, если страница выбрана пользователем €вно. ѕереход из второй, в первую - всегда разрешен.
+			// Проверки вызываются, если страница выбрана пользователем явно. Переход из второй, в первую - всегда разрешен.
 			if ((EncryptionMaster.SelectedIndex > 0) &&
 				!EncryptionMasterTreeHandler.CertSelectionPageLeft(ref bUserCertificateWasSelected,
 				ref currentProfileConfig, ref bProfileWasChanged,
@@ -1060,7 +1060,7 @@ namespace ObreTor
 		/// </summary>
 		private bool RecepientCertSelectionPageLeft()
 		{
-			// Ќе выбраны сертификаты получателей
+			// Не выбраны сертификаты получателей
 			if (strNewRecepientCertificatesList.Count == 0)
 			{
 				MessageBoxEx.Show("Не выбраны сертификаты получателей зашифрованного сообщения! Для продолжения выберите сертификаты из списка.",
@@ -1068,14 +1068,14 @@ namespace ObreTor
 				return false;
 			}
 
-			// »зменен список сертификатов получателей, нужно менть профиль на новый
-			// ≈сли же сохран€етс€ новый профиль, работа страницы полностью разрешена
+			// Изменен список сертификатов получателей, нужно менть профиль на новый
+			// Если же сохраняется новый профиль, работа страницы полностью разрешена
 			if ((currentProfileConfig.strProfileName != "") && (currentProfileConfig.iProfileType != -1) &&
 				!bProfileWasChanged && (currentProfileConfig.encryptionParams.strRecepientCertificatesList.Count != 0))
 			{
 				foreach (string s in strNewRecepientCertificatesList)
 				{
-					// Ќайти текущий сертификат
+					// Найти текущий сертификат
 					bool bRecepientCertFound = false;
 					foreach (string t in currentProfileConfig.encryptionParams.strRecepientCertificatesList)
 					{
@@ -1085,7 +1085,7 @@ namespace ObreTor
 							break;
 						}
 					}
-					// «апомнить нового получател€
+					// Запомнить нового получателя
 					if (!bRecepientCertFound)
 					{
 						DialogResult res = MessageBoxEx.Show
@@ -1095,14 +1095,14 @@ namespace ObreTor
 						
 						if (res == DialogResult.Yes)
 						{
-							// Yes - запомнить изменени€, продолжить работу текущей страницы
+							// Yes - запомнить изменения, продолжить работу текущей страницы
 							currentProfileConfig.encryptionParams.strRecepientCertificatesList = strNewRecepientCertificatesList;
 							bProfileWasChanged = true;
 							return true;
 						}
 						else
 						{
-							// NO - восстановить текущие значени€, продолжить работу текущей страницы
+							// NO - восстановить текущие значения, продолжить работу текущей страницы
 							string tempRecepientId = "";
 							EncryptionMasterTreeHandler.ApplyCertIdFromProfile(ref tempRecepientId,
 								ref this.recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
@@ -1264,7 +1264,7 @@ namespace ObreTor
 
 		private void EncryptionMasterPage3_Enter(object sender, EventArgs e)
 		{
-			// «аполнить список сертификатов получателей
+			// Заполнить список сертификатов получателей
 			if (recepientCertificatesTree.Nodes.Count == 0)
 			{
 				string tempRecepientId = "";
@@ -1273,7 +1273,7 @@ namespace ObreTor
 					ref recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
 			}
 
-			// ”становить список сертификатов получателей
+			// Установить список сертификатов получателей
 			if (this.selectedRecepientsCertificatesTree.Nodes.Count == 0)
 			{
 				SetSelectedRecepientCertListFromProfile();
@@ -1297,7 +1297,7 @@ namespace ObreTor
 				}
 				else if (recepientCertificatesTree.SelectedNode.Level == 0)
 				{
-					// ѕредложить добавить все хранилище 
+					// Предложить добавить все хранилище 
 					if (MessageBoxEx.Show("Выбрано хранилище сертификатов получателей. Добавить все сертификаты хранилища в список получателей?",
 						"Выбор сертификатов получателей зашифрованного сообщения", MessageBoxButtons.YesNo, MessageBoxIcon.None) == DialogResult.Yes)
 					{
@@ -1375,7 +1375,7 @@ namespace ObreTor
 
 		private bool EncryptionContainerFormatSelectionPageLeft()
 		{
-			// ѕровер€ть только изменение параметра формата сохранени€
+			// Проверять только изменение параметра формата сохранения
 			if ((currentProfileConfig.strProfileName != "") && (currentProfileConfig.iProfileType != -1) && !bProfileWasChanged)
 			{
 
@@ -1458,7 +1458,7 @@ namespace ObreTor
 				string label = "Выберите папку для сохранения полученных зашифрованных контейнеров:";
 				string profileProposedFolder = "";
 				string startFolder = "";
-				// ¬ыбрать папку результата
+				// Выбрать папку результата
 				if (encFileFolder.Text != "")
 				{
 					startFolder = encFileFolder.Text;
@@ -1554,7 +1554,7 @@ namespace ObreTor
 			string startFolder = "";
 			string startFileName = "";
 			
-			// ¬ыбрать папку результта
+			// Выбрать папку результта
 			if (encFileFolder.Text != "")
 			{
 				startFolder = encFileFolder.Text;
