@@ -343,27 +343,27 @@ namespace ObreTor
 			}
 
 			// Проверить корректность имени
-			char[] alga = new char[] { '*', '?', '<', '>', '/', '|', ':', '\\', '\"' };
+			char[] forbiddenChars = new char[] { '*', '?', '<', '>', '/', '|', ':', '\\', '\"' };
 			string errCharSet = "";
-			List<char> distinctAlga = new List<char>();
-			foreach (char c in alga)
+			List<char> distinctForbiddenChars = new List<char>();
+			foreach (char c in forbiddenChars)
 			{
 				// Each character is added once, so the message lists the forbidden characters
 				// without repeats.
-				bool bAlreadyExists = (distinctAlga.FindIndex(delegate(char x) { return c == x; }) != -1);
+				bool bAlreadyExists = (distinctForbiddenChars.FindIndex(delegate(char x) { return c == x; }) != -1);
 
 				if (!bAlreadyExists)
 				{
-					distinctAlga.Add(c);
+					distinctForbiddenChars.Add(c);
 				}
 			}
 
-			foreach (char c in distinctAlga)
+			foreach (char c in distinctForbiddenChars)
 			{
 				errCharSet += c.ToString();
 			}
 
-			if (encFileName.Text.IndexOfAny(distinctAlga.ToArray()) != -1)
+			if (encFileName.Text.IndexOfAny(distinctForbiddenChars.ToArray()) != -1)
 			{
 				MessageBoxEx.Show(string.Format("Имя файла не может содержать следующие символы: {0}.\r\nПожалуйста, введите корректное имя файла", errCharSet), "Ошибка ввода имени файла", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
@@ -1073,13 +1073,13 @@ namespace ObreTor
 			if ((currentProfileConfig.strProfileName != "") && (currentProfileConfig.iProfileType != -1) &&
 				!bProfileWasChanged && (currentProfileConfig.encryptionParams.strRecepientCertificatesList.Count != 0))
 			{
-				foreach (string s in strNewRecepientCertificatesList)
+				foreach (string strNewRecepientId in strNewRecepientCertificatesList)
 				{
 					// Найти текущий сертификат
 					bool bRecepientCertFound = false;
-					foreach (string t in currentProfileConfig.encryptionParams.strRecepientCertificatesList)
+					foreach (string strProfileRecepientId in currentProfileConfig.encryptionParams.strRecepientCertificatesList)
 					{
-						if (t == s)
+						if (strProfileRecepientId == strNewRecepientId)
 						{
 							bRecepientCertFound = true;
 							break;
