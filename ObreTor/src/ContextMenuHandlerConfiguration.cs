@@ -153,26 +153,26 @@ namespace ObreTor
 
         private void profileFolder_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog saveFileDialog = new FolderBrowserDialog();
-            saveFileDialog.Description = "Выберите папку для сохранения профилей:";
-            if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
+            FolderBrowserDialog folderDialog = new FolderBrowserDialog();
+            folderDialog.Description = "Выберите папку для сохранения профилей:";
+            if (folderDialog.ShowDialog(this) == DialogResult.OK)
             {
-                profileFolder.Text = saveFileDialog.SelectedPath;
+                profileFolder.Text = folderDialog.SelectedPath;
             }
         }
 
 
         private void serviceFilePathTextBox_Click(object sender, EventArgs e)
         {
-            OpenFileDialog saveFileDialog = new OpenFileDialog();
-            saveFileDialog.Filter = "Исполняемые файлы (*.exe)|*.exe";
-            saveFileDialog.Multiselect = false;
-            saveFileDialog.Title = "Выберите исполняемый файл криптографического сервиса:";
-            saveFileDialog.AddExtension = true;
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "Исполняемые файлы (*.exe)|*.exe";
+            openFileDialog.Multiselect = false;
+            openFileDialog.Title = "Выберите исполняемый файл криптографического сервиса:";
+            openFileDialog.AddExtension = true;
             // This guard skips an empty file name so the current path is not cleared.
-            if ((saveFileDialog.ShowDialog(this) == DialogResult.OK) && (saveFileDialog.FileName != ""))
+            if ((openFileDialog.ShowDialog(this) == DialogResult.OK) && (openFileDialog.FileName != ""))
             {
-                serviceFilePathTextBox.Text = saveFileDialog.FileName;
+                serviceFilePathTextBox.Text = openFileDialog.FileName;
             }
         }
 
@@ -425,7 +425,7 @@ namespace ObreTor
         {
             // The store form receives the values currently in the controls, not the last saved
             // ones.
-            StoreConfigurationForm storeConfigButton = new StoreConfigurationForm(
+            StoreConfigurationForm storeConfigForm = new StoreConfigurationForm(
                 new ApplicationConfiguration
                 {
                     ProfileFolder = profileFolder.Text,
@@ -441,18 +441,17 @@ namespace ObreTor
                     EnableCustomOCSPAddress = enableCustomOCSPAddress.Checked,
                     CustomOCSPAddress = customOCSPAddress.Text,
                 }, true);
-            // This local hides the field of the same name. InitializeForm reports through it by
-            // ref.
-            bool bIsFirstInit = false;
-            if (!storeConfigButton.InitializeForm(ref bIsFirstInit))
+            // InitializeForm reports through it by ref whether the PKI fell back to demo mode.
+            bool bIsDemoMode = false;
+            if (!storeConfigForm.InitializeForm(ref bIsDemoMode))
             {
                 // возвращаем форму в прежний вид, ничего не возвращая
-                if (bIsFirstInit)
+                if (bIsDemoMode)
                 {
                     // выставляем хранилища по умолчанию. иначе никак
-                    if (!(storeConfigButton.bUserStoreAddressWasSelected
-                        && storeConfigButton.bVerifyStoreAddressWasSelected
-                        && storeConfigButton.bEncryptRecepientStoreAddressWasSelected))
+                    if (!(storeConfigForm.bUserStoreAddressWasSelected
+                        && storeConfigForm.bVerifyStoreAddressWasSelected
+                        && storeConfigForm.bEncryptRecepientStoreAddressWasSelected))
                     {
                         // After a failed first initialisation with any store left unselected, all
                         // three lists are reset to the same single default address. Without it,
@@ -466,12 +465,12 @@ namespace ObreTor
                         currentConfiguration.EncryptStoreAddressList.Add("sscu:My");
                     }
                 }
-                storeConfigButton.Dispose();
+                storeConfigForm.Dispose();
                 return;
             }
 
-            storeConfigButton.ShowDialog(this);
-            storeConfigButton.Dispose();
+            storeConfigForm.ShowDialog(this);
+            storeConfigForm.Dispose();
 
             // если что то поменялось 
             currentConfiguration = new ApplicationConfiguration();

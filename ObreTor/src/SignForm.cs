@@ -30,7 +30,7 @@ namespace ObreTor
         private int iProfileType;
         private bool bSaveFolderToProfile = true; // Данный параметр указывает, что в папку, указанную в профиле ранее не производилась запись (заблокирована или нет)
         private bool bThrowOuterExceptions;
-        private int iResultFolderMode; // Старый/новый стиль создания привязанной подписи 
+        private int iResultFolderMode; // Режим вывода файлов результата
 
         /// <summary>
         /// Reports the checkbox state, not the outcome. It can be true even when signing failed or
@@ -721,10 +721,10 @@ namespace ObreTor
         {
             if (sigFileMask.Text != "" && sigFileMask.Text.IndexOf(".") == -1)
             {
-                string temp = sigFileMask.Text;
+                string strMask = sigFileMask.Text;
                 sigFileMask.Text = "";
                 sigFileMask.AppendText(".");
-                sigFileMask.AppendText(temp);
+                sigFileMask.AppendText(strMask);
             }
             // Rebuilt on every mask change, so a file name typed by hand is replaced.
             sigFileName.Text = strFileName.Substring(strFileName.LastIndexOf("\\") + 1) + sigFileMask.Text;
