@@ -878,13 +878,13 @@ namespace ObreTor
                     MessageBoxEx.Show("Передано пустое имя обрабатываемого файла. Мастер будет закрыт", "Ошибка входных параметров");
             }
 			
-			bool loadResFold = true;
+			bool bLoadResultFolder = true;
 			// The folder comes from the profile only when no result name was given, the source
 			// folder is not forced, and the field is still empty.
 			if (strResultFileName != "" || resultFolderMode == (int) ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder ||  decFileFolder.Text != "")
-				loadResFold = false;
+				bLoadResultFolder = false;
 
-			if (loadResFold)
+			if (bLoadResultFolder)
 			{
 				ProfileFolderLoader profileLoader = new ProfileFolderLoader(this);
                 profileLoader.LoadResultFilesFolder(ref currentProfileConfig, ref decFileFolder, "зашифрованных контейнеров");
@@ -1095,24 +1095,24 @@ namespace ObreTor
 
 			char[] forbiddenSymbols = new char[] {'*', '?', '<', '>', '/', '|', ':', '\\', '"'}; //символы, запрещенные для имени файлов
             string strForbiddenSymbols = "";
-            List<char> charList = new List<char>();
+            List<char> distinctForbiddenSymbols = new List<char>();
             foreach (char ch in forbiddenSymbols)
             {
                 // Duplicates in forbiddenSymbols are dropped before building the list shown to the
                 // user.
-                if (charList.FindIndex(delegate(char c) 
+                if (distinctForbiddenSymbols.FindIndex(delegate(char c) 
                     {
                         return ch == c;
                     }) == -1)
                 {
-                    charList.Add(ch);
+                    distinctForbiddenSymbols.Add(ch);
                 }
             }
-            foreach (char ch in charList)
+            foreach (char ch in distinctForbiddenSymbols)
             {
                 strForbiddenSymbols += ch.ToString();
             }
- 			if(decFileName.Text.IndexOfAny(charList.ToArray()) != -1)
+ 			if(decFileName.Text.IndexOfAny(distinctForbiddenSymbols.ToArray()) != -1)
 			{
 				MessageBoxEx.Show(string.Format("Имя файла не может содержать следующие символы: {0}.\r\nПожалуйста, введите корректное имя файла", strForbiddenSymbols), "Ошибка ввода имени файла", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;

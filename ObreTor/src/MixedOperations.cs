@@ -159,19 +159,19 @@ namespace ObreTor
                 }
 
                 //создаем мастер шифрования
-                EncryptionForm MastorForEnc = new EncryptionForm(strPathForSign, strResultFileName, bThrowOuterExceptions);
+                EncryptionForm MasterForEnc = new EncryptionForm(strPathForSign, strResultFileName, bThrowOuterExceptions);
 
                 //инициализация
-                if (MastorForEnc.InitializeMaster(strProfileNameForEncrypt, false, (int)ApplConfig.ResultFolderMode))
+                if (MasterForEnc.InitializeMaster(strProfileNameForEncrypt, false, (int)ApplConfig.ResultFolderMode))
                 {
                     //запускаем модально
-                    MastorForEnc.ShowDialog();
+                    MasterForEnc.ShowDialog();
 
                     // With no caller-supplied path, the name the encryption master chose is
                     // returned.
                     if (strResultFileName == "")
                     {
-                        strResultFile = MastorForEnc.strResultFileName;
+                        strResultFile = MasterForEnc.strResultFileName;
                     }
                     else
                     {
@@ -262,13 +262,13 @@ namespace ObreTor
             }
            
             // создаем мастер расшифровывания
-            DecryptionForm MastorForDecr = new DecryptionForm(strFileName, "", bThrowOuterExceptions);
+            DecryptionForm MasterForDecr = new DecryptionForm(strFileName, "", bThrowOuterExceptions);
 
             //инициализация
-            if (MastorForDecr.InitializeMaster(strProfileName, true, (int)ApplicationConfiguration.ResultFolderModes.SaveToProfile, bIgnoreExtension))
+            if (MasterForDecr.InitializeMaster(strProfileName, true, (int)ApplicationConfiguration.ResultFolderModes.SaveToProfile, bIgnoreExtension))
                 {
                 // или создание папки отказалось, или сам отказался давать имя файла
-                if (MastorForDecr.strResultFileName == "")
+                if (MasterForDecr.strResultFileName == "")
                 {
                     // Empty name means no decrypted file was produced, so verification is skipped.
                     return false;
@@ -281,16 +281,16 @@ namespace ObreTor
                 {
                     // Copied to a local because Verify takes the list by ref.
                     List<string> verifyStoreAddressList = ApplConfig.VerifyStoreAddressList;
-                    if (VerifyObj.Verify(ApplConfig.CryptoInitString, ApplConfig.PKIInitString, MastorForDecr.strResultFileName,
+                    if (VerifyObj.Verify(ApplConfig.CryptoInitString, ApplConfig.PKIInitString, MasterForDecr.strResultFileName,
                                          "attached", ref verifyStoreAddressList, true, bIgnoreExtension))
                     {
                         //удалить файл в котором сформировался мастером расшифровывания 
-                        System.IO.File.Delete(MastorForDecr.strResultFileName);
+                        System.IO.File.Delete(MasterForDecr.strResultFileName);
                     }
                     else
                     {
                         // The check could not be done: the decrypted file is removed and failure returned.
-                        System.IO.File.Delete(MastorForDecr.strResultFileName);
+                        System.IO.File.Delete(MasterForDecr.strResultFileName);
                         return false;
                     }
                 }
@@ -300,7 +300,7 @@ namespace ObreTor
                     MessageBoxEx.Show(ex.Message, "Ошибка проверки подписи", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     
                     //удалить файл, в котором сформировался мастером расшифровывания 
-                    System.IO.File.Delete(MastorForDecr.strResultFileName);
+                    System.IO.File.Delete(MasterForDecr.strResultFileName);
 
                     if (bThrowOuterExceptions)
                     {                        
