@@ -21,7 +21,6 @@ namespace ObreTor
         /// </summary>
         private DialogResult IsSignatureAttached(string strFileName, ref bool bIsAttached, bool bIsRecursiveCall)
         {
-            DictionaryClass eoConfParams = new DictionaryClass();
             ApplicationConfiguration appConfig = new ApplicationConfiguration();
             // Both COM objects are initialised on every call, so the check does not depend on any
             // earlier initialisation state.
