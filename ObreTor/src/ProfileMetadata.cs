@@ -238,17 +238,17 @@ namespace ObreTor
 
         private static void AddDictValue(Dictionary dest, string key, Dictionary value)
         {
-            object key1 = key, value1 = value;
+            object keyArg = key, valueArg = value;
             // Scripting.Dictionary.Add takes both arguments by ref as objects, so they are boxed
             // into locals first. Add raises an error for a key that already exists, so each
             // parameter name may be added only once per call.
-            dest.Add(ref key1, ref value1);
+            dest.Add(ref keyArg, ref valueArg);
         }
 
         private static void AddDictValue(Dictionary dest, string key, string value)
         {
-            object key1 = key, value1 = value;
-            dest.Add(ref key1, ref value1);
+            object keyArg = key, valueArg = value;
+            dest.Add(ref keyArg, ref valueArg);
         }
     }
 }
