@@ -55,7 +55,7 @@ namespace ObreTor
         {
             try
             {
-                int result = (int)SendMessage(FormWindowHandle, WM_SHOWWINDOW, 0, 0);
+                SendMessage(FormWindowHandle, WM_SHOWWINDOW, 0, 0);
                 isShown = false;
             }
             catch
