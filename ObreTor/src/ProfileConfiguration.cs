@@ -184,7 +184,7 @@ namespace ObreTor
         /// Generates a new index for a new profile to be created.
         /// </summary>
         /// <returns>Profile index record in "profile_index" list.</returns>
-        private int GetNewProfileIndex(ref int iGapStartingIndex, ref int iGapFinishinigIndex)
+        private int GetNewProfileIndex(ref int iGapStartingIndex, ref int iGapFinishingIndex)
         {
             // Finds a free file number by walking profile.xml in document order and stopping at
             // the first hole. For example, with indexes 0, 1, 4, the walk stops at 4 because the
@@ -208,7 +208,7 @@ namespace ObreTor
                 if (iCurrentIndex > iPreviousIndex + 1)
                 {
                     iGapStartingIndex = iPreviousIndex;
-                    iGapFinishinigIndex = iCurrentIndex;
+                    iGapFinishingIndex = iCurrentIndex;
                     // Returns the top of the hole rather than its bottom. Lower free numbers are
                     // only found on later calls.
                     return iCurrentIndex - 1;
@@ -222,7 +222,7 @@ namespace ObreTor
                 iPreviousIndex = iCurrentIndex;
             }
             iGapStartingIndex = -1;
-            iGapFinishinigIndex = -1;
+            iGapFinishingIndex = -1;
             return iLastProfileIndex + 1;
         }
 
@@ -270,7 +270,7 @@ namespace ObreTor
             {
                 if (Convert.ToInt32(xmlProfile.Attributes["index"].InnerText) == iProfileIndex)
                 {
-                    string strProfileName = Convert.ToString(xmlProfile.Attributes["name"].InnerText);
+                    string strProfileName = xmlProfile.Attributes["name"].InnerText;
                     int iProfileType = Convert.ToInt32(xmlProfile.Attributes["type"].InnerText);
                     return ReadProfile(strProfileName, iProfileType);
                 }
@@ -393,10 +393,10 @@ namespace ObreTor
                     {
                         //такого профиля не было, надо записать
                         int iGapStartingIndex = -1;
-                        int iGapFinishinigIndex = -1;
+                        int iGapFinishingIndex = -1;
                         // The gap values tell where the new entry should go in profile.xml, so the
                         // index stays ordered by number. The gap scan relies on that order.
-                        int iNewIndex = GetNewProfileIndex(ref iGapStartingIndex, ref iGapFinishinigIndex); // генерируем новый номер
+                        int iNewIndex = GetNewProfileIndex(ref iGapStartingIndex, ref iGapFinishingIndex); // генерируем новый номер
 
 
                         strProfilePath = strProfileFolder + "\\" + iNewIndex.ToString() + ".xml";
@@ -414,7 +414,7 @@ namespace ObreTor
                             // The new entry goes right before the entry that ends the gap. With
                             // indexes 0, 1, 4 the gap end is 4, and the new entry 3 is placed
                             // before it.
-                            xmlProfileIndex.DocumentElement.InsertBefore(xmlNode, xmlProfileIndex.SelectSingleNode("/profile_index/profile[@index='" + iGapFinishinigIndex + "']"));
+                            xmlProfileIndex.DocumentElement.InsertBefore(xmlNode, xmlProfileIndex.SelectSingleNode("/profile_index/profile[@index='" + iGapFinishingIndex + "']"));
                         }
                         // The index is saved before the profile file is written. If writing the
                         // profile then fails, profile.xml lists an entry whose file may be
@@ -826,7 +826,7 @@ namespace ObreTor
         /// <returns>Profile index document or null, if the file doesn't exist or is empty.</returns>
         private XmlDocument GetProfileIndexDocument()
         {
-            XmlDocument profileSecret = new XmlDocument();
+            XmlDocument profileIndexDocument = new XmlDocument();
             // The index file is always "profile.xml" directly under strProfileFolder.
             if (!File.Exists(strProfileFolder + "\\profile.xml"))
             {
@@ -845,14 +845,14 @@ namespace ObreTor
             // Malformed XML throws from Load; the stream is closed on that path too.
             try
             {
-                profileSecret.Load(streamProfile);
+                profileIndexDocument.Load(streamProfile);
             }
             finally
             {
                 streamProfile.Close();
             }
 
-            return profileSecret;
+            return profileIndexDocument;
         }
     }
 }
