@@ -537,7 +537,7 @@ namespace ObreTor
 			}
 
             List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.DecryptProfile);
-			int iProfileIndex = -1;
+			int iSelectedIndex = -1;
 			for(int iInd = 0; iInd < profileList.Count; iInd++)
 			{
 				if (!profileListComboBox.Items.Contains(profileList[iInd].strProfileName))
@@ -546,7 +546,7 @@ namespace ObreTor
                     profileListComboBox1.Items.Add(profileList[iInd].strProfileName);
 				}
 				if (strSelectedProfileName == profileList[iInd].strProfileName)
-					iProfileIndex = iInd+1;
+					iSelectedIndex = iInd+1;
 			}
 			this.bSilentMode = bSilentMode;
 			this.bIgnoreContainerExtension = bIgnoreContainerExtension;
@@ -572,10 +572,10 @@ namespace ObreTor
 
 			// Assigning SelectedIndex raises profileListComboBox_SelectedIndexChanged, which loads
 			// the profile and fills the certificate tree.
-			if (iProfileIndex == -1)
+			if (iSelectedIndex == -1)
 				profileListComboBox.SelectedIndex = 0;
 			else
-				profileListComboBox.SelectedIndex = iProfileIndex;
+				profileListComboBox.SelectedIndex = iSelectedIndex;
 
 			certificatesTree.ContextMenu = new ContextMenu();
 			MenuItem ShowFullCertInfoItem = new MenuItem("Показать полную информацию о сертификате");
@@ -1311,12 +1311,12 @@ namespace ObreTor
                 strDefaultFolder = decFileFolder.Text;
             else
                 strDefaultFolder = strFileName.Substring(0, strFileName.LastIndexOf("\\") + 1);
-            string strDefaultFileName = "";
+            string strSelectedFileName = "";
             ProfileFolderLoader profileLoader = new ProfileFolderLoader(this);
-            profileLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strDefaultFileName);
+            profileLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strSelectedFileName);
             // The folder is taken only when the box is editable, as in the other wizards.
             if (!string.IsNullOrEmpty(strResultFolder) && !decFileFolder.ReadOnly) decFileFolder.Text = strResultFolder;
-            if (!string.IsNullOrEmpty(strDefaultFileName)) decFileName.Text = strDefaultFileName;
+            if (!string.IsNullOrEmpty(strSelectedFileName)) decFileName.Text = strSelectedFileName;
         }
     }
 }

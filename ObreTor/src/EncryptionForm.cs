@@ -1552,7 +1552,7 @@ namespace ObreTor
 			string label = "Выберите файл для сохранения полученной цифровой подписи:";
 			string newFileDir = "";
 			string startFolder = "";
-			string startFileName = "";
+			string newFileName = "";
 			
 			// Выбрать папку результта
 			if (encFileFolder.Text != "")
@@ -1565,7 +1565,7 @@ namespace ObreTor
 			}
 
 			ProfileFolderLoader profileFolderLoader = new ProfileFolderLoader(this);
-			profileFolderLoader.SelectFileName(label, startFolder, out newFileDir, out startFileName);
+			profileFolderLoader.SelectFileName(label, startFolder, out newFileDir, out newFileName);
 
 			// An explicit result name makes the folder read-only, and then only the file name is
 			// taken from the dialog.
@@ -1574,9 +1574,9 @@ namespace ObreTor
 				encFileFolder.Text = newFileDir;
 			}
 
-			if (!string.IsNullOrEmpty(startFileName))
+			if (!string.IsNullOrEmpty(newFileName))
 			{
-				encFileName.Text = startFileName;
+				encFileName.Text = newFileName;
 			}
 		}
 

@@ -789,8 +789,8 @@ namespace ObreTor
                 // With no folder entered, browsing starts in the source file's folder.
                 strDefaultFolder = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
             }
-            ProfileFolderLoader PL = new ProfileFolderLoader(this);
-            PL.SelectFileFolder(strSelectionMessage, strDefaultFolder, out strResultFolder);
+            ProfileFolderLoader folderLoader = new ProfileFolderLoader(this);
+            folderLoader.SelectFileFolder(strSelectionMessage, strDefaultFolder, out strResultFolder);
             // Closing the picker without a choice keeps the current folder.
             if (string.IsNullOrEmpty(strResultFolder) || (sigFileFolder.ReadOnly)) return;
             sigFileFolder.Text = strResultFolder;
@@ -834,13 +834,13 @@ namespace ObreTor
             {
                 strDefaultFolder = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
             }
-            string strDefaultFileName = "";
-            ProfileFolderLoader PL = new ProfileFolderLoader(this);
-            PL.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strDefaultFileName);
+            string strSelectedFileName = "";
+            ProfileFolderLoader folderLoader = new ProfileFolderLoader(this);
+            folderLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strSelectedFileName);
             // The folder is taken only when the box is editable. The file name is always taken
             // when one was returned.
             if (!string.IsNullOrEmpty(strResultFolder) && (!sigFileFolder.ReadOnly)) sigFileFolder.Text = strResultFolder;
-            if (!string.IsNullOrEmpty(strDefaultFileName)) sigFileName.Text = strDefaultFileName;
+            if (!string.IsNullOrEmpty(strSelectedFileName)) sigFileName.Text = strSelectedFileName;
         }
         private void SignForm_GotFocus(object sender, EventArgs e)
         {

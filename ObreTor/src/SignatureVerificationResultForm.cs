@@ -196,7 +196,7 @@ namespace ObreTor
 
 
 
-        private void button1_Click(object sender, EventArgs e)
+        private void closeButton_Click(object sender, EventArgs e)
         {
             if (bIsSignatureSelectionDialog == true)
             {
@@ -226,7 +226,7 @@ namespace ObreTor
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void extractFileButton_Click(object sender, EventArgs e)
         {
             this.ExtractFileFromSignature(this.strMainSignatureUri);
         }
@@ -296,7 +296,7 @@ namespace ObreTor
             this.closeButton.TabIndex = 2;
             this.closeButton.Text = "Закрыть";
             this.closeButton.UseVisualStyleBackColor = true;
-            this.closeButton.Click += new System.EventHandler(this.button1_Click);
+            this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
             // 
             // extractFileButton
             // 
@@ -306,7 +306,7 @@ namespace ObreTor
             this.extractFileButton.TabIndex = 3;
             this.extractFileButton.Text = "Извлечь файл";
             this.extractFileButton.UseVisualStyleBackColor = true;
-            this.extractFileButton.Click += new System.EventHandler(this.button2_Click);
+            this.extractFileButton.Click += new System.EventHandler(this.extractFileButton_Click);
             // 
             // SignatureVerificationResultForm
             // 
@@ -314,7 +314,7 @@ namespace ObreTor
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.closeButton;
-            // No dialog result on the button (setting CancelButton may give it Cancel): button1_Click closes the
+            // No dialog result on the button (setting CancelButton may give it Cancel): closeButton_Click closes the
             // form itself, and keeps it open while no signature is chosen in selection mode.
             this.closeButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.ClientSize = new System.Drawing.Size(594, 437);

@@ -158,7 +158,7 @@ namespace ObreTor
         /// </summary>
         private void storeConfigurationTabControl_Selected(object sender, TabControlEventArgs e)
         {
-            bool bFillEncryptAddressFlag = false;
+            bool bStoreWasSelected = false;
             if (iLastSelectedTabIndex == storeConfigurationTabControl.SelectedIndex)
             {
                 return;
@@ -208,7 +208,7 @@ namespace ObreTor
 
             //заполняем дерево хранилищ и сертификатов
             if (!treeHandler.StoreSelectionPageLeft(ref listToFillFrom, ref treeToFillFrom,
-                                                    bIsRemote, ref bFillEncryptAddressFlag,
+                                                    bIsRemote, ref bStoreWasSelected,
                                                     ref wasListChanged))
             {
                 //если ничего не было выбрано, то возвращаемся на прежнюю закладку
@@ -227,19 +227,19 @@ namespace ObreTor
             {
                 case 0:
                     localConfiguration.UserStoreAddressList = listToFillFrom;
-                    bUserStoreAddressWasSelected = bFillEncryptAddressFlag;
+                    bUserStoreAddressWasSelected = bStoreWasSelected;
                     bUserStoreConfigurationWasChanged = wasListChanged;
                     break;
 
                 case 1:
                     localConfiguration.VerifyStoreAddressList = listToFillFrom;
-                    bVerifyStoreAddressWasSelected = bFillEncryptAddressFlag;
+                    bVerifyStoreAddressWasSelected = bStoreWasSelected;
                     bVerifyStoreConfigurationWasChanged = wasListChanged;
                     break;
 
                 case 2:
                     localConfiguration.EncryptStoreAddressList = listToFillFrom;
-                    bEncryptRecepientStoreAddressWasSelected = bFillEncryptAddressFlag;
+                    bEncryptRecepientStoreAddressWasSelected = bStoreWasSelected;
                     bEncryptStoreConfigurationWasChanged = wasListChanged;
                     break;
             }
