@@ -37,7 +37,7 @@ namespace ObreTor
                 throw new ApplicationException("Не удалось инициализировать EosPKI! Сообщение об ошибке: " + exInitPKI.Message, exInitPKI);
             }
 
-            // Создаём экземпляр класса-исполнителя работы с деревом устройств and выбора хранилищ
+            // Создаём экземпляр класса-исполнителя работы с деревом устройств и выбора хранилищ
             treeHandler = new PKITreeHandler(EosPKI);
 
             // Starts on the current-user store. The "sscu:" prefix matches the one
