@@ -55,14 +55,14 @@ namespace ObreTor
                         string strDataName = "";
                         
                         //SaveFileDialog для файла содержащего отсоединенные данные
-                        SaveFileDialog saveFileDialog2 = new SaveFileDialog();
-                        saveFileDialog2.OverwritePrompt = true;
-                        saveFileDialog2.Title = "Сохранение файла данных";
-                        saveFileDialog2.InitialDirectory = Path.GetDirectoryName(sigFileName);
+                        SaveFileDialog saveDataFileDialog = new SaveFileDialog();
+                        saveDataFileDialog.OverwritePrompt = true;
+                        saveDataFileDialog.Title = "Сохранение файла данных";
+                        saveDataFileDialog.InitialDirectory = Path.GetDirectoryName(sigFileName);
 
-                        if (saveFileDialog2.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                        if (saveDataFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
-                            strDataName = saveFileDialog2.FileName;
+                            strDataName = saveDataFileDialog.FileName;
 
                             //удалить файлы, в которые будут сохраняться данные
                             File.Delete(strDetachedSignName);
