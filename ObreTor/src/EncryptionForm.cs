@@ -957,17 +957,17 @@ namespace ObreTor
 
 			// Загрузить папки файла результата только, если папка файла результата не задана явно и не запрещено универсальными настройками использовать папку исходного файла
 			// в этом случае должен использоваться параметр из профиля
-			bool bResultFileSettingsAreCorrect = true;
+			bool bLoadResultFolder = true;
 
 			// The folder comes from the profile only when no result name was passed, mode 1 is
 			// off, and the field is still empty.
 			if ((strResultFileName != "") || (resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder) ||
 				(encFileFolder.Text != ""))
 			{
-				bResultFileSettingsAreCorrect = false;
+				bLoadResultFolder = false;
 			}
 
-			if (bResultFileSettingsAreCorrect)
+			if (bLoadResultFolder)
 			{
 				ProfileFolderLoader profileFolderLoader = new ProfileFolderLoader(this);
 				profileFolderLoader.LoadResultFilesFolder(ref currentProfileConfig, ref encFileFolder, "зашифрованных контейнеров");
@@ -1153,9 +1153,9 @@ namespace ObreTor
 						{
 							if ((certNode.Text != "") && (certNode.Text == strCertId))
 							{						
-								TreeNode clickedNode = (TreeNode)certNode.Clone();
-								this.selectedRecepientsCertificatesTree.Nodes.Add(clickedNode);
-								this.strNewRecepientCertificatesList.Add(clickedNode.Text);
+								TreeNode clonedNode = (TreeNode)certNode.Clone();
+								this.selectedRecepientsCertificatesTree.Nodes.Add(clonedNode);
+								this.strNewRecepientCertificatesList.Add(clonedNode.Text);
 								bSelectedCertNotFound = false;
 								break;
 							}
@@ -1224,7 +1224,7 @@ namespace ObreTor
 		{
 			List<TreeNode> recepientsCertificatesToDelete = new List<TreeNode>(0);
 			string deleteNodesInfo = "";
-			foreach (TreeNode recepientCertificateN in this.selectedRecepientsCertificatesTree.Nodes)
+			foreach (TreeNode selectedCertNode in this.selectedRecepientsCertificatesTree.Nodes)
 			{
 				bool bRecepientCertificateWasFound = false;
 
@@ -1232,7 +1232,7 @@ namespace ObreTor
 				{
 					foreach (TreeNode certNode in certStoreNode.Nodes)
 					{
-						if (recepientCertificateN.Text == certNode.Text)
+						if (selectedCertNode.Text == certNode.Text)
 						{
 							bRecepientCertificateWasFound = true;
 							break;
@@ -1242,8 +1242,8 @@ namespace ObreTor
 
 				if (!bRecepientCertificateWasFound)
 				{
-					recepientsCertificatesToDelete.Add(recepientCertificateN);
-					deleteNodesInfo += recepientCertificateN.Text + "\r\n";
+					recepientsCertificatesToDelete.Add(selectedCertNode);
+					deleteNodesInfo += selectedCertNode.Text + "\r\n";
 				}
 			}
 
@@ -1433,10 +1433,10 @@ namespace ObreTor
 			// and the text with the added dot both skip this branch, so the recursion stops.
 			if ((encFileMask.Text != "") && (encFileMask.Text.IndexOf(".") == -1))
 			{
-				string tempStr = encFileMask.Text;
+				string strMask = encFileMask.Text;
 				encFileMask.Text = "";
 				encFileMask.AppendText(".");
-				encFileMask.AppendText(tempStr);
+				encFileMask.AppendText(strMask);
 			}
 			// Every edit of the extension overwrites any file name the user typed, unless the
 			// caller gave the result name.
@@ -1456,7 +1456,7 @@ namespace ObreTor
 				}
 
 				string label = "Выберите папку для сохранения полученных зашифрованных контейнеров:";
-				string profileProposedFolder = "";
+				string selectedFolder = "";
 				string startFolder = "";
 				// Выбрать папку результата
 				if (encFileFolder.Text != "")
@@ -1469,8 +1469,8 @@ namespace ObreTor
 				}
 
 				ProfileFolderLoader profileFolderLoader = new ProfileFolderLoader(this);
-				profileFolderLoader.SelectFileFolder(label, startFolder, out profileProposedFolder);
-				encFileFolder.Text = profileProposedFolder;
+				profileFolderLoader.SelectFileFolder(label, startFolder, out selectedFolder);
+				encFileFolder.Text = selectedFolder;
 			}
 			catch (System.IO.IOException exc)
 			{
@@ -1519,9 +1519,9 @@ namespace ObreTor
 		{
 			this.Cursor = Cursors.WaitCursor;
 			EncryptionMasterTreeHandler.RefreshCertStoresAndCertsTree(ref this.userCertificatesTree, false);
-			foreach (TreeNode storeN in this.userCertificatesTree.Nodes)
+			foreach (TreeNode storeNode in this.userCertificatesTree.Nodes)
 			{
-				storeN.Expand();
+				storeNode.Expand();
 			}
 			this.Cursor = Cursors.Default;
 		}
@@ -1530,9 +1530,9 @@ namespace ObreTor
 		{
 			this.Cursor = Cursors.WaitCursor;
 			EncryptionMasterTreeHandler.RefreshCertStoresAndCertsTree(ref this.recepientCertificatesTree, false);
-			foreach (TreeNode storeN in this.recepientCertificatesTree.Nodes)
+			foreach (TreeNode storeNode in this.recepientCertificatesTree.Nodes)
 			{
-				storeN.Expand();
+				storeNode.Expand();
 			}
 
 			if (this.selectedRecepientsCertificatesTree.Nodes.Count == 0)
