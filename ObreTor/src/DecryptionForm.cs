@@ -1027,13 +1027,13 @@ namespace ObreTor
 			{
 				if (decFileMask.Text.IndexOf(".") == -1)
 				{
-					string strTemp = decFileMask.Text;
+					string strMask = decFileMask.Text;
 					// Clearing the box re-enters this handler with empty text, which the outer
 					// check ignores; each AppendText re-enters it as well, so the file name is
 					// recomputed and the call with the complete mask runs last.
 					decFileMask.Text = "";
 					decFileMask.AppendText(".");
-					decFileMask.AppendText(strTemp);
+					decFileMask.AppendText(strMask);
 				}
                     if (CheckForFileMaskExistanceInFileName(true) == true)
                     {
