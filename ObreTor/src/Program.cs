@@ -421,15 +421,15 @@ namespace ObreTor
                 {
                     // The source file name goes second and the signature name first, matching the
                     // parameter order VerifyClass expects in this call.
-                    VerifyClass _verify = new VerifyClass();
-                    _verify.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.VerifyStoreAddressList, false, bIgnoreExtension);
+                    VerifyClass verification = new VerifyClass();
+                    verification.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.VerifyStoreAddressList, false, bIgnoreExtension);
                     LoadFormHandler.StopThread();
                     return;
                 }
 				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.ConvertSignType)) //ConvertSign
 				{
-					ConvertSignForm _convertSign = new ConvertSignForm();
-					_convertSign.Convert(newConfiguration.CryptoInitString, fileName);
+					ConvertSignForm convertSignForm = new ConvertSignForm();
+					convertSignForm.Convert(newConfiguration.CryptoInitString, fileName);
 					LoadFormHandler.StopThread();
 					return;
 				}
@@ -450,8 +450,8 @@ namespace ObreTor
 					{
 						outName = Path.Combine(Path.GetTempPath(), fileName2);
 					}
-					DecryptionForm _newDecryptForm = new DecryptionForm(fileName, outName, true);
-					_newDecryptForm.DecryptDCL();
+					DecryptionForm dclDecryptForm = new DecryptionForm(fileName, outName, true);
+					dclDecryptForm.DecryptDCL();
 					LoadFormHandler.StopThread();
 					return;
 				}
@@ -537,9 +537,9 @@ namespace ObreTor
                 }
                 else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DeleteProfile))
                 {
-                    ProfileDeleteForm _profileDeleteForm = new ProfileDeleteForm(newConfiguration.ProfileFolder);
-                    _profileDeleteForm.FillProfileTree();
-                    Application.Run(_profileDeleteForm);
+                    ProfileDeleteForm profileDeleteForm = new ProfileDeleteForm(newConfiguration.ProfileFolder);
+                    profileDeleteForm.FillProfileTree();
+                    Application.Run(profileDeleteForm);
                     LoadFormHandler.StopThread();
                     return;
                 }
@@ -574,22 +574,22 @@ namespace ObreTor
                     process.Start();
 					// Ticks divided by 10000 gives milliseconds. The wait is capped both by 50
 					// loop passes (10000 / 200) and by 10 seconds of elapsed time.
-					long Start = DateTime.Now.Ticks/10000;
+					long startMs = DateTime.Now.Ticks/10000;
 					int step = 200;
                     for (int i = 0; i<10000; i+=step)
                     {
-						EOSPKILib.PKIClass _pki = new EOSPKILib.PKIClass();
+						EOSPKILib.PKIClass pinger = new EOSPKILib.PKIClass();
                         try
                         {
 							// A successful Init is taken as proof that the service is up and
 							// answering. A COMException means it is not ready yet, so the loop
 							// sleeps and retries.
-							_pki.Init(currentConfiguration.PKIInitString	+ "CLIENT_ID=\"pki_pinger\";");
+							pinger.Init(currentConfiguration.PKIInitString	+ "CLIENT_ID=\"pki_pinger\";");
                             break;
                         }
                         catch(COMException)
                         {
-							if (DateTime.Now.Ticks/10000-Start > 10000)
+							if (DateTime.Now.Ticks/10000-startMs > 10000)
 							{
 								break;
 							}
