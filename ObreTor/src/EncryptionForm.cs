@@ -44,7 +44,7 @@ namespace ObreTor
 			this.bThrowOuterExceptions = bThrowOuterExceptions;
 		}
 
-		// Инициализировать мастер подписания
+		// Инициализировать мастер шифрования
 		public bool InitializeMaster(string strSelectedProfileName, bool bSilentMode, int resultFolderMode)
 		{
 			// Прочитать конфигурацию

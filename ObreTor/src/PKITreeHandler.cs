@@ -487,7 +487,7 @@ namespace ObreTor
             {
                 foreach (TreeNode childNode in parentNode.Nodes)
                 {
-                    //Excecuted if the node indeed has a corresponding node describing the presence of a private key
+                    //Executed if the node indeed has a corresponding node describing the presence of a private key
                     if (childNode.Nodes["HasPrivateKey"] != null && (childNode.NodeFont == null || !childNode.NodeFont.Bold))
                     {
                         childNode.NodeFont = new Font(tree.Font, FontStyle.Bold);
