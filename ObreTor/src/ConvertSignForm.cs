@@ -24,7 +24,7 @@ namespace ObreTor
         }
 
         /// <summary>
-        /// Конвертирует формат подписи из аттачед в деаттачед
+        /// Конвертирует формат подписи из аттачед в деаттачед и обратно
         /// </summary>
         /// <param name="cryptoInitStr">Строка инициализации СКЗИ</param>
         /// <param name="sigFileName">Имя файла подписи</param>
