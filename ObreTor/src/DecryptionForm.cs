@@ -521,7 +521,7 @@ namespace ObreTor
 				return false;
 			}
 			// The tree handler is built on EosPKI, so EosPKI is initialised first.
-			DecryptionMasterTreeHandler = new PKITreeHandler(EosPKI, 2);
+			DecryptionMasterTreeHandler = new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.DecryptProfile);
 			DecryptionMasterTreeHandler.SetCurrentStore(ref userStoreAddress);
 
 			try
@@ -536,8 +536,8 @@ namespace ObreTor
 				return false;
 			}
 
-            List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType(2 /* 2 - профиль расшифрования */);
-			int iProfileIndex = -1;
+            List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType((int)ProfileConfiguration.ProfileTypes.DecryptProfile);
+			int iSelectedIndex = -1;
 			for(int iInd = 0; iInd < profileList.Count; iInd++)
 			{
 				if (!profileListComboBox.Items.Contains(profileList[iInd].strProfileName))
@@ -546,7 +546,7 @@ namespace ObreTor
                     profileListComboBox1.Items.Add(profileList[iInd].strProfileName);
 				}
 				if (strSelectedProfileName == profileList[iInd].strProfileName)
-					iProfileIndex = iInd+1;
+					iSelectedIndex = iInd+1;
 			}
 			this.bSilentMode = bSilentMode;
 			this.bIgnoreContainerExtension = bIgnoreContainerExtension;
@@ -572,10 +572,10 @@ namespace ObreTor
 
 			// Assigning SelectedIndex raises profileListComboBox_SelectedIndexChanged, which loads
 			// the profile and fills the certificate tree.
-			if (iProfileIndex == -1)
+			if (iSelectedIndex == -1)
 				profileListComboBox.SelectedIndex = 0;
 			else
-				profileListComboBox.SelectedIndex = iProfileIndex;
+				profileListComboBox.SelectedIndex = iSelectedIndex;
 
 			certificatesTree.ContextMenu = new ContextMenu();
 			MenuItem ShowFullCertInfoItem = new MenuItem("Показать полную информацию о сертификате");
@@ -787,7 +787,7 @@ namespace ObreTor
 				{
 					if(MessageBoxEx.Show("Вы желаете сохранить данные параметры расшифровывания в профиле?", "Сохранение профиля", MessageBoxButtons.YesNo, MessageBoxIcon.None) == DialogResult.Yes)
 					{
-						currentProfileConfig.iProfileType = 2; //2 - профиль расшифровывания
+						currentProfileConfig.iProfileType = (int)ProfileConfiguration.ProfileTypes.DecryptProfile;
                         ProfileSaveForm saveForm = new ProfileSaveForm();
 						saveForm.AttachProfileParameters(currentProfileConfig);
 						saveForm.ShowDialog(this);
@@ -878,13 +878,13 @@ namespace ObreTor
                     MessageBoxEx.Show("Передано пустое имя обрабатываемого файла. Мастер будет закрыт", "Ошибка входных параметров");
             }
 			
-			bool loadResFold = true;
+			bool bLoadResultFolder = true;
 			// The folder comes from the profile only when no result name was given, the source
 			// folder is not forced, and the field is still empty.
 			if (strResultFileName != "" || resultFolderMode == (int) ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder ||  decFileFolder.Text != "")
-				loadResFold = false;
+				bLoadResultFolder = false;
 
-			if (loadResFold)
+			if (bLoadResultFolder)
 			{
 				ProfileFolderLoader profileLoader = new ProfileFolderLoader(this);
                 profileLoader.LoadResultFilesFolder(ref currentProfileConfig, ref decFileFolder, "зашифрованных контейнеров");
@@ -1027,13 +1027,13 @@ namespace ObreTor
 			{
 				if (decFileMask.Text.IndexOf(".") == -1)
 				{
-					string strTemp = decFileMask.Text;
+					string strMask = decFileMask.Text;
 					// Clearing the box re-enters this handler with empty text, which the outer
 					// check ignores; each AppendText re-enters it as well, so the file name is
 					// recomputed and the call with the complete mask runs last.
 					decFileMask.Text = "";
 					decFileMask.AppendText(".");
-					decFileMask.AppendText(strTemp);
+					decFileMask.AppendText(strMask);
 				}
                     if (CheckForFileMaskExistanceInFileName(true) == true)
                     {
@@ -1095,24 +1095,24 @@ namespace ObreTor
 
 			char[] forbiddenSymbols = new char[] {'*', '?', '<', '>', '/', '|', ':', '\\', '"'}; //символы, запрещенные для имени файлов
             string strForbiddenSymbols = "";
-            List<char> charList = new List<char>();
+            List<char> distinctForbiddenSymbols = new List<char>();
             foreach (char ch in forbiddenSymbols)
             {
                 // Duplicates in forbiddenSymbols are dropped before building the list shown to the
                 // user.
-                if (charList.FindIndex(delegate(char c) 
+                if (distinctForbiddenSymbols.FindIndex(delegate(char c) 
                     {
                         return ch == c;
                     }) == -1)
                 {
-                    charList.Add(ch);
+                    distinctForbiddenSymbols.Add(ch);
                 }
             }
-            foreach (char ch in charList)
+            foreach (char ch in distinctForbiddenSymbols)
             {
                 strForbiddenSymbols += ch.ToString();
             }
- 			if(decFileName.Text.IndexOfAny(charList.ToArray()) != -1)
+ 			if(decFileName.Text.IndexOfAny(distinctForbiddenSymbols.ToArray()) != -1)
 			{
 				MessageBoxEx.Show(string.Format("Имя файла не может содержать следующие символы: {0}.\r\nПожалуйста, введите корректное имя файла", strForbiddenSymbols), "Ошибка ввода имени файла", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
@@ -1235,7 +1235,7 @@ namespace ObreTor
             // DecryptDCL has set no store yet: the user's stores become the current ones here.
             EosPKI.Init(appConfig.PKIInitString);
             List<string> storeAddress = appConfig.UserStoreAddressList;
-            new PKITreeHandler(EosPKI, 2).SetCurrentStore(ref storeAddress);
+            new PKITreeHandler(EosPKI, (int)ProfileConfiguration.ProfileTypes.DecryptProfile).SetCurrentStore(ref storeAddress);
             List<string> recipientsWithKey = recipients.FindAll(delegate(string certId) { return HasPrivateKey(certId, null); });
             if (recipientsWithKey.Count == 0)
                 recipientsWithKey.Add(recipients[0]);
@@ -1311,12 +1311,12 @@ namespace ObreTor
                 strDefaultFolder = decFileFolder.Text;
             else
                 strDefaultFolder = strFileName.Substring(0, strFileName.LastIndexOf("\\") + 1);
-            string strDefaultFileName = "";
+            string strSelectedFileName = "";
             ProfileFolderLoader profileLoader = new ProfileFolderLoader(this);
-            profileLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strDefaultFileName);
+            profileLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strSelectedFileName);
             // The folder is taken only when the box is editable, as in the other wizards.
             if (!string.IsNullOrEmpty(strResultFolder) && !decFileFolder.ReadOnly) decFileFolder.Text = strResultFolder;
-            if (!string.IsNullOrEmpty(strDefaultFileName)) decFileName.Text = strDefaultFileName;
+            if (!string.IsNullOrEmpty(strSelectedFileName)) decFileName.Text = strSelectedFileName;
         }
     }
 }

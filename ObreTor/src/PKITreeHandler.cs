@@ -102,28 +102,28 @@ namespace ObreTor
                 Dictionary moreStoresDict = new DictionaryClass() as Dictionary;
                 if (storeAddress.Count > 1)
                 {
-                    Object key = (Object)"Count";
+                    Object key = "Count";
                     // Count excludes the first store. Example: three addresses give Count 2 with
                     // keys AdditionalStore1 and AdditionalStore2.
-                    Object val = (Object)(storeAddress.Count - 1);
+                    Object val = storeAddress.Count - 1;
                     (moreStoresDict as IDictionary).Add(ref key, ref val);
                 }
                 for (int i = 1; i < storeAddress.Count; i++)
                 {
                     Dictionary addDict = new DictionaryClass() as Dictionary;
                     AddStoreAddrToDict(storeAddress[i], ref addDict);
-                    Object key = (Object)("AdditionalStore" + i.ToString());
-                    Object val = (Object)addDict;
+                    Object key = "AdditionalStore" + i.ToString();
+                    Object val = addDict;
                     (moreStoresDict as IDictionary).Add(ref key, ref val);
                 }
-                Object keyy = (Object)"AdditionalStores";
-                Object vall = (Object)moreStoresDict;
-                (storeList as IDictionary).Add(ref keyy, ref vall);
+                Object storesKey = "AdditionalStores";
+                Object storesValue = moreStoresDict;
+                (storeList as IDictionary).Add(ref storesKey, ref storesValue);
             }
 
             try
             {
-                EosPKI.SetCurrentStore((Object)storeList);
+                EosPKI.SetCurrentStore(storeList);
             }
             catch (System.Runtime.InteropServices.COMException comEx)
             {
@@ -226,12 +226,12 @@ namespace ObreTor
             // Tag is set to true around the programmatic text change and left true only when the
             // address is empty. Handlers that check Tag can use it to tell this change apart from
             // user input.
-            storeAddressTextbox.Tag = (object)true;
+            storeAddressTextbox.Tag = true;
             storeAddressTextbox.Clear();
             storeAddressTextbox.Text = strAddress;
             if (strAddress != "")
             {
-                storeAddressTextbox.Tag = (object)false;
+                storeAddressTextbox.Tag = false;
             }
             if (!FillCertificateStoreTree(strName,
                                        ref storeTree,
@@ -253,13 +253,13 @@ namespace ObreTor
         public void ApplyCertIdFromProfile(ref string strUserCertId,
                                       ref TreeView treeView,
                                       ref bool bCertificateWasSelected,
-                                      ref List<string> profileList)
+                                      ref List<string> storeAddressList)
         {
-            ApplicationConfiguration engineerLevelProfile = new ApplicationConfiguration();
+            ApplicationConfiguration configuration = new ApplicationConfiguration();
             FillCertStoresAndCertsTree(strUserCertId,
                                        ref treeView,
-                                       engineerLevelProfile.EnableRemoteMode,
-                                       ref profileList,
+                                       configuration.EnableRemoteMode,
+                                       ref storeAddressList,
                                        ref bCertificateWasSelected);
 
             foreach (TreeNode node in treeView.Nodes)
@@ -272,27 +272,27 @@ namespace ObreTor
         /// Compares the tree's stores with the saved list while ignoring order. Leaving the page is
         /// refused when the tree holds no store.
         /// </summary>
-        public bool StoreSelectionPageLeft(ref List<string> profileList,
+        public bool StoreSelectionPageLeft(ref List<string> storeAddressList,
                                             ref TreeView treeView,
                                             bool bIsRemote,
                                             ref bool bStoreWasSelected,
                                             ref bool bStoreConfigurationWasChanged)
         {
-            List<string> newProfileList = new List<string>(0);
-            LoadListFromTree(ref treeView, ref newProfileList);
-            if (!IsListEqual(ref newProfileList, ref profileList))
+            List<string> newStoreAddressList = new List<string>(0);
+            LoadListFromTree(ref treeView, ref newStoreAddressList);
+            if (!IsListEqual(ref newStoreAddressList, ref storeAddressList))
             {
                 bStoreConfigurationWasChanged = true;
             }
-            if (newProfileList.Count != 0)
+            if (newStoreAddressList.Count != 0)
             {
                 bStoreWasSelected = true;
                 if (bStoreConfigurationWasChanged)
                 {
-                    profileList.Clear();
+                    storeAddressList.Clear();
                     // Replaces the caller's list reference with the new list. The old list object
                     // is cleared first, so other references to it also become empty.
-                    profileList = newProfileList;
+                    storeAddressList = newStoreAddressList;
                 }
             }
             else
@@ -318,7 +318,7 @@ namespace ObreTor
                                     ref string strOldCertId,
                                     string strNewCertId,
                                     ref TreeView treeView,
-                                    ref List<string> profileList)
+                                    ref List<string> storeAddressList)
         {
             if (bCertificateWasSelected)
             {
@@ -342,9 +342,9 @@ namespace ObreTor
                                 }
                                 else
                                 {
-                                    // Rebuilds the tree from profileList and reselects the old id,
+                                    // Rebuilds the tree from storeAddressList and reselects the old id,
                                     // so the displayed selection matches the id that is kept.
-                                    ApplyCertIdFromProfile(ref strOldCertId, ref treeView, ref bCertificateWasSelected, ref profileList);
+                                    ApplyCertIdFromProfile(ref strOldCertId, ref treeView, ref bCertificateWasSelected, ref storeAddressList);
                                     if (dr == DialogResult.Cancel)
                                     {
                                         return false;
@@ -404,22 +404,22 @@ namespace ObreTor
             string strName = "";
             GetStoreParameters(strFullStoreAddress, out strLocation, out strAddress, out strName);
 
-            Object key = (Object)"StoreLocation";
-            Object val = (Object)strLocation;
+            Object key = "StoreLocation";
+            Object val = strLocation;
             (dict as IDictionary).Add(ref  key, ref val);
-            key = (Object)"StoreAddress";
-            val = (Object)strAddress;
+            key = "StoreAddress";
+            val = strAddress;
             (dict as IDictionary).Add(ref key, ref val);
-            key = (Object)"StoreName";
-            val = (Object)strName;
+            key = "StoreName";
+            val = strName;
 
             (dict as IDictionary).Add(ref key, ref val);
         }
 
         public void AddStoreNodeToTree(ref TreeView tree, ref TreeNode node)
         {
-            bool b = true;
-            AddStoreNodeToTree(ref tree, ref node, ref b);
+            bool bCertStoreWasSelected = true;
+            AddStoreNodeToTree(ref tree, ref node, ref bCertStoreWasSelected);
         }
 
         /// <summary>
@@ -440,10 +440,10 @@ namespace ObreTor
                 }
             }
 
-            bool b = true;
+            bool bNoErrors = true;
             // Children are loaded before the node is attached, so the styling below already sees
             // this store's certificates.
-            AddCertificatesToNodeCollection(node.Nodes, ref b, node.Text);
+            AddCertificatesToNodeCollection(node.Nodes, ref bNoErrors, node.Text);
             tree.Nodes.Add(node);
             tree.ShowNodeToolTips = true;
 
@@ -487,7 +487,7 @@ namespace ObreTor
             {
                 foreach (TreeNode childNode in parentNode.Nodes)
                 {
-                    //Excecuted if the node indeed has a corresponding node describing the presence of a private key
+                    //Executed if the node indeed has a corresponding node describing the presence of a private key
                     if (childNode.Nodes["HasPrivateKey"] != null && (childNode.NodeFont == null || !childNode.NodeFont.Bold))
                     {
                         childNode.NodeFont = new Font(tree.Font, FontStyle.Bold);
@@ -554,8 +554,8 @@ namespace ObreTor
                                                ref List<string> srcList)
         {
             List<string> dstList = new List<string>(0);
-            bool b = true;
-            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref b);
+            bool bCertWasSelected = true;
+            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref bCertWasSelected);
         }
 
         public void FillCertStoresAndCertsTree(ref TreeView dstTreeView,
@@ -563,8 +563,8 @@ namespace ObreTor
                                                ref List<string> srcList,
                                                ref List<string> dstList)
         {
-            bool b = true;
-            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref b);
+            bool bCertWasSelected = true;
+            FillCertStoresAndCertsTree("", ref dstTreeView, bIsRemote, ref srcList, ref dstList, ref bCertWasSelected);
         }
 
         /// <summary>
@@ -656,18 +656,18 @@ namespace ObreTor
             bool bCertWasSelected = false;
             foreach (TreeNode parentNode in treeView.Nodes)
             {
-                bool bStoreWasFound = false;
+                bool bCertWasFound = false;
                 foreach (TreeNode node in parentNode.Nodes)
                 {
                     if (node.Text == strUserCertId)
                     {
                         treeView.SelectedNode = node;
                         bCertWasSelected = true;
-                        bStoreWasFound = true;
+                        bCertWasFound = true;
                         break;
                     }
                 }
-                if (bStoreWasFound)
+                if (bCertWasFound)
                 {
                     break;
                 }
@@ -684,7 +684,7 @@ namespace ObreTor
             foreach (TreeNode node in srcTreeView.Nodes)
             {
                 // Проверка на уникальность
-                if (!dstList.Contains((node.Text)))
+                if (!dstList.Contains(node.Text))
                 {
                     dstList.Add(node.Text);
                 }
@@ -693,11 +693,11 @@ namespace ObreTor
 
         public void AddStoreToCollection(ref bool bStoreAddressWasSelected, ref TreeView treeView, string strPKIInitString, System.Windows.Forms.IWin32Window owner)
         {
-            ApplicationConfiguration engineerLevelProfile = new ApplicationConfiguration();
+            ApplicationConfiguration configuration = new ApplicationConfiguration();
             try
             {
                 AddStoreToCollectionForm storeAddForm = new AddStoreToCollectionForm();
-                storeAddForm.InitializeForm(ref bIsDemoMode, engineerLevelProfile.EnableRemoteMode, strPKIInitString);
+                storeAddForm.InitializeForm(ref bIsDemoMode, configuration.EnableRemoteMode, strPKIInitString);
                 DialogResult dr = storeAddForm.ShowDialog(owner);
                 if (dr == DialogResult.OK && storeAddForm.bStoreAddressWasSelected)
                 {

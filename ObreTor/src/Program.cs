@@ -52,8 +52,8 @@ namespace ObreTor
             {
                 bProfileFolderEmpty = true;
             }
-            ProfileConfiguration newProfieList = new ProfileConfiguration(newConfiguration.ProfileFolder);
-            uint iStartingNumber = Convert.ToUInt32(newProfieList.GetLastProfileIndex());
+            ProfileConfiguration newProfileList = new ProfileConfiguration(newConfiguration.ProfileFolder);
+            uint iStartingNumber = Convert.ToUInt32(newProfileList.GetLastProfileIndex());
             if (bProfileFolderEmpty)
             {
                 return Convert.ToUInt32(OperationType.Settings);
@@ -98,7 +98,7 @@ namespace ObreTor
                 int iFunction = -1;
 
                 bool bForceAttachedSignature = false;
-                bool bOverride = false;
+                bool bForceBase64 = false;
                 bool bThrowExceptions = false;
                 bool bBlockAttachedCheckbox = false;
                 bool bIgnoreExtension = false;
@@ -165,16 +165,16 @@ namespace ObreTor
 					if (cleanedString.ToLower().CompareTo( sendEmailSwitch.ToLower()) == 0)
 					{
 						LoadFormHandler.StopThread();
-						foreach (string thisArg2 in args)
+						foreach (string emailArg in args)
 						{
-							string cleanedString2 = thisArg2.TrimStart(limiters);
+							string cleanedEmailArg = emailArg.TrimStart(limiters);
 							// IndexOf accepts the switch anywhere, but Substring assumes it sits
 							// at the start of the trimmed argument. "FileName2:" does not contain
 							// "FileName:", so the two never match each other.
-							if (cleanedString2.ToLower().IndexOf(fileNameSwitch.ToLower()) != -1)
-								fileName = cleanedString2.Substring(fileNameSwitch.Length);
-							if (cleanedString2.ToLower().IndexOf(fileNameSwitch2.ToLower()) != -1)
-								fileName2 = cleanedString2.Substring(fileNameSwitch2.Length);
+							if (cleanedEmailArg.ToLower().IndexOf(fileNameSwitch.ToLower()) != -1)
+								fileName = cleanedEmailArg.Substring(fileNameSwitch.Length);
+							if (cleanedEmailArg.ToLower().IndexOf(fileNameSwitch2.ToLower()) != -1)
+								fileName2 = cleanedEmailArg.Substring(fileNameSwitch2.Length);
 						}
 						MAPIHandler newMessage = new MAPIHandler();
 						const string popupTitle = "Отправка: ";
@@ -223,7 +223,7 @@ namespace ObreTor
 					}
 					if (cleanedString.ToLower().IndexOf( ForceBase64Switch.ToLower()) != -1)
 					{
-						bOverride = true;
+						bForceBase64 = true;
 					}
 					if (cleanedString.ToLower().IndexOf( BlockAttachedCheckboxSwitch.ToLower()) != -1)
 					{
@@ -253,7 +253,7 @@ namespace ObreTor
 
                 // Without a profile folder, the configurator (base + 8) is the only operation
                 // allowed to go on. Every other operation exits quietly after the service start.
-                if (newConfiguration.ProfileFolder == "" && iFunction != (iStartingNumber + 8))
+                if (newConfiguration.ProfileFolder == "" && iFunction != (iStartingNumber + (int)ContextMenuHandler.Command.Settings))
                 {
                     return;
                 }
@@ -268,21 +268,21 @@ namespace ObreTor
                 // Offsets 10, 11 and 12 are the "and send by email" variants of sign, encrypt and
                 // sign-and-encrypt. They are remapped to the plain operation, and the mailing flag
                 // is set for use after the form closes.
-                if (iFunction == (iStartingNumber + 10))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignEmail))
                 {
                     iFunction = iStartingNumber;
                     returnToMailing = true;
                 }
                 else
-                if (iFunction == (iStartingNumber + 11))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.EncryptEmail))
                 {
-                    iFunction = iStartingNumber + 1;
+                    iFunction = iStartingNumber + (int)ContextMenuHandler.Command.Encrypt;
                     returnToMailing = true;
                 }
                 else
-                if (iFunction == (iStartingNumber + 12))
+                if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignEncryptEmail))
                 {
-                    iFunction = iStartingNumber + 4;
+                    iFunction = iStartingNumber + (int)ContextMenuHandler.Command.SignAndEncrypt;
                     returnToMailing = true;
                 }
                 if (iFunction == iStartingNumber) //Sign file with default profile, go to SignForm
@@ -305,7 +305,7 @@ namespace ObreTor
 						}
 						strProfileName = newProfileList.strProfileName;
 					}
-                    if (newSignForm.InitializeMaster(strProfileName, 0, false, bForceAttachedSignature, bOverride,
+                    if (newSignForm.InitializeMaster(strProfileName, 0, false, bForceAttachedSignature, bForceBase64,
                         Convert.ToInt32(newConfiguration.ResultFolderMode)))
                     {
                         Application.Run(newSignForm);
@@ -350,12 +350,12 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 1)) //Encrypt file with chosen profile, go to EncryptionForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Encrypt)) //Encrypt file with chosen profile, go to EncryptionForm
                 {
                     string strProfileName = "";
 
 					// This is the same "no stored default" marker, using the Encrypt value 2.
-					if (newConfiguration.DefaultEncryptProfile != newProfileList.GetLastProfileIndex() + 1 + 2)
+					if (newConfiguration.DefaultEncryptProfile != newProfileList.GetLastProfileIndex() + 1 + (int)OperationType.Encrypt)
 					{
 						if (!newProfileList.ReadProfileByIndex(newConfiguration.DefaultEncryptProfile))
 						{
@@ -393,12 +393,12 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 2)) //Decrypt file with chosen profile, go to DecryptionForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Decrypt)) //Decrypt file with chosen profile, go to DecryptionForm
                 {
                     string strProfileName = "";
 
 					// This is the same "no stored default" marker, using the Decrypt value 3.
-					if (newConfiguration.DefaultDecryptProfile != newProfileList.GetLastProfileIndex() + 1 + 3)
+					if (newConfiguration.DefaultDecryptProfile != newProfileList.GetLastProfileIndex() + 1 + (int)OperationType.Decrypt)
 					{
 						if (!newProfileList.ReadProfileByIndex(newConfiguration.DefaultDecryptProfile))
 						{
@@ -417,23 +417,23 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 3)) //Verify file
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Verify)) //Verify file
                 {
                     // The source file name goes second and the signature name first, matching the
                     // parameter order VerifyClass expects in this call.
-                    VerifyClass _verify = new VerifyClass();
-                    _verify.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.VerifyStoreAddressList, false, bIgnoreExtension);
+                    VerifyClass verification = new VerifyClass();
+                    verification.Verify(newConfiguration.CryptoInitString, newConfiguration.PKIInitString, fileName2, fileName, ref newConfiguration.VerifyStoreAddressList, false, bIgnoreExtension);
                     LoadFormHandler.StopThread();
                     return;
                 }
-				else if (iFunction == (iStartingNumber + 13)) //ConvertSign
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.ConvertSignType)) //ConvertSign
 				{
-					ConvertSignForm _convertSign = new ConvertSignForm();
-					_convertSign.Convert(newConfiguration.CryptoInitString, fileName);
+					ConvertSignForm convertSignForm = new ConvertSignForm();
+					convertSignForm.Convert(newConfiguration.CryptoInitString, fileName);
 					LoadFormHandler.StopThread();
 					return;
 				}
-				else if (iFunction == (iStartingNumber + 14)) //Decrypt DCL file
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DecryptCB)) //Decrypt DCL file
 				{
 					// Strips the container extension and a " (n)" copy suffix. For example,
 					// "report.pdf (2).dcl" becomes "report.pdf (2)", its extension ".pdf (2)"
@@ -450,12 +450,12 @@ namespace ObreTor
 					{
 						outName = Path.Combine(Path.GetTempPath(), fileName2);
 					}
-					DecryptionForm _newDecryptForm = new DecryptionForm(fileName, outName, true);
-					_newDecryptForm.DecryptDCL();
+					DecryptionForm dclDecryptForm = new DecryptionForm(fileName, outName, true);
+					dclDecryptForm.DecryptDCL();
 					LoadFormHandler.StopThread();
 					return;
 				}
-				else if (iFunction == (iStartingNumber + 4)) //Sign and encrypt file
+				else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.SignAndEncrypt)) //Sign and encrypt file
                 {
                     string encryptedFileName = MixedOperations.SignAndEncryptFile(fileName, fileName2, bThrowExceptions);
                     if (returnToMailing && !String.IsNullOrEmpty(encryptedFileName))
@@ -475,13 +475,13 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 5)) //Decrypt and verify
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DecryptAndVerify)) //Decrypt and verify
                 {
                     MixedOperations.DecryptAndVerifyFile(fileName, bThrowExceptions, bIgnoreExtension);
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 6)) //Add sign with chosen profile, go to SignForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.AddSign)) //Add sign with chosen profile, go to SignForm
                 {
                     string strProfileName = "";
 
@@ -506,7 +506,7 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 7)) //Co-sign with chosen profile, go to SignForm
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.CoSign)) //Co-sign with chosen profile, go to SignForm
                 {
                     string strProfileName = "";
 
@@ -529,17 +529,17 @@ namespace ObreTor
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 8)) //Run configurator
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.Settings)) //Run configurator
                 {
                     Application.Run(new ContextMenuHandlerConfiguration());
                     LoadFormHandler.StopThread();
                     return;
                 }
-                else if (iFunction == (iStartingNumber + 9))
+                else if (iFunction == (iStartingNumber + (int)ContextMenuHandler.Command.DeleteProfile))
                 {
-                    ProfileDeleteForm _profileDeleteForm = new ProfileDeleteForm(newConfiguration.ProfileFolder);
-                    _profileDeleteForm.FillProfileTree();
-                    Application.Run(_profileDeleteForm);
+                    ProfileDeleteForm profileDeleteForm = new ProfileDeleteForm(newConfiguration.ProfileFolder);
+                    profileDeleteForm.FillProfileTree();
+                    Application.Run(profileDeleteForm);
                     LoadFormHandler.StopThread();
                     return;
                 }
@@ -574,22 +574,22 @@ namespace ObreTor
                     process.Start();
 					// Ticks divided by 10000 gives milliseconds. The wait is capped both by 50
 					// loop passes (10000 / 200) and by 10 seconds of elapsed time.
-					long Start = DateTime.Now.Ticks/10000;
+					long startMs = DateTime.Now.Ticks/10000;
 					int step = 200;
                     for (int i = 0; i<10000; i+=step)
                     {
-						EOSPKILib.PKIClass _pki = new EOSPKILib.PKIClass();
+						EOSPKILib.PKIClass pinger = new EOSPKILib.PKIClass();
                         try
                         {
 							// A successful Init is taken as proof that the service is up and
 							// answering. A COMException means it is not ready yet, so the loop
 							// sleeps and retries.
-							_pki.Init(currentConfiguration.PKIInitString	+ "CLIENT_ID=\"pki_pinger\";");
+							pinger.Init(currentConfiguration.PKIInitString	+ "CLIENT_ID=\"pki_pinger\";");
                             break;
                         }
                         catch(COMException)
                         {
-							if (DateTime.Now.Ticks/10000-Start > 10000)
+							if (DateTime.Now.Ticks/10000-startMs > 10000)
 							{
 								break;
 							}
@@ -758,7 +758,7 @@ namespace ObreTor
                         serverInproc.SetValue("Class", ProgId);
                         serverInproc.SetValue("CodeBase", "file:///" + filePath);
                         serverInproc.SetValue("Assembly", String.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                        serverInproc.SetValue("RuntimeVersion", String.Format("{0}", runTimeVersion));
+                        serverInproc.SetValue("RuntimeVersion", runTimeVersion);
                         // The per-version subkey repeats the same values under the assembly
                         // version.
                         using (RegistryKey versionKey = CreateSubKey(serverInproc, version))
@@ -766,7 +766,7 @@ namespace ObreTor
                             versionKey.SetValue("Class", ProgId);
                             versionKey.SetValue("CodeBase", "file:///" + filePath);
                             versionKey.SetValue("Assembly", String.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                            versionKey.SetValue("RuntimeVersion", String.Format("{0}", runTimeVersion));
+                            versionKey.SetValue("RuntimeVersion", runTimeVersion);
                         }
                     }
 

@@ -30,7 +30,7 @@ namespace ObreTor
         private int iProfileType;
         private bool bSaveFolderToProfile = true; // Данный параметр указывает, что в папку, указанную в профиле ранее не производилась запись (заблокирована или нет)
         private bool bThrowOuterExceptions;
-        private int iResultFolderMode; // Старый/новый стиль создания привязанной подписи 
+        private int iResultFolderMode; // Режим вывода файлов результата
 
         /// <summary>
         /// Reports the checkbox state, not the outcome. It can be true even when signing failed or
@@ -512,7 +512,7 @@ namespace ObreTor
                     MessageBoxEx.Show("Передано пустое имя обрабатываемого файла. Мастер будет закрыт", "Ошибка входных параметров");
                 }
 
-                if (iResultFolderMode == 1)
+                if (iResultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
                 {
                     // Новый стиль создания привязанной подписи. Файл с подписью добавляется к исходному файлу.
                     this.sigFileFolder.Text = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
@@ -684,7 +684,7 @@ namespace ObreTor
             {
                 // In result folder mode 1 the folder is fixed to the source file's folder, so it
                 // is not compared with the profile.
-                if (sigFileMask.Text != currentProfileConfig.signatureParams.strSignatureFileMask || (iResultFolderMode != 1 && currentProfileConfig.signatureParams.strSignatureFolder != sigFileFolder.Text))
+                if (sigFileMask.Text != currentProfileConfig.signatureParams.strSignatureFileMask || (iResultFolderMode != (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder && currentProfileConfig.signatureParams.strSignatureFolder != sigFileFolder.Text))
                 {
                     DialogResult dialogResult = MessageBoxEx.Show("Вы уверены, что хотите изменить настройки данного профиля?", "Изменение типа подписи или формата ее сохранения", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Yes)
@@ -721,10 +721,10 @@ namespace ObreTor
         {
             if (sigFileMask.Text != "" && sigFileMask.Text.IndexOf(".") == -1)
             {
-                string temp = sigFileMask.Text;
+                string strMask = sigFileMask.Text;
                 sigFileMask.Text = "";
                 sigFileMask.AppendText(".");
-                sigFileMask.AppendText(temp);
+                sigFileMask.AppendText(strMask);
             }
             // Rebuilt on every mask change, so a file name typed by hand is replaced.
             sigFileName.Text = strFileName.Substring(strFileName.LastIndexOf("\\") + 1) + sigFileMask.Text;
@@ -789,8 +789,8 @@ namespace ObreTor
                 // With no folder entered, browsing starts in the source file's folder.
                 strDefaultFolder = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
             }
-            ProfileFolderLoader PL = new ProfileFolderLoader(this);
-            PL.SelectFileFolder(strSelectionMessage, strDefaultFolder, out strResultFolder);
+            ProfileFolderLoader folderLoader = new ProfileFolderLoader(this);
+            folderLoader.SelectFileFolder(strSelectionMessage, strDefaultFolder, out strResultFolder);
             // Closing the picker without a choice keeps the current folder.
             if (string.IsNullOrEmpty(strResultFolder) || (sigFileFolder.ReadOnly)) return;
             sigFileFolder.Text = strResultFolder;
@@ -834,13 +834,13 @@ namespace ObreTor
             {
                 strDefaultFolder = this.strFileName.Substring(0, this.strFileName.LastIndexOf("\\") + 1);
             }
-            string strDefaultFileName = "";
-            ProfileFolderLoader PL = new ProfileFolderLoader(this);
-            PL.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strDefaultFileName);
+            string strSelectedFileName = "";
+            ProfileFolderLoader folderLoader = new ProfileFolderLoader(this);
+            folderLoader.SelectFileName(strSelectionMessage, strDefaultFolder, out strResultFolder, out strSelectedFileName);
             // The folder is taken only when the box is editable. The file name is always taken
             // when one was returned.
             if (!string.IsNullOrEmpty(strResultFolder) && (!sigFileFolder.ReadOnly)) sigFileFolder.Text = strResultFolder;
-            if (!string.IsNullOrEmpty(strDefaultFileName)) sigFileName.Text = strDefaultFileName;
+            if (!string.IsNullOrEmpty(strSelectedFileName)) sigFileName.Text = strSelectedFileName;
         }
         private void SignForm_GotFocus(object sender, EventArgs e)
         {

@@ -48,9 +48,9 @@ namespace ObreTor
             {
                 // Comment nodes carry the comment text as a string in Tag, while image nodes carry
                 // the picture bytes as a byte array.
-                string data1 = (string)e.Node.Tag;
+                string strComment = (string)e.Node.Tag;
                 CommentViewForm cmntForm = new CommentViewForm();
-                cmntForm.AddTextToForm(data1, false);
+                cmntForm.AddTextToForm(strComment, false);
                 cmntForm.ShowDialog(this);
             }
             if (e.Node.Text.IndexOf("Просмотреть графическую подпись") != -1)
@@ -58,8 +58,8 @@ namespace ObreTor
                 GraphSignForm imageViewForm = new GraphSignForm();
                 imageViewForm.pictureBox1.SizeMode = PictureBoxSizeMode.AutoSize;
 
-                string temp = System.IO.Path.GetTempFileName();
-                FileStream fs = new FileStream(temp, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                string tempImagePath = System.IO.Path.GetTempFileName();
+                FileStream fs = new FileStream(tempImagePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 using (BinaryWriter bw = new BinaryWriter(fs))
                 {
                     bw.Write((byte[])e.Node.Tag);
@@ -67,7 +67,7 @@ namespace ObreTor
                 // The stream must be closed before the Bitmap opens the same file.
                 if (fs != null)
                     fs.Dispose();
-                Bitmap bmp = new Bitmap(temp);
+                Bitmap bmp = new Bitmap(tempImagePath);
                 imageViewForm.Size = bmp.Size;
                 imageViewForm.pictureBox1.Size = imageViewForm.Size;
                 imageViewForm.pictureBox1.Image = bmp;
@@ -76,8 +76,8 @@ namespace ObreTor
                 // before the temp file can be deleted.
                 if (bmp != null)
                     bmp.Dispose();
-                if (System.IO.File.Exists(temp))
-                    System.IO.File.Delete(temp);
+                if (System.IO.File.Exists(tempImagePath))
+                    System.IO.File.Delete(tempImagePath);
                 
             }
         }
@@ -196,7 +196,7 @@ namespace ObreTor
 
 
 
-        private void button1_Click(object sender, EventArgs e)
+        private void closeButton_Click(object sender, EventArgs e)
         {
             if (bIsSignatureSelectionDialog == true)
             {
@@ -226,7 +226,7 @@ namespace ObreTor
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void extractFileButton_Click(object sender, EventArgs e)
         {
             this.ExtractFileFromSignature(this.strMainSignatureUri);
         }
@@ -296,7 +296,7 @@ namespace ObreTor
             this.closeButton.TabIndex = 2;
             this.closeButton.Text = "Закрыть";
             this.closeButton.UseVisualStyleBackColor = true;
-            this.closeButton.Click += new System.EventHandler(this.button1_Click);
+            this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
             // 
             // extractFileButton
             // 
@@ -306,7 +306,7 @@ namespace ObreTor
             this.extractFileButton.TabIndex = 3;
             this.extractFileButton.Text = "Извлечь файл";
             this.extractFileButton.UseVisualStyleBackColor = true;
-            this.extractFileButton.Click += new System.EventHandler(this.button2_Click);
+            this.extractFileButton.Click += new System.EventHandler(this.extractFileButton_Click);
             // 
             // SignatureVerificationResultForm
             // 
@@ -314,7 +314,7 @@ namespace ObreTor
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.closeButton;
-            // No dialog result on the button (setting CancelButton may give it Cancel): button1_Click closes the
+            // No dialog result on the button (setting CancelButton may give it Cancel): closeButton_Click closes the
             // form itself, and keeps it open while no signature is chosen in selection mode.
             this.closeButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.ClientSize = new System.Drawing.Size(594, 437);
