@@ -701,6 +701,7 @@ namespace ObreTor
 			}
 			catch (System.IO.IOException err)
 			{
+				bool bFileNotSaved = true;
 				if(MessageBoxEx.Show("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + err.Message + ".\r\nЖелаете, чтобы расшифрованный файл был все равно сохранен под данным именем?",
                     "Сохранение расшифрованного файла", MessageBoxButtons.YesNo, MessageBoxIcon.None) == DialogResult.Yes)
 				{
@@ -711,19 +712,14 @@ namespace ObreTor
 							throw new System.IO.IOException("Имя расшифрованного файла совпадает с именем зашифрованного контейнера");
 						File.Delete(decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
 						File.Copy(strFileName, decFileFolder.Text.TrimEnd(new char[] { '\\' }) + "\\" + decFileName.Text);
+						bFileNotSaved = false;
 					}
 					catch (System.Exception err2)
 					{
 						MessageBoxEx.Show("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + err2.Message, "Сохранение расшифрованного файла");
-						bShowDialogOnError = true;
-						decFileName.ReadOnly = false;
-						decFileFolder.ReadOnly = false;
-						decFileMask.ReadOnly = false;
-						browseResultFolderButton.Enabled = true;
-						return;
 					}
 				}
-				else
+				if (bFileNotSaved)
 				{
 					bShowDialogOnError = true;
 					decFileName.ReadOnly = false;
